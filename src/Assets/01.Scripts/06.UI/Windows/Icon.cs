@@ -1,0 +1,28 @@
+namespace DRAVOVIA
+{
+    public enum IconType
+    {
+        GoodCondition,
+        BadCondition,
+        Exclamation,
+        Exclamation_Gold,
+        Default
+    }
+
+    public enum KeyIcon
+    {
+        A,
+        B,
+        Y,
+        X,
+        L,
+        R,
+        AllDirection,
+        Start,
+        LeftStick,
+        RightStick,
+        AutoButton,
+        LeftButton,
+        RightButton
+    }
+}

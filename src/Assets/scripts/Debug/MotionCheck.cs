@@ -1,0 +1,10 @@
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace DRAVOVIA._Debug
+{
+    public class MotionCheck : MonoBehaviour
+    {
+
+    }
+}

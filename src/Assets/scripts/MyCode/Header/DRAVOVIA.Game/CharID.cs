@@ -1,0 +1,10 @@
+namespace DRAVOVIA.Game
+{
+	public enum CharID
+	{
+		KANA,
+		RIN,
+		MIUKA,
+		NUM
+	}
+}

@@ -1,0 +1,10 @@
+namespace DRAVOVIA.Game
+{
+	public enum ClothType
+	{
+		Uniform,
+		Casual,
+		SwimWear,
+		Auto
+	}
+}

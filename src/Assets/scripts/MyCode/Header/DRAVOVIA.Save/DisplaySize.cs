@@ -1,0 +1,9 @@
+namespace DRAVOVIA.Save
+{
+	public enum DisplaySize
+	{
+		DISPLAY_1080P,
+		DISPLAY_720P,
+		FULL_SCREEN
+	}
+}

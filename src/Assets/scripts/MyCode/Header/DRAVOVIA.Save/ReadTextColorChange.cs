@@ -1,0 +1,8 @@
+namespace DRAVOVIA.Save
+{
+	public enum ReadTextColorChange
+	{
+		OFF,
+		ON
+	}
+}

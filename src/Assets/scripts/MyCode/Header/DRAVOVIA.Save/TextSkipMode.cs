@@ -1,0 +1,8 @@
+namespace DRAVOVIA.Save
+{
+	public enum TextSkipMode
+	{
+		ALREADY_READ_ONLY,
+		ALL
+	}
+}

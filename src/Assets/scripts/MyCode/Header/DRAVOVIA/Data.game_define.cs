@@ -1,0 +1,35 @@
+using System;
+namespace DRAVOVIA
+{
+	[Serializable]
+	public enum TutorialType
+	{
+		PAYDAY,
+		DRINK,
+		DRINK_CAST,
+		BAR_MENU,
+		SELECT_CONVERSTION,
+		CONJUNCTION_CONVERSTION,
+		EFFORT,
+		VIP,
+		MINIGAME,
+		T_GAME,
+		CHEKI,
+		HAND_SUMO,
+		DRUNK,
+		AFTER,
+		HOLIDAY_AFTER_INVITE,
+		CAST_ABSENT,
+		SHOP,
+		CALENDAR,
+		GAMBLE,
+		HOLIDAY_AFTER,
+		WORK,
+		CHEKI_ALBUM,
+		SLEEP,
+		BIRTHDAY,
+		DEBT,
+		TODAYS_CAST,
+		NUM
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace DRAVOVIA
+{
+    public class LightmapUV : MonoBehaviour
+    {
+        public Vector4 ScaleOffset;
+    }
+}
