@@ -70,7 +70,7 @@ namespace DRAVOVIA
 
             var save = GBSystem.Instance.RefSaveData();
 
-            if (save.GetEventCGUnlockState((int)type) == GalleryUnlockState.NOTFOUND)
+            if (save.GetEventCGUnlockState((int)type) == GalleryUnlockState.LOCKED)
             {
                 Debug.Log(string.Format("EventCG [{0}] Unlock", type));
                 save.SetEventCGUnlockState((int)type, GalleryUnlockState.UNLOCKED_NEW);

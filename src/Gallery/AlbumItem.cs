@@ -48,7 +48,7 @@ namespace DRAVOVIA.Gallery
 			if (m_galleryUnlockState != GalleryUnlockState.LOCKED)
 			{
 				AlbumParam[] albumParams = null;
-				EventCGParam[] eventCGParams;
+				System.Collections.Generic.List<EventCGParam> eventCGParams;
 				switch (menuItem)
 				{
 					case Album.MenuItem.EVENTCG:

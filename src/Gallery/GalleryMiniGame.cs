@@ -42,7 +42,7 @@ namespace DRAVOVIA.Gallery
 			m_isDrunk		= isDrunk;
 
 			GBSystem.Instance.RefGameData().SetCastCharacter(charID);
-			var clothType	= isSwimwear ? ClothType.SWIMWEAR : ClothType.MAGIC;
+			var clothType	= isSwimwear ? ClothType.SwimWear : ClothType.Auto;
 			GBSystem.Instance.GetGameRoomScene().PreloadCharacter(0, charID, clothType, true, true);
 			GBSystem.Instance.SetPauseCallBack(async () => await backToAllbum());
 		}

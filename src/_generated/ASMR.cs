@@ -181,7 +181,7 @@ namespace DRAVOVIA.Bar.MiniGame
             return "";
         }
 
-        public override void SetMSGIDs((MSGGROUP selectID, MSGGROUP checkID) msgids)
+        public override void SetMSGIDs((MSGGROUP, MSGGROUP) msgids)
         {
             m_ASMRIDs = msgids;
         }

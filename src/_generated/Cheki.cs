@@ -175,7 +175,7 @@ namespace DRAVOVIA.Bar.MiniGame
 
             m_state = State.POSE_SELECT;
 
-            GBSystem.Instance.GetFooter().Show(m_isDrunk ? FooterType.BarChekiPoseDrunk : FooterType.BarChekiPose);
+            GBSystem.Instance.GetFooter().Show(m_isDrunk ? FooterType.ChekiDrunk : FooterType.Cheki);
         }
 
         public override bool IsDone()
@@ -248,7 +248,7 @@ namespace DRAVOVIA.Bar.MiniGame
                 await GBSystem.Instance.ExecuteConversation(cts, GBSystem.Instance.RefGameData().QueryChekiChangeDirectionIDs(), true);
                 await GBSystem.Instance.BlackOutAsync(1.0f);
 
-                GBSystem.Instance.GetFooter().Show(m_isDrunk ? FooterType.BarChekiPoseDrunk : FooterType.BarChekiPose);
+                GBSystem.Instance.GetFooter().Show(m_isDrunk ? FooterType.ChekiDrunk : FooterType.Cheki);
 
                 m_ui.FadeInWindow();
 

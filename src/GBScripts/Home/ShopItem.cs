@@ -6,7 +6,6 @@ using System;
 using UniRx;
 using Cysharp.Threading.Tasks;
 
-using DRAVOVIA.EventCG;
 using DRAVOVIA.Game.Params;
 
 namespace DRAVOVIA.Home

@@ -367,7 +367,7 @@ namespace DRAVOVIA.Home
 
 				purgeCoins();
 
-				m_image.sprite = m_images[isSuccess ? 1 : 2];
+				m_image.sprite = m_images[isSuccess ? (int)Images.SUCCESS : (int)Images.FAILED];
 				m_image.color = Color.white;
 				m_logoGroup.alpha = 0;
 

@@ -3,7 +3,7 @@ using DRAVOVIA.Game;
 using DRAVOVIA.Scene;
 using UnityEngine;
 using System.Threading;
-using static GBSystem;
+using static DRAVOVIA.GBSystem;
 
 namespace DRAVOVIA.Scene
 {

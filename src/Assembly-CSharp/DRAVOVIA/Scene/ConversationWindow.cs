@@ -670,7 +670,7 @@ namespace DRAVOVIA
         {
             var savedata = GBSystem.Instance.RefSaveData();
             var isSkippable = true;
-            if (savedata.GetTextSkipMode() == TextSkipMode.READ && savedata.IsTextRead(m_text) == false)
+            if (savedata.GetTextSkipMode() == TextSkipMode.ALREADY_READ_ONLY && savedata.IsTextRead(m_text) == false)
             {
                 isSkippable = false;
             }

@@ -82,7 +82,7 @@ namespace DRAVOVIA.BackLog
             {
                 return;
             }
-            var type = (selected) ? (ConversationWindowPanel.PanelType.TOP) : (ConversationWindowPanel.PanelType.BACKLOG);
+            var type = (selected) ? (ConversationWindowPanel.PanelType.BackLogSelected) : (ConversationWindowPanel.PanelType.Normal);
             m_panel.Set(m_name, m_text, m_textLength, Color.white, Color.white, type);
 
             if (selected)

@@ -113,7 +113,7 @@ namespace DRAVOVIA
         public bool IsOutOfRange(int index)
         {
             return (index < m_displaySlotTop)
-                || (index > m_displaySlotTop + MAX_DISPLAY_COUNT);
+                || (index >= m_displaySlotTop + MAX_DISPLAY_COUNT);
         }
         /// <summary>
         /// スロット領域外になった時の補正

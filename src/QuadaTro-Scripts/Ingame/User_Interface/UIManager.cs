@@ -227,7 +227,7 @@ namespace DRAVOVIA
 
         public void UpdateLikabilityUI(CharID id, float value)
         {
-            m_likabilityUI[(int)id].Set(value);
+            m_likabilityUI[(int)id].Set(value, 0.5f);
         }
 
     }

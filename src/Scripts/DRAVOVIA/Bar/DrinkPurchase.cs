@@ -323,7 +323,7 @@ namespace DRAVOVIA.Bar
 
                     //キャスト以外飲んでたらスルーさせる
                     var cast = drinkList.Where(x => x.Key != CharID.NUM).FirstOrDefault();
-                    if (cast.Value != -1 && m_expensiveRank >= ExpensiveRank.SP)
+                    if (cast.Value != -1 && m_expensiveRank >= ExpensiveRank.High)
                     {
                         GBSystem.Instance.PlaySE(SoundManager.SE.Champagne);
                     }
@@ -345,7 +345,7 @@ namespace DRAVOVIA.Bar
             var holeScene = GBSystem.Instance.GetActiveEnvScene();
 
             holeScene.PlayCharacterFacial(id, EnvSceneBase.FACIAL.LAUGH, 0.2f);
-            holeScene.PlayCharacterMotion(id, m_expensiveRank == ExpensiveRank.MIN ? EnvSceneBase.MOTION.BOTTLE_SEARCH3 : EnvSceneBase.MOTION.BOTTLE_SEARCH4, 0.2f);
+            holeScene.PlayCharacterMotion(id, m_expensiveRank == ExpensiveRank.Low ? EnvSceneBase.MOTION.TAKE_CHEAP_BOTTLE : EnvSceneBase.MOTION.TAKE_EXPENSIVE_BOTTLE, 0.2f);
 
             if (GBSystem.Instance.RefGameData().IsInVipRoom())
             {

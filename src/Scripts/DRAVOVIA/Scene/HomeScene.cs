@@ -711,7 +711,7 @@ namespace DRAVOVIA.Scene
             var mafiaBonus = gameData.GetPayDayBonus(date);
             if (mafiaBonus != 0)
             {
-                dialog.SetIcon(mafiaBonus > 0 ? IconType.SalaryUp : IconType.MafiaRuleViolation);
+                dialog.SetIcon(mafiaBonus > 0 ? IconType.GoodCondition : IconType.BadCondition);
             }
 
             var salary = gameData.CalcSalary() + mafiaBonus;

@@ -908,7 +908,7 @@ namespace DRAVOVIA.Scene
 				Talk2DScene.BGType bg = Talk2DScene.BGType.BarOpen;
 				GBSystem.EnvSceneType type = GBSystem.Instance.ToEnvSceneType( bg );
 				CharID chid = sys.RefGameData().GetCastCharacter();
-				sys.GetEnvScene(type).PreloadCharacter( 0, chid, sys.RefGameData().IsSwimwearDay() ? ClothType.Swimwear : ClothType.Default, false, false );
+				sys.GetEnvScene(type).PreloadCharacter( 0, chid, sys.RefGameData().IsSwimwearDay() ? ClothType.SwimWear : ClothType.Auto, false, false );
 				await sys.BlackOutAsync(1f);
 				//SE
 				sys.PlaySE(SoundManager.SE.EnterBell, false);

@@ -6,7 +6,9 @@ namespace DRAVOVIA
         BadCondition,
         Exclamation,
         Exclamation_Gold,
-        Default
+        Default,
+        Bell,
+        Date
     }
 
     public enum KeyIcon

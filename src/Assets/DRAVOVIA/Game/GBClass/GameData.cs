@@ -145,6 +145,11 @@ namespace DRAVOVIA.Game
             Low,
             Middle,
             High,
+            FavoriteOffer,
+            OfferDrink,
+            PresentSpecialFavorite,
+            PresentNormalFavorite,
+            AddNumberNoFlag,
         }
 
         // 写真(1個分)：メモリは約480KB (PhotoWidth * PhotoHeight * 4byte)
@@ -193,6 +198,7 @@ namespace DRAVOVIA.Game
                 // 内部バイナリ情報のバイト配列なのでそのままコピーする
                 Array.Copy(rhs.m_rawData, m_rawData, m_rawData.Length);
                 m_graffiti = rhs.m_graffiti;
+                m_unlockState = rhs.m_unlockState;
             }
         }
 
@@ -926,14 +932,18 @@ namespace DRAVOVIA.Game
 
             switch ( m_likabilityWork.eff ){
                 case AddLikabilityEffect.High:
+                case AddLikabilityEffect.PresentSpecialFavorite:
                     GBSystem.Instance.PlaySE( SoundManager.SE.LikabilityUp_High, false );
                     GBSystem.Instance.PlayHeartAll();
                     break;
                 case AddLikabilityEffect.Middle:
+                case AddLikabilityEffect.FavoriteOffer:
+                case AddLikabilityEffect.PresentNormalFavorite:
                     GBSystem.Instance.PlaySE( SoundManager.SE.LikabilityUp_Middle, false );
                     GBSystem.Instance.PlayHeartMiddleState();
                     break;
                 case AddLikabilityEffect.Low:
+                case AddLikabilityEffect.OfferDrink:
                     GBSystem.Instance.PlaySE( SoundManager.SE.LikabilityUp_Low, false );
                     GBSystem.Instance.PlayHeartLowState();
                     break;

@@ -152,7 +152,7 @@ namespace DRAVOVIA.Bar
                     if (gameData.IsBirthday(currentChar) && gameData.GetBarCharge() == 3 && m_scenarioIndex == m_scenarios.Count - 1)
                     {
                         var parm = sys.RefLikabilityParams();
-                        gameData.AddLikability(currentChar, parm.AddBirthdayAfter, parm.AddBirthdayAfterDayLikability);
+                        gameData.AddLikability(currentChar, parm.AddBirthdayAfter, parm.AddBirthdayAfterDayLikability, GameData.AddLikabilityEffect.Middle);
                     }
 
                     m_scenarioIndex++;

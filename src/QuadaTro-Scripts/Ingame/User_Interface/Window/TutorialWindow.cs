@@ -81,7 +81,7 @@ namespace DRAVOVIA
         
         void updateFooter(bool isStackable)
         {
-            GBSystem.Instance.GetFooter().Show(m_select == m_selectCount - 1 ? FooterType.CanCancelClose  : FooterType.CanCancelNext,isStackable);
+            GBSystem.Instance.GetFooter().Show(m_select == m_selectCount - 1 ? FooterType.TutorialLastPage  : FooterType.Tutorial,isStackable);
         }
 
         public void Show()

@@ -111,7 +111,7 @@ namespace DRAVOVIA.Gallery {
         }
 
         private bool isOutOfRange(int index) {
-            return (index < m_showIndex || index > m_showIndex + MAX_DISPLAY_COUNT);
+            return (index < m_showIndex || index >= m_showIndex + MAX_DISPLAY_COUNT);
         }
 
         private int correctToDisplayArea(int direction) {

@@ -4,6 +4,8 @@ using DRAVOVIA.Game.Params;
 using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
+using DRAVOVIA.Scene;
+using DG.Tweening;
 namespace DRAVOVIA.After
 {
     class After : GBBehaviour
@@ -189,7 +191,7 @@ namespace DRAVOVIA.After
             m_state = State.INVITE;
 
             (MSGGROUP, MSGGROUP) scenario = GBSystem.Instance.RefGameData().QueryHolidayAfterInviteConversationIDs();
-            await GBSystem.Instance.ExecuteConversation(cts, scenario, skipForbidden: false);
+            await GBSystem.Instance.ExecuteConversation(cts, scenario);
             GBSystem.Instance.RefGameData().SetHolidayAfterAvailable(character);
             await GBSystem.Instance.ExecuteTutorial(cts, TutorialType.HOLIDAY_AFTER_INVITE);
         }

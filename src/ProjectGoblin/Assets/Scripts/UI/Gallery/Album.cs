@@ -156,7 +156,7 @@ namespace DRAVOVIA.Gallery
 
             // ギャラリー画面を抜けた際に、Update関数をすぐ呼び出すと、親ウィンドウ"Extra"にキャンセルボタンを送ってしまう。
             // +1frame待つことで、キャンセルボタン処理を回避できる。
-            await UniTask.Delay(1, cancellationToken:GetCancellationTokenOnDestroy());
+            await UniTask.Delay(1, cancellationToken:this.GetCancellationTokenOnDestroy());
 
             // 左右ボタンでセーブを開いていた場合を考慮して 画面に戻ったタイミングでセーブを行う
             GBSystem.Instance.Save();
@@ -447,7 +447,7 @@ namespace DRAVOVIA.Gallery
 
         async UniTask enterEventCG()
         {
-            if (m_displayedItem[m_select].GalleryUnlockState == GalleryUnlockState.FALSE)
+            if (m_displayedItem[m_select].GalleryUnlockState == GalleryUnlockState.LOCKED)
             {
                 GBSystem.Instance.PlayBeepSE();
                 return;
@@ -535,7 +535,7 @@ namespace DRAVOVIA.Gallery
 
         void enterDrunkSelect()
         {
-            if (m_displayedItem[m_select].GalleryUnlockState == GalleryUnlockState.FALSE)
+            if (m_displayedItem[m_select].GalleryUnlockState == GalleryUnlockState.LOCKED)
             {
                 GBSystem.Instance.PlayBeepSE();
                 return;
@@ -612,7 +612,7 @@ namespace DRAVOVIA.Gallery
 
         async UniTask enterASMR()
         {
-            if (m_displayedItem[m_select].GalleryUnlockState == GalleryUnlockState.FALSE)
+            if (m_displayedItem[m_select].GalleryUnlockState == GalleryUnlockState.LOCKED)
             {
                 GBSystem.Instance.PlayBeepSE();
                 return;
