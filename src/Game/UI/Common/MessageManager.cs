@@ -154,7 +154,7 @@ namespace DRAVOVIA
             MSGID name = replaceNameLabel(label);
 
             if (name == label) return false;
-            if (name == MSGID.NULL) return false;
+            if (name == MSGID.NONE) return false;
             if (string.IsNullOrEmpty(m_messages[(int)name].Get())) return false;
 
             return true;
