@@ -32,9 +32,10 @@ namespace DRAVOVIA
         private Language m_language;
         private bool m_subscribed = false;
 
+        // プレハブで文が決まっていて、まだ Set されていなければ表示する
         private void Start()
         {
-            if (m_id != MSGID.NONE)
+            if (!m_isSet && m_id != MSGID.NONE)
             {
                 m_isSet = true;
                 refresh();
