@@ -297,7 +297,12 @@ namespace UnityEngine
             co.wait = null;
             while (!co.done)
             {
-                if (co.stack.Count == 0) { StopCoroutine(co); return; }
+                if (co.stack.Count == 0)
+                {
+                    StopCoroutine(co);
+                    foreach (var waiter in coroutines.Where(c => c.wait == co).ToArray()) Step(waiter);
+                    return;
+                }
                 var top = co.stack.Peek();
                 bool moved;
                 try { moved = top.MoveNext(); }
@@ -385,8 +390,10 @@ namespace UnityEngine
         {
             Task[] tasks;
             lock (background) { tasks = background.ToArray(); background.Clear(); }
+            if (tasks.Length == 0) return;
             try { Task.WaitAll(tasks); }
             catch (Exception) { }
+            Thread.Sleep(5); // lets the finished tasks' continuations post themselves before this frame runs posted work
         }
 
         internal static void StartOperation(AsyncOperation op) => operations.Add(op);

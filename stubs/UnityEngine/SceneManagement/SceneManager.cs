@@ -72,6 +72,7 @@ namespace UnityEngine.SceneManagement
         {
             var data = new SceneData { name = name, path = name, handle = ++lastHandle };
             scenes.Add(data);
+            if (active == null) active = data; // the first scene after a single-mode unload becomes active
             return new Scene(data);
         }
 
