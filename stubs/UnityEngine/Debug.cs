@@ -8,12 +8,8 @@ namespace UnityEngine
         static string Text(object message) => message?.ToString() ?? "Null";
 
         public static void Log(object message) => Engine.Print("log", Text(message));
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Engine.Print("warning", Text(message));
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Engine.Print("error", Text(message));
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Engine.LogException(exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
     }
 }
