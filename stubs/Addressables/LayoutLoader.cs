@@ -92,10 +92,14 @@ namespace UnityEngine.AddressableAssets
             var batch = Engine.BatchCreate();
             try
             {
-                var build = new Build(address, true);
-                var nodes = json.ValueKind == JsonValueKind.Array ? json.EnumerateArray().ToArray() : new[] { json };
-                foreach (var node in nodes) build.roots.Add(build.Create(node, null, Stem(address)));
-                build.FillAll();
+                Reading(address, () =>
+                {
+                    var build = new Build(address, true);
+                    var nodes = json.ValueKind == JsonValueKind.Array ? json.EnumerateArray().ToArray() : new[] { json };
+                    foreach (var node in nodes) build.roots.Add(build.Create(node, null, Stem(address)));
+                    build.FillAll();
+                    return build;
+                });
             }
             finally
             {
@@ -132,7 +136,8 @@ namespace UnityEngine.AddressableAssets
             if (assets.TryGetValue(address, out var so) && so != null && type.IsInstanceOfType(so)) return so;
             so = ScriptableObject.CreateInstance(type);
             so.name = Stem(address);
-            new Build(address).Fill(so, type, ReadJson(address), null);
+            var json = ReadJson(address);
+            Reading(address, () => new Build(address).Fill(so, type, json, null));
             assets[address] = so;
             return so;
         }
@@ -155,12 +160,26 @@ namespace UnityEngine.AddressableAssets
                 Object.DontDestroyOnLoad(templates);
             }
             using (Engine.BatchCreate())
+                return Reading(address, () =>
+                {
+                    var build = new Build(address);
+                    var root = build.Create(node, templates.transform, name);
+                    build.roots.Add(root);
+                    build.FillAll();
+                    return root;
+                });
+        }
+
+        // Errors while reading a layout name it.
+        static T Reading<T>(string address, Func<T> read)
+        {
+            try
             {
-                var build = new Build(address);
-                var root = build.Create(node, templates.transform, name);
-                build.roots.Add(root);
-                build.FillAll();
-                return root;
+                return read();
+            }
+            catch (Exception e) when (!e.Message.Contains(address))
+            {
+                throw new InvalidOperationException($"layout {address}: {e.Message}", e);
             }
         }
 
@@ -187,7 +206,7 @@ namespace UnityEngine.AddressableAssets
             if (t != null) return t;
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
                 if ((t = a.GetType(name)) != null) return t;
-            throw new InvalidOperationException($"layout: no type '{name}'");
+            throw new InvalidOperationException($"no type '{name}'");
         }
 
         static bool IsList(Type t, out Type element)
@@ -231,7 +250,7 @@ namespace UnityEngine.AddressableAssets
                 this.isScene = isScene;
             }
 
-            Exception Error(string text) => new InvalidOperationException($"layout {address}: {text}");
+            Exception Error(string text) => new InvalidOperationException(text);
 
             // Makes the node's object, components and children; their fields are filled by FillAll once the tree exists.
             internal GameObject Create(JsonElement node, Transform parent, string defaultName, Type required = null)
@@ -299,11 +318,12 @@ namespace UnityEngine.AddressableAssets
                 throw Error($"no field or property '{name}' on '{components[0].name}'");
             }
 
-            internal void Fill(object target, Type type, JsonElement json, GameObject owner)
+            internal object Fill(object target, Type type, JsonElement json, GameObject owner)
             {
                 var fields = new Dictionary<string, JsonElement>();
                 foreach (var f in json.EnumerateObject()) fields[f.Name] = f.Value;
                 Fill(target, type, fields, owner);
+                return target;
             }
 
             // Sets the given fields, fills the others by the rule, then OnAfterDeserialize.
