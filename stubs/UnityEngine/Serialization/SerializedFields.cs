@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 
+#pragma warning disable SYSLIB0050 // [Serializable] and [NonSerialized] are what Unity reads
+
 namespace UnityEngine.Serialization
 {
     public static class SerializedFields
