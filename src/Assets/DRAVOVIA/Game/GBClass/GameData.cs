@@ -362,6 +362,67 @@ namespace DRAVOVIA.Game
             }
         }
 
+        /// <summary> 新規ゲームの状態にする(richMode: 成金モードの初期所持金) </summary>
+        public void Initialize(bool richMode)
+        {
+            int seasonDays = (GAME_FINISH_DATE - GAME_START_DATE).Days + 1;
+
+            m_playTime = 0;
+
+            // 初日は前日からめくる
+            m_gameDate = GAME_START_DATE;
+            m_gamePreviousDate = GAME_START_DATE.AddDays(-1);
+            m_debtStartDate = GAME_START_DATE;
+
+            m_perCharacterDatas = new PerCharacterData[(int)CharID.NUM];
+            for (int i = 0; i < m_perCharacterDatas.Length; i++)
+            {
+                m_perCharacterDatas[i] = new PerCharacterData();
+            }
+
+            m_present = new bool[PRESENT_MAX];
+            m_shopNewItemState = Enumerable.Repeat(true, PRESENT_MAX).ToArray();
+            m_holidayAfterNewState = Enumerable.Repeat(true, (int)CharID.NUM).ToArray();
+
+            // チャージ0～3の枠: 食べ物・キャスト、飲み物は(キャラ3人＋自分用1)
+            m_purchasedFood = Enumerable.Repeat(-1, BAR_CHARGE_MAX + 1).ToArray();
+            m_purchasedDrink = Enumerable.Repeat(-1, (BAR_CHARGE_MAX + 1) * 4).ToArray();
+            m_chargeCast = Enumerable.Repeat(CharID.NUM, BAR_CHARGE_MAX + 1).ToArray();
+
+            m_chara = CharID.KANA;
+            changeMoney(richMode ? SalaryParam.MoneyRichMode : SalaryParam.Money, true);
+            m_gamblePlayed = 0;
+            m_gamblePlayedTotal = 0;
+            m_barCharge.Value = 0;
+
+            m_isUsedVipRoom = false;
+            m_isInVipRoom = false;
+            m_isFirstUseVipRoom = true;
+            m_isAfter = false;
+            m_isAfterPrev = false;
+            m_isHolidayAfter = false;
+            m_isInBar.Value = false;
+            m_miniGamePayment = 0;
+
+            m_paydayBonus = new int[seasonDays];
+            m_gotPayDay = new bool[seasonDays];
+            m_isSendOff = new bool[seasonDays];
+            m_workConsecutiveDays = 0;
+
+            m_chekiData = new ChekiData[CHEKI_COUNT];
+            for (int i = 0; i < m_chekiData.Length; i++)
+            {
+                m_chekiData[i] = new ChekiData();
+            }
+
+            m_likabilityWork = default((CharID chara, float value, float value_day, AddLikabilityEffect eff));
+            m_hasScounter = false;
+            m_minigameInvitedCount = 0;
+            m_minigameInvitedCountVip = 0;
+
+            setShopLineup();
+        }
+
         /// <summary> 別のコピー </summary>
         public void CopyFrom(GameData rhs)
         {
