@@ -36,7 +36,7 @@ namespace DRAVOVIA.Save
 			{
 				foreach (var f in t.GetFields(FIELDS))
 				{
-					if (!f.IsNotSerialized)
+					if ((f.Attributes & FieldAttributes.NotSerialized) == 0)
 					{
 						yield return f;
 					}
