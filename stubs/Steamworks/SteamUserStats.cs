@@ -9,6 +9,9 @@ namespace Steamworks
         static readonly Dictionary<string, int> stats = new Dictionary<string, int>();
         static readonly List<string> changed = new List<string>();
 
+        // A reset is a new run: the stats kept in memory start empty again.
+        static SteamUserStats() { UnityEngine.Engine.Resetting += () => { stats.Clear(); changed.Clear(); }; }
+
         public static bool RequestCurrentStats() => true;
 
         public static bool GetStat(string name, out int data)
