@@ -33,6 +33,8 @@ namespace DG.Tweening
             TweenManager.Add(this);
         }
 
+        internal bool TargetDestroyed => target is UnityEngine.Object o && o == null;
+
         internal double FullDuration => loops < 0 ? double.PositiveInfinity : delay + duration * loops;
 
         // Whether the start values were taken (a sequence has none of its own).
@@ -213,6 +215,7 @@ namespace DG.Tweening
             for (int k = 0; k < children.Count; k++)
             {
                 Tween c = children[forward ? k : children.Count - 1 - k];
+                if (c.TargetDestroyed) continue;
                 double local = Math.Min(Math.Max(pos - c.sequenceStart, 0), c.FullDuration);
                 if (local != c.elapsed || (local > 0 && !c.Started)) c.Goto(local);
             }

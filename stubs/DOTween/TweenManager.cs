@@ -37,7 +37,8 @@ namespace DG.Tweening
             foreach (Tween t in tweens.ToArray())
             {
                 if (t.killed || t.parent != null) continue;
-                if (t.hasLink && t.link == null)
+                // killed with its linked object, or (as DOTween's safe mode does) with its destroyed target
+                if ((t.hasLink && t.link == null) || t.TargetDestroyed)
                 {
                     t.Kill();
                     continue;
