@@ -10,9 +10,17 @@ using DRAVOVIA.Game;
 
 namespace DRAVOVIA.Home
 {
-    public class CalendarUI : GBBehaviour
+    // ホーム画面のカレンダー (Enterで開き、B/右クリックで閉じる)
+    public class Calendar : GBBehaviour
     {
-        protected override Cysharp.Threading.Tasks.UniTask GBUpdate() => Cysharp.Threading.Tasks.UniTask.CompletedTask;
+        protected override Cysharp.Threading.Tasks.UniTask GBUpdate()
+        {
+            if (m_isOpen && (GBInput.BTriggered || GBInput.RightClick))
+            {
+                Exit();
+            }
+            return Cysharp.Threading.Tasks.UniTask.CompletedTask;
+        }
 
 		[SerializeField] private GameObject m_dayPanelPrefab;
 		[SerializeField] private GameObject m_bonusPlusPrefab;
@@ -33,10 +41,12 @@ namespace DRAVOVIA.Home
 		const int WEEK_COUNT = 6;
 
 		private System.DateTime m_showDate;
+		private bool m_isOpen = false;		// Enterしてから閉じ始めるまで
 		const float FADE_DURATION = 0.2f;
 
 		public void Enter()
 		{
+			m_isOpen = true;
 			setup(GBSystem.Instance.RefGameData().GetGameDate());
 			gameObject.SetActive(true);
 			m_canvasGroup = m_base.GetComponent<CanvasGroup>();
@@ -96,12 +106,19 @@ namespace DRAVOVIA.Home
 
 		public void Exit()
 		{
+			m_isOpen = false;
 			m_base.transform.DOLocalMove( new Vector3(-280.0f, 175.0f, 0.0f), FADE_DURATION).Play();
 			m_base.transform.DOScale(new Vector3(0.1f, 0.1f, 0.1f), FADE_DURATION).Play();
 			m_canvasGroup.DOFade(0.0f, FADE_DURATION).OnComplete(() => { purge();  gameObject.SetActive(false); } ).Play();
 			m_darken.DOFade(0.0f, FADE_DURATION).Play();
 			GBSystem.Instance.SetDisableInputTime(FADE_DURATION);
 			GBSystem.Instance.PlayCancelSE();
+		}
+
+		// 閉じ終わったら true
+		public bool IsDone()
+		{
+			return !gameObject.activeSelf;
 		}
 
 		void purge()
