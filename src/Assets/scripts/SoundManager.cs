@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading;
 using Cysharp.Threading.Tasks;
 using UnityEngine;
-using UnityEngine.AddressableAssets;
 
 namespace DRAVOVIA
 {
@@ -166,7 +165,7 @@ namespace DRAVOVIA
                 return;
             }
 
-            m_bgm.clip = loadClip("Sound/BGM/" + bgm);
+            m_bgm.clip = loadClip(bgm.ToString());
             m_bgm.loop = true;
             applyVolume();
             m_bgm.Play();
@@ -182,7 +181,7 @@ namespace DRAVOVIA
             if (!m_se.TryGetValue(se, out source))
             {
                 source = createSource("SE");
-                source.clip = loadClip("Sound/SE/" + se);
+                source.clip = loadClip(se.ToString());
                 m_se.Add(se, source);
             }
 
@@ -227,7 +226,7 @@ namespace DRAVOVIA
         public void PlayVoice(string name)
         {
             m_voice.Stop();
-            m_voice.clip = loadClip("Sound/Voice/" + name);
+            m_voice.clip = loadClip(name);
             m_voice.loop = false;
             applyVolume();
             m_voice.Play();
@@ -253,14 +252,14 @@ namespace DRAVOVIA
             return obj.AddComponent<AudioSource>();
         }
 
-        // クリップはアドレス (Sound/<種類>/<名前>) で読み込んで使い回す
-        private AudioClip loadClip(string address)
+        // クリップは名前で作って使い回す (中身のない無音のクリップ)
+        private AudioClip loadClip(string name)
         {
             AudioClip clip;
-            if (!m_clips.TryGetValue(address, out clip))
+            if (!m_clips.TryGetValue(name, out clip))
             {
-                clip = Addressables.LoadAssetAsync<AudioClip>(address).WaitForCompletion();
-                m_clips.Add(address, clip);
+                clip = new AudioClip { name = name };
+                m_clips.Add(name, clip);
             }
             return clip;
         }
