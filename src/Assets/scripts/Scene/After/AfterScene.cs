@@ -17,7 +17,7 @@ namespace DRAVOVIA.Scene
             NONE,               // 何もしない
         }
 
-        [SerializeField] private After.After m_after;       // Afterに会いに行く
+        [SerializeField] private DRAVOVIA.After.After m_after;       // Afterに会いに行く
         [SerializeField] private Leave m_leave;             // Leaving
 
         private State m_state;
