@@ -17,7 +17,7 @@
    a number for a list or array: that many elements, each filled by the rule below (children "field_0", "field_1"...);
    an array for a list or array: its elements;
    UnityEvent: [{"target": "path", "method": "Name", "arg": value}] ("arg" optional; a method of a component of the
-   target or of its GameObject). They are added as listeners, so Instantiate does not copy them yet.
+   target or of its GameObject). Instantiate copies them.
  - `.asset`: a JSON object of the ScriptableObject's serialized fields, same values.
 
  Every serialized field the layout does not give is filled as Unity would after loading, plus the rule for references:
@@ -474,7 +474,7 @@ namespace UnityEngine.AddressableAssets
                     if (found.m == null) throw Error($"no method {method} on '{go.name}'");
                     var args = hasArg ? new[] { Value(arg, found.m.GetParameters()[0].ParameterType, owner, method) } : null;
                     var (target, m) = found;
-                    e.AddListener(() => m.Invoke(target, args));
+                    e.AddPersistent((Object)target, m, args);
                 }
                 return e;
             }

@@ -83,6 +83,7 @@ namespace UnityEngine
             {
                 case null: return null;
                 case Object o: return map != null && map.TryGetValue(o, out var m) ? m : o;
+                case Events.UnityEvent e: return e.Clone(o => map != null && map.TryGetValue(o, out var m) ? m : o);
                 case string _: return value;
                 case Array a:
                     var array = Array.CreateInstance(a.GetType().GetElementType(), a.Length);

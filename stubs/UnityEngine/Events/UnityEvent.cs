@@ -1,6 +1,7 @@
-// Stand-in for Unity's UnityEvent (runtime listeners only), for running the game headless on .NET.
+// Stand-in for Unity's UnityEvent (persistent calls set by a layout, and runtime listeners), for running the game headless on .NET.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -11,13 +12,26 @@ namespace UnityEngine.Events
     public class UnityEvent
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        readonly List<(Object target, MethodInfo method, object[] args)> persistent = new List<(Object, MethodInfo, object[])>();
 
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
         public void Invoke()
         {
+            foreach (var (target, method, args) in persistent.ToArray())
+                if (target) method.Invoke(target, args);
             foreach (var l in listeners.ToArray()) l();
+        }
+
+        internal void AddPersistent(Object target, MethodInfo method, object[] args) => persistent.Add((target, method, args));
+
+        // Instantiate copies the persistent calls, pointing targets inside the copied tree at the copies.
+        internal UnityEvent Clone(Func<Object, Object> remap)
+        {
+            var copy = new UnityEvent();
+            foreach (var (target, method, args) in persistent) copy.persistent.Add((remap(target), method, args));
+            return copy;
         }
     }
 
