@@ -22,10 +22,10 @@ namespace UnityEngine.InputSystem
     // The keyboard's keys are named after the Player's buttons, plus "space".
     public class Keyboard : InputDevice
     {
-        public static Keyboard current { get; } = new Keyboard();
-
         static readonly string[] keyNames =
             { "A", "B", "X", "Y", "L", "R", "ZL", "ZR", "Up", "Down", "Left", "Right", "Start", "Select", "Delete", "Auto", "space" };
+
+        public static Keyboard current { get; } = new Keyboard();
 
         readonly Dictionary<string, ButtonControl> keys = new Dictionary<string, ButtonControl>(StringComparer.OrdinalIgnoreCase);
 
@@ -41,7 +41,12 @@ namespace UnityEngine.InputSystem
         // Presses the key from the next frame on, for `frames` frames.
         public void Hold(string button, int frames)
         {
-            this[button].Hold(frames);
+            if (!keys.TryGetValue(button, out var key))
+            {
+                Engine.Print("error", "no key named " + button);
+                return;
+            }
+            key.Hold(frames);
             InputHooks.StartLatching();
         }
 

@@ -15,7 +15,6 @@ namespace TMPro
         public Material fontMaterial;
         public Material fontSharedMaterial;
         public float fontSize = 36f;
-        public int maxVisibleCharacters = 99999;
 
         public string text
         {
@@ -40,7 +39,7 @@ namespace TMPro
 
         // Nothing is drawn: a simple measure so that layout code gets finite numbers
         // (each line is fontSize high, each character fontSize / 2 wide).
-        public TMP_TextInfo textInfo => new TMP_TextInfo { lineCount = Lines(textValue).Length, characterCount = (textValue ?? "").Length };
+        public TMP_TextInfo textInfo => new TMP_TextInfo { lineCount = Lines(textValue).Length };
         public float preferredWidth => GetPreferredValues().x;
         public float preferredHeight => GetPreferredValues().y;
         public Vector2 GetPreferredValues() => GetPreferredValues(textValue);
@@ -55,7 +54,7 @@ namespace TMPro
 
         public void ForceMeshUpdate(bool ignoreActiveState = false, bool forceTextReparsing = false) { }
 
-        static string[] Lines(string text) => (text ?? "").Replace("\r", "").Split('\n');
+        static string[] Lines(string text) => string.IsNullOrEmpty(text) ? new string[0] : text.Replace("\r", "").Split('\n');
     }
 
     public class TextMeshProUGUI : TMP_Text
@@ -65,6 +64,5 @@ namespace TMPro
     public class TMP_TextInfo
     {
         public int lineCount;
-        public int characterCount;
     }
 }
