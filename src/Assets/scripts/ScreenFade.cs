@@ -68,6 +68,7 @@ namespace DRAVOVIA
         private async UniTask fade(Color color, float from, float to, float time, FadeState state, FadeState doneState)
         {
             int count = ++m_fadeCount;
+            setColor(color, from);
             setState(state);
 
             // ポーズ中も進むように unscaled の時間で
