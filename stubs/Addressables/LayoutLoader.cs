@@ -204,6 +204,7 @@ namespace UnityEngine.AddressableAssets
         {
             var t = Type.GetType(name);
             if (t != null) return t;
+            Assembly.Load("Assembly-CSharp"); // the game's scripts, as Unity's player names them
             foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
                 if ((t = a.GetType(name)) != null) return t;
             throw new InvalidOperationException($"no type '{name}'");
