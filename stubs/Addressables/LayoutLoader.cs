@@ -210,6 +210,13 @@ namespace UnityEngine.AddressableAssets
             throw new InvalidOperationException($"no type '{name}'");
         }
 
+        // As Unity's deserializer: a class with no parameterless constructor is made without one.
+        static object New(Type t)
+        {
+            try { return Activator.CreateInstance(t, true); }
+            catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
+        }
+
         static bool IsList(Type t, out Type element)
         {
             element = t.IsArray ? t.GetElementType()
@@ -352,7 +359,7 @@ namespace UnityEngine.AddressableAssets
                     return current is Object o && o != null ? o : DefaultObject(t, owner, name, mayUseAncestor);
                 if (t.IsClass && SerializedFields.IsSerializable(t))
                 {
-                    var instance = current ?? Activator.CreateInstance(t, true);
+                    var instance = current ?? New(t);
                     if (IsGameType(t)) Fill(instance, t, new Dictionary<string, JsonElement>(), owner);
                     return instance;
                 }
@@ -429,7 +436,7 @@ namespace UnityEngine.AddressableAssets
                 if (typeof(Object).IsAssignableFrom(t)) return ObjectValue(v, t, owner, name);
                 if (v.ValueKind == JsonValueKind.Object)
                 {
-                    var instance = Activator.CreateInstance(t, true);
+                    var instance = New(t);
                     Fill(instance, t, v, owner);
                     return instance;
                 }

@@ -85,7 +85,7 @@ namespace DG.Tweening
             if (parent == null) playing = false;
             onComplete?.Invoke();
             // OnComplete may have rewound or restarted the tween: then it stays.
-            if (parent == null && autoKill && complete) Kill();
+            if (parent == null && autoKill && complete) DoKill(false);
         }
 
         internal float Eased(double x)
@@ -105,26 +105,20 @@ namespace DG.Tweening
             }
         }
 
-        public bool IsActive() => !killed;
-
-        public bool IsComplete() => complete;
-
-        public bool IsPlaying() => !killed && playing;
-
         internal void DoPlay()
         {
             if (killed || complete) return;
             playing = true;
         }
 
-        public void Restart(bool includeDelay = true)
+        internal void DoRestart(bool includeDelay)
         {
             if (killed) return;
-            Rewind(includeDelay);
+            DoRewind(includeDelay);
             playing = true;
         }
 
-        public void Rewind(bool includeDelay = true)
+        internal void DoRewind(bool includeDelay)
         {
             if (killed) return;
             elapsed = includeDelay ? 0 : delay;
@@ -133,16 +127,16 @@ namespace DG.Tweening
             playing = false;
         }
 
-        public void Complete()
+        internal void DoComplete()
         {
             if (killed || loops < 0) return;
             Goto(FullDuration);
         }
 
-        public void Kill(bool complete = false)
+        internal void DoKill(bool complete)
         {
             if (killed) return;
-            if (complete) Complete();
+            if (complete) DoComplete();
             killed = true;
             if (this is Sequence s) s.KillChildren();
             playing = false;

@@ -69,18 +69,27 @@ namespace DG.Tweening
         }
     }
 
+    // Controls, as DOTween's: a null tween is ignored.
     public static class TweenExtensions
     {
         public static T Play<T>(this T t) where T : Tween
         {
-            t.DoPlay();
+            t?.DoPlay();
             return t;
         }
 
         public static T Pause<T>(this T t) where T : Tween
         {
-            t.playing = false;
+            if (t != null) t.playing = false;
             return t;
         }
+
+        public static void Restart(this Tween t, bool includeDelay = true) => t?.DoRestart(includeDelay);
+        public static void Rewind(this Tween t, bool includeDelay = true) => t?.DoRewind(includeDelay);
+        public static void Complete(this Tween t) => t?.DoComplete();
+        public static void Kill(this Tween t, bool complete = false) => t?.DoKill(complete);
+        public static bool IsActive(this Tween t) => t != null && !t.killed;
+        public static bool IsComplete(this Tween t) => t != null && t.complete;
+        public static bool IsPlaying(this Tween t) => t != null && !t.killed && t.playing;
     }
 }
