@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine.Serialization;
 
@@ -22,7 +23,11 @@ namespace UnityEngine
                 copy = CopyTree(source, map);
                 copy.name = source.name + "(Clone)";
                 foreach (var pair in map)
-                    if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
+                    if (pair.Key is Component c && !(c is Transform))
+                    {
+                        CopyEngineFields(c, (Component)pair.Value, map);
+                        CopyFields(c, pair.Value, map);
+                    }
                 var t = copy.transform;
                 if (position.HasValue) { t.localPosition = position.Value; t.localRotation = rotation.Value; }
                 else if (worldPositionStays) { t.localPosition = source.transform.position; t.localRotation = source.transform.rotation; }
@@ -68,6 +73,22 @@ namespace UnityEngine
                 ct.children.Add(cc.transform);
             }
             return copy;
+        }
+
+        // The engine's own components (renderers, audio, UI, text...) keep their state in fields of theirs: copy those too.
+        static void CopyEngineFields(Component from, Component to, Dictionary<Object, Object> map)
+        {
+            for (var t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
+            {
+                if (t.Assembly != typeof(Object).Assembly) continue;
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var v = f.GetValue(from);
+                    if (v is Delegate) continue;
+                    if (v is ICollection && !(v is Array) && v.GetType().IsGenericType) v = Activator.CreateInstance(v.GetType(), v);
+                    f.SetValue(to, CopyValue(v, map));
+                }
+            }
         }
 
         // Copies the serialized fields of `from` into `to`; map (may be null) remaps Objects inside the copied tree.
