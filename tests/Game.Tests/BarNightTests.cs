@@ -4,6 +4,7 @@ using System.Reflection;
 using DRAVOVIA;
 using DRAVOVIA.Bar;
 using DRAVOVIA.Game;
+using DRAVOVIA.Game.Params;
 using DRAVOVIA.Scene;
 using Xunit;
 using Object = UnityEngine.Object;
@@ -69,6 +70,85 @@ namespace Game.Tests
             Assert.True(r.Shown("Voice: ACTION_KANA_4101100_0_0_0_TEXT"), "the bow's voice");
             Assert.True(r.Shown("Conversation start [ACTION_KANA_4100000_0_0_0_TEXT]"), "the first-day welcome talk");
             Assert.True(r.Shown("Location bar"), "location BAR");
+            Assert.Empty(BarErrors(r));
+        }
+
+        [Fact]
+        public void DrinkOrderAndCastChange()
+        {
+            using var r = NewGameToBar();
+            PressUntil(r, "A", Ordering, what: "the player's order");
+            // Beer, then No on the confirm (B): back to the carousel; Highball, Yes
+            r.Do("A", "wait 30", "B", "wait 30");
+            r.Until(Ordering, 5, "back to the carousel");
+            r.Do("Right", "wait 30", "A", "wait 30", "A", "wait 30");
+            PressUntil(r, "A", () => Ordering() && r.Shown("Drink title not buy"), what: "the cast's order");
+            Assert.Equal(0, Data.GetBarCharge());
+            float like = Data.GetLikability(CharID.KANA);
+            // not buying for her: Left of Beer, Yes -> she walks away and the next cast sits
+            r.Do("Left", "wait 30", "A", "wait 30", "A", "wait 30");
+            PressUntil(r, "A", () => Bar == "MENU", what: "the menu");
+            Assert.True(r.Shown("Conversation start [ACTION_KANA_4101050_0_0_0_TEXT]"), "the change talk");
+            Assert.Equal(1, Data.GetBarCharge());
+            Assert.NotEqual(CharID.KANA, Data.GetCastCharacter());
+            Assert.Equal(Data.GetCastCharacter(), Data.GetChargeCastArray()[1]);
+            Assert.Equal(1, Data.GetPurchasedDrink()[1 * 4 + (int)CharID.NUM]);      // the player's Highball
+            Assert.Equal(-1, Data.GetPurchasedDrink()[1 * 4 + (int)CharID.KANA]);
+            Assert.Equal(like + 15 * 0.5f, Data.GetLikability(CharID.KANA));           // Highball x AddDrinkHaitoRatio
+            Assert.Empty(BarErrors(r));
+        }
+
+        [Fact]
+        public void MenuAndNoPresent()
+        {
+            using var r = NewGameToBar();
+            PressUntil(r, "A", InMenu, what: "the menu");
+            // Down to Present, Down to Food, Up back to Present
+            r.Do("Down", "wait 10", "Down", "wait 10", "Up", "wait 10", "A", "wait 60");
+            Assert.Equal("PRESENT", Bar);
+            Assert.True(r.Shown("Bar present nodialog"), "no present owned");
+            r.Do("A", "wait 30");
+            r.Until(InMenu, 5, "back to the menu");
+            Assert.True(Data.IsPresentGiveable(CharID.KANA));
+            Assert.Empty(BarErrors(r));
+        }
+
+        [Fact]
+        public void Food()
+        {
+            using var r = NewGameToBar();
+            PressUntil(r, "A", InMenu, what: "the menu");
+            r.Do("Up", "wait 10", "A", "wait 60");
+            Assert.Equal("FOOD", Bar);
+            r.Do("B", "wait 30");                                  // leaves the food list
+            r.Until(InMenu, 5, "back to the menu");
+            float like = Data.GetLikability(CharID.KANA);
+            r.Do("A", "wait 60", "A", "wait 30", "A", "wait 30");  // Food, Nuts, Yes
+            r.UntilShown("Conversation start [KANA_4101008_0_0_0_TEXT]", 10);
+            Assert.True(r.Shown("SE: Dishes"));
+            Assert.Equal(0, Data.GetPurchasedFood()[1]);
+            PressUntil(r, "A", () => r.Shown("Conversation start [KANA_4100001_0_1_0_TEXT]"), 30, what: "the main talk after the food");
+            Assert.Equal(like + 5, Data.GetLikability(CharID.KANA));             // on the reaction's @LIKABILITY
+            Assert.Empty(BarErrors(r));
+        }
+
+        [Fact]
+        public void Present()
+        {
+            // Kana's lingerie D (PresentParams[4]) owned, as if bought in the shop
+            using var r = NewGameToBar(() => Data.AddPresent(4));
+            PressUntil(r, "A", InMenu, what: "the menu");
+            float like = Data.GetLikability(CharID.KANA);
+            r.Do("Down", "wait 10", "A", "wait 90", "A", "wait 30");
+            r.UntilShown("渡す", 5);                                // BAR_PRESENT_CONFIRM_YES
+            r.Do("A", "wait 30");
+            PressUntil(r, "A", () => Bar == "CONVERSTION", 20, what: "the talk after the present");
+            Assert.False(Data.HasAnyPresent());
+            Assert.False(Data.IsPresentGiveable(CharID.KANA));
+            Assert.Equal(GameData.PresentState.Presented, Data.GetPresentState(CharID.KANA, OnlyOncePresentType.Panties_d));
+            PressUntil(r, "A", () => r.Shown("Conversation start [KANA_4100001_0_1_0_TEXT]"), 30, what: "the main talk after the present");
+            Assert.True(r.Shown("Conversation start [ACTION_1091070_0_0_0_TEXT]"), "the present-given talk");
+            Assert.Equal(like + 60, Data.GetLikability(CharID.KANA));            // on the reaction's @LIKABILITY
             Assert.Empty(BarErrors(r));
         }
     }
