@@ -757,5 +757,8 @@ namespace DRAVOVIA
         RIN_4270001_0_0_61_TEXT,
         RIN_4270001_0_0_62_NAME,
         RIN_4270001_0_0_62_TEXT,
+        TITLE_NEWGAME,
+        TITLE_LOADGAME,
+        TITLE_QUIT,
     }
 }
