@@ -45,10 +45,11 @@ namespace Game.Tests
             Assert.Contains("[scene] unloaded FirstScene", run.Lines);
             Assert.Contains("[text] text: " + Text(MSGID.TITLE_NEWGAME), run.Lines);
             Assert.Equal(DRAVOVIA.Game.GameData.GAME_START_DATE, Sys.RefGameData().GetGameDate());
-            var made = File.ReadAllBytes(SaveFile(run));
+            var old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(SaveFile(run), old);
 
             using var again = ToTitle(new GameRun(dataDir: run.DataDir));
-            Assert.Equal(made, File.ReadAllBytes(SaveFile(run))); // found, not made afresh
+            Assert.Equal(old, File.GetLastWriteTimeUtc(SaveFile(run))); // found, not made afresh
             Assert.Empty(run.Errors);
         }
 
