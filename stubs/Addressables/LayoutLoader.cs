@@ -230,6 +230,11 @@ namespace UnityEngine.AddressableAssets
             return list;
         }
 
+        // Unity builds a [Serializable] class with its parameterless constructor, or with none when it has none.
+        static object NewSerializable(Type t)
+            => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+
         static string FieldName(string field) => field.StartsWith("m_") ? field.Substring(2) : field;
 
         // ---- one layout being built ----
@@ -352,7 +357,7 @@ namespace UnityEngine.AddressableAssets
                     return current is Object o && o != null ? o : DefaultObject(t, owner, name, mayUseAncestor);
                 if (t.IsClass && SerializedFields.IsSerializable(t))
                 {
-                    var instance = current ?? Activator.CreateInstance(t, true);
+                    var instance = current ?? NewSerializable(t);
                     if (IsGameType(t)) Fill(instance, t, new Dictionary<string, JsonElement>(), owner);
                     return instance;
                 }
@@ -429,7 +434,7 @@ namespace UnityEngine.AddressableAssets
                 if (typeof(Object).IsAssignableFrom(t)) return ObjectValue(v, t, owner, name);
                 if (v.ValueKind == JsonValueKind.Object)
                 {
-                    var instance = Activator.CreateInstance(t, true);
+                    var instance = NewSerializable(t);
                     Fill(instance, t, v, owner);
                     return instance;
                 }
