@@ -58,6 +58,8 @@ namespace UnityEngine
                 copy.components.Add(cc);
                 map[c] = cc;
                 if (c is Behaviour b) ((Behaviour)cc).SetEnabledSilently(b.enabled);
+                if (c is Renderer r) { ((Renderer)cc).sharedMaterials = r.sharedMaterials; ((Renderer)cc).enabled = r.enabled; }
+                if (c is SkinnedMeshRenderer s) ((SkinnedMeshRenderer)cc).sharedMesh = s.sharedMesh;
                 Engine.ComponentAdded(cc);
             }
             foreach (var child in st.children)
