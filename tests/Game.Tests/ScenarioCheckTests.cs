@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Linq;
+using DRAVOVIA;
+using DRAVOVIA.Debug_;
+using DRAVOVIA.Game;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The scenario viewer (--scene ScenarioCheck): list, moves, reading, language, sort, the girl loaded.
+    public class ScenarioCheckTests
+    {
+        [Fact]
+        public void ViewerListsSetsAndReadsEveryConversation()
+        {
+            var groups = Enum.GetValues<MSGGROUP>().Skip(2).Where((g, i) => i % 2 == 0).Select(g => g.ToString()).ToList();
+            int n = groups.Count;
+            var rows = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Addressables", "msg.csv")).Split("\n");
+            var second = rows[(int)Enum.Parse<MSGGROUP>(groups[0]) + 3].Split(",,"); // the first conversation's second line
+            using var run = new GameRun("ScenarioCheck");
+            string index() => run.Lines.Last(l => l.StartsWith("[text] indexMesh: "));
+
+            run.UntilShown($"[text] indexMesh: 1/{n}");
+            Assert.All(groups, g => Assert.True(run.Shown("[text] Line(Clone): " + g), g));
+            Assert.True(run.Shown($"Conversation start [{groups[0].Replace("_BEGIN", "_0_TEXT")}]"));
+
+            // reading: the list does not move, A reads on, ZR/ZL change the language; L goes back to the list
+            run.Do("R", "Down", "wait 30", "A", "wait 30", "A").UntilShown("[text] text: " + second[0]);
+            Assert.Equal($"[text] indexMesh: 1/{n}", index());
+            run.Do("ZR").UntilShown("[text] text: " + second[1]);
+            run.Do("ZL").Until(() => run.Lines.Count(l => l == "[text] text: " + second[0]) == 2);
+            run.Do("L", "Down");
+            Assert.Equal($"[text] indexMesh: 2/{n}", index());
+
+            // Up/Down by one, Left/Right by ten, wrapping; Start/Select first and last
+            run.Do("Up", "Up");
+            Assert.Equal($"[text] indexMesh: {n}/{n}", index());
+            run.Do("Right");
+            Assert.Equal($"[text] indexMesh: {(n - 1 + 10) % n + 1}/{n}", index());
+            run.Do("Left", "Start");
+            Assert.Equal($"[text] indexMesh: 1/{n}", index());
+            run.Do("Select");
+            Assert.Equal($"[text] indexMesh: {n}/{n}", index());
+
+            // Kana's first conversation: set in the window with Kana loaded
+            int kana = groups.FindIndex(g => g.StartsWith("KANA_"));
+            run.Do("Start").Do(Enumerable.Repeat("Right", kana / 10).Concat(Enumerable.Repeat("Down", kana % 10)).ToArray());
+            Assert.Equal($"[text] indexMesh: {kana + 1}/{n}", index());
+            Assert.True(run.Shown($"Conversation start [{groups[kana].Replace("_BEGIN", "_0_TEXT")}]"));
+            run.UntilShown("[Character/PC01_Kana/01_Uniform/PC01_Kana.prefab] preload done.");
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ScenarioCheck>().FindCharacterRootByCharID(CharID.KANA));
+
+            // Space sorts by name and keeps the chosen conversation
+            run.Do("space");
+            Assert.Equal($"[text] indexMesh: {groups.OrderBy(g => g).ToList().IndexOf(groups[kana]) + 1}/{n}", index());
+        }
+    }
+}
