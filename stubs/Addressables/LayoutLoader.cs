@@ -13,7 +13,7 @@
    the prefab's root ("" = the root) or, in a scene, starting with a root's name; the component is picked by the field's type;
    {"prefab": node} or {"prefab": "address"}: a prefab (a template that is never awakened, for Instantiate);
    a node object for a Component/GameObject field: a child made from that node (named after the field by default);
-   an object of field values for a [Serializable] class (or an inline ScriptableObject);
+   an object of field values for a [Serializable] class (or an inline ScriptableObject, or an asset such as a Mesh);
    a number for a list or array: that many elements, each filled by the rule below (children "field_0", "field_1"...);
    an array for a list or array: its elements;
    UnityEvent: [{"target": "path", "method": "Name", "arg": value}] ("arg" optional; a method of a component of the
@@ -501,6 +501,18 @@ namespace UnityEngine.AddressableAssets
                 {
                     var template = prefab.ValueKind == JsonValueKind.String ? LoadPrefab(prefab.GetString()) : MakeTemplate(prefab, name, address);
                     return Pick(template, t, false);
+                }
+                if (IsArt(t))
+                {
+                    // an asset made in place, e.g. a mesh with its blend shapes: {"blendShapeNames": [...]}
+                    var art = Placeholder(t, name);
+                    foreach (var p in v.EnumerateObject())
+                    {
+                        var f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public);
+                        if (f == null) throw Error($"no field '{p.Name}' on {t.Name}");
+                        f.SetValue(art, Value(p.Value, f.FieldType, owner, p.Name));
+                    }
+                    return art;
                 }
                 if (IsGameAsset(t))
                 {
