@@ -13,7 +13,7 @@
    the prefab's root ("" = the root) or, in a scene, starting with a root's name; the component is picked by the field's type;
    {"prefab": node} or {"prefab": "address"}: a prefab (a template that is never awakened, for Instantiate);
    a node object for a Component/GameObject field: a child made from that node (named after the field by default);
-   an object of field values for a [Serializable] class (or an inline ScriptableObject);
+   an object of field values for a [Serializable] class (or an inline ScriptableObject, or an asset such as a Mesh);
    a number for a list or array: that many elements, each filled by the rule below (children "field_0", "field_1"...);
    an array for a list or array: its elements;
    UnityEvent: [{"target": "path", "method": "Name", "arg": value}] ("arg" optional; a method of a component of the
@@ -210,6 +210,13 @@ namespace UnityEngine.AddressableAssets
             throw new InvalidOperationException($"no type '{name}'");
         }
 
+        // As Unity's deserializer: a class with no parameterless constructor is made without one.
+        static object New(Type t)
+        {
+            try { return Activator.CreateInstance(t, true); }
+            catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
+        }
+
         static bool IsList(Type t, out Type element)
         {
             element = t.IsArray ? t.GetElementType()
@@ -229,11 +236,6 @@ namespace UnityEngine.AddressableAssets
             foreach (var item in items) list.Add(item);
             return list;
         }
-
-        // Unity builds a [Serializable] class with its parameterless constructor, or with none when it has none.
-        static object NewSerializable(Type t)
-            => t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
-                ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
 
         static string FieldName(string field) => field.StartsWith("m_") ? field.Substring(2) : field;
 
@@ -357,7 +359,7 @@ namespace UnityEngine.AddressableAssets
                     return current is Object o && o != null ? o : DefaultObject(t, owner, name, mayUseAncestor);
                 if (t.IsClass && SerializedFields.IsSerializable(t))
                 {
-                    var instance = current ?? NewSerializable(t);
+                    var instance = current ?? New(t);
                     if (IsGameType(t)) Fill(instance, t, new Dictionary<string, JsonElement>(), owner);
                     return instance;
                 }
@@ -434,7 +436,7 @@ namespace UnityEngine.AddressableAssets
                 if (typeof(Object).IsAssignableFrom(t)) return ObjectValue(v, t, owner, name);
                 if (v.ValueKind == JsonValueKind.Object)
                 {
-                    var instance = NewSerializable(t);
+                    var instance = New(t);
                     Fill(instance, t, v, owner);
                     return instance;
                 }
@@ -499,6 +501,18 @@ namespace UnityEngine.AddressableAssets
                 {
                     var template = prefab.ValueKind == JsonValueKind.String ? LoadPrefab(prefab.GetString()) : MakeTemplate(prefab, name, address);
                     return Pick(template, t, false);
+                }
+                if (IsArt(t))
+                {
+                    // an asset made in place, e.g. a mesh with its blend shapes: {"blendShapeNames": [...]}
+                    var art = Placeholder(t, name);
+                    foreach (var p in v.EnumerateObject())
+                    {
+                        var f = t.GetField(p.Name, BindingFlags.Instance | BindingFlags.Public);
+                        if (f == null) throw Error($"no field '{p.Name}' on {t.Name}");
+                        f.SetValue(art, Value(p.Value, f.FieldType, owner, p.Name));
+                    }
+                    return art;
                 }
                 if (IsGameAsset(t))
                 {
