@@ -25,6 +25,7 @@ namespace Game.Tests
             run.UntilShown($"[text] indexMesh: 1/{n}");
             Assert.All(groups, g => Assert.True(run.Shown("[text] Line(Clone): " + g), g));
             Assert.True(run.Shown($"Conversation start [{groups[0].Replace("_BEGIN", "_0_TEXT")}]"));
+            Assert.Empty(run.Errors);
 
             // reading: the list does not move, A reads on, ZR/ZL change the language; L goes back to the list
             run.Do("R", "Down", "wait 30", "A", "wait 30", "A").UntilShown("[text] text: " + second[0]);

@@ -94,16 +94,16 @@ namespace DRAVOVIA.Debug_
                 m_meshPros.Add(meshPro);
             }
 
-            GBSystem.Instance.SetConversationWindow(m_dic[m_select], false);
-            GBSystem.Instance.ShowConversationWindow();
-
-            m_state = State.SELECT;
-
             m_characters = new List<CharacterHandle>();
             for (var charaId = 0; charaId < CharacterRoot.Count; ++charaId)
             {
                 m_characters.Add(new CharacterHandle(CharacterRoot[charaId]));
             }
+
+            GBSystem.Instance.SetConversationWindow(m_dic[m_select], false);
+            GBSystem.Instance.ShowConversationWindow();
+
+            m_state = State.SELECT;
 
             m_nowDisplayChara = CharID.NUM;
         }
