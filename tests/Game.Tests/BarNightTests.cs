@@ -151,5 +151,46 @@ namespace Game.Tests
             Assert.Equal(like + 60, Data.GetLikability(CharID.KANA));            // on the reaction's @LIKABILITY
             Assert.Empty(BarErrors(r));
         }
+
+        [Fact]
+        public void ConversationChoiceAndWordGame()
+        {
+            using var r = NewGameToBar();
+            // charge 1: the first night's talk; its choice answered with the second (wrong) answer
+            PressUntil(r, "A", () => r.Shown("SE: Choice_1"), what: "the choice");
+            float like = Data.GetLikability(CharID.KANA);
+            r.Do("wait 60", "A", "wait 30").UntilShown("SE: Cancel", 5);     // closes the choice tutorial
+            r.Do("Down", "wait 10", "A", "wait 30");
+            PressUntil(r, "A", () => Bar == "CONTINUE", 30, what: "the stay question");
+            Assert.True(r.Shown("text: ふーん。"), "the second answer's branch");
+            Assert.False(r.Shown("text: じゃあ、いっぱい楽しんでね！"));
+            Assert.Equal(like, Data.GetLikability(CharID.KANA));
+            // charge 2: the word game, A three times (right answer)
+            PressUntil(r, "A", () => r.Shown("SE: Choice_2"), what: "the word game");
+            like = Data.GetLikability(CharID.KANA);
+            PressUntil(r, "A", () => Bar == "CONTINUE", 30, what: "the stay question");
+            Assert.True(r.Shown("text: 正解！よくわかったね。"), "the right-answer branch");
+            Assert.Equal(like + 30, Data.GetLikability(CharID.KANA));             // AddConversationConjunction
+            Assert.Empty(BarErrors(r));
+        }
+
+        [Fact]
+        public void StayOrLeaveAndBill()
+        {
+            using var r = NewGameToBar();
+            PressUntil(r, "A", () => Bar == "CONTINUE", what: "the stay question");
+            PressUntil(r, "A", () => r.Shown("延長する？（5,000円）"), 10, what: "BAR_CHARGE_CONTINUE with PaymentParams.Charge");
+            r.Do("wait 30", "A", "wait 30");                              // Yes: another charge
+            PressUntil(r, "A", () => Data.GetBarCharge() == 2 && Bar == "CONTINUE", what: "the second stay question");
+            int money = Data.GetMoney(), asked = Count(r, "延長する？");
+            PressUntil(r, "A", () => Count(r, "延長する？") > asked, 10, what: "the second BAR_CHARGE_CONTINUE");
+            r.Do("wait 30", "B", "wait 30");                            // No: the bill
+            PressUntil(r, "A", () => r.Shown("SE: Bill_In"), 20, what: "the goodbye line, then the bill");
+            // 4 beers, 2 charges
+            Assert.True(r.Shown("text: 4,000円") && r.Shown("text: 10,000円") && r.Shown("text: 14,000円"), "the bill's rows and total");
+            PressUntil(r, "A", () => Count(r, "SE: CashRegister") == 2, 20, what: "the payment");   // the first was the payday
+            Assert.Equal(money - 14000, Data.GetMoney());
+            Assert.Empty(BarErrors(r));
+        }
     }
 }
