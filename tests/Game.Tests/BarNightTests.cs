@@ -29,8 +29,8 @@ namespace Game.Tests
         static bool Ordering() => Bar == "PURCHASE_DRINK" && StateOf<DrinkPurchase>() == "SELECT";
         static int Count(GameRun r, string text) => r.Lines.Count(l => l.Contains(text));
 
-        // Errors printed since the bar scene was first loaded.
-        static string[] BarErrors(GameRun r) => r.Lines.SkipWhile(l => !l.Contains("loaded BarScene")).Where(l => l.StartsWith("[error]")).ToArray();
+        // Errors printed since the bar scene was last loaded.
+        static string[] BarErrors(GameRun r) => r.Lines.Skip(r.Lines.FindLastIndex(l => l == "[scene] loaded BarScene")).Where(l => l.StartsWith("[error]")).ToArray();
 
         // Presses the button every `every` frames until the condition holds.
         static void PressUntil(GameRun r, string button, Func<bool> cond, float seconds = 90, int every = 20, string what = null)
@@ -48,14 +48,6 @@ namespace Game.Tests
             atHome?.Invoke();
             PressUntil(r, "A", () => r.Shown("loaded BarScene"), 60, 30, "the bar");
             return r;
-        }
-
-        // Plays the rest of the night with A (first item, Yes, first answer) until the next day's Home.
-        static void PlayNightWithA(GameRun r)
-        {
-            int homes = Count(r, "loaded HomeScene");
-            PressUntil(r, "A", () => Count(r, "loaded HomeScene") > homes, 120, 20, "the next day");
-            PressUntil(r, "A", () => r.Shown("loaded BarScene") && Count(r, "loaded BarScene") > homes - 0, 60, 30, "the bar");
         }
 
         [Fact]
@@ -190,6 +182,24 @@ namespace Game.Tests
             Assert.True(r.Shown("text: 4,000円") && r.Shown("text: 10,000円") && r.Shown("text: 14,000円"), "the bill's rows and total");
             PressUntil(r, "A", () => Count(r, "SE: CashRegister") == 2, 20, what: "the payment");   // the first was the payday
             Assert.Equal(money - 14000, Data.GetMoney());
+            Assert.Empty(BarErrors(r));
+        }
+
+        [Fact]
+        public void VipRoomOnSunday()
+        {
+            using var r = NewGameToBar();
+            PressUntil(r, "A", () => Count(r, "] loaded HomeScene") == 2, 120, what: "day 2 (Sunday) at Home");
+            Data.AddLikability(CharID.KANA, 100, 0, GameData.AddLikabilityEffect.None);   // past LikabilityParams.VipRoom
+            PressUntil(r, "A", () => Count(r, "] loaded BarScene") == 2, 60, 30, "the bar on Sunday");
+            PressUntil(r, "A", () => r.Shown("VIPルームに入る？（10,000円）"), 60, what: "BAR_VIPROOM_CONFIRM with its price");
+            float like = Data.GetLikability(CharID.KANA);
+            r.Do("wait 30", "A", "wait 30");                                          // Yes
+            PressUntil(r, "A", () => Bar == "PURCHASE_DRINK", 30, what: "the drink order in the VIP room");
+            Assert.True(Data.IsInVipRoom());
+            Assert.True(Data.GetLikability(CharID.KANA) >= like + 30);                // AddVipRoom
+            PressUntil(r, "A", () => r.Shown("SE: Bill_In") && Count(r, "SE: Bill_In") == 2, 120, what: "the bill");
+            Assert.True(r.Shown("Bar bill viproom"), "the VIP room row");
             Assert.Empty(BarErrors(r));
         }
     }
