@@ -380,6 +380,7 @@ namespace DRAVOVIA.Scene
                     m_chara = null;
                     m_pantiesMaterial = null;
                     m_animator = null;
+                    m_face = null;
                     m_loadState = LoadState.UNLOAD;
                 }
                 m_id = DRAVOVIA.Game.CharID.NUM;
