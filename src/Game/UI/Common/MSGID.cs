@@ -2141,5 +2141,8 @@ namespace DRAVOVIA
         MIUKA_4312003_0_0_0_TEXT,
         MIUKA_4312004_0_0_0_NAME,
         MIUKA_4312004_0_0_0_TEXT,
+        TITLE_NEWGAME,
+        TITLE_LOADGAME,
+        TITLE_QUIT,
     }
 }
