@@ -370,9 +370,10 @@ namespace UnityEngine
             Time.Advance();
         }
 
+        // Like Unity, a behaviour enabled during a pass joins the next pass (its first Update is next frame).
         static void ForEachRunning(Action<MonoBehaviour> action)
         {
-            foreach (var mb in behaviours.ToArray())
+            foreach (var mb in behaviours.Where(b => b.running).ToArray())
                 if (mb.running && !mb.destroyed) action(mb);
         }
 

@@ -29,6 +29,7 @@ namespace DRAVOVIA.Gallery {
         public bool IsDone => m_isDone;
 
         private int m_lastShowIndex;
+        private bool m_isShowingTutorial;   // 閉じたフレームのボタンを一覧が拾わないように
 
         private bool isComplete(int tutorialIndex) {
             return GBSystem.Instance.RefSaveData().IsCompleteTutorial((TutorialType)tutorialIndex);
@@ -49,7 +50,7 @@ namespace DRAVOVIA.Gallery {
                 return;
             }
 
-            if(!GBSystem.Instance.IsTutorialDone()) {
+            if(!GBSystem.Instance.IsTutorialDone() || m_isShowingTutorial) {
                 return;
             }
 
@@ -93,8 +94,10 @@ namespace DRAVOVIA.Gallery {
         private async UniTask selectButton() {
             if(isComplete(m_select)) {
                 GBSystem.Instance.PlayDecideSE();
+                m_isShowingTutorial = true;
                 GBSystem.Instance.ShowTutorial((TutorialType)m_select);
                 await UniTask.WaitUntil(GBSystem.Instance.IsTutorialDone);
+                m_isShowingTutorial = false;
             } else {
                 GBSystem.Instance.PlayBeepSE();
             }
