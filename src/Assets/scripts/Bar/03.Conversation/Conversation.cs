@@ -165,7 +165,7 @@ namespace DRAVOVIA.Bar
                     {
                         // ゲーム開始判定
                         var type = gameData.QueryInvitedMiniGameType();
-                        if (type == MiniGameType.NONE)
+                        if (type == MiniGameType.NONE || (type == MiniGameType.CHEKI && !gameData.HasEmptyChekiSlot()))
                         {
                             // ゲームじゃない
                             m_isDone = true;
