@@ -264,6 +264,7 @@ namespace Game.Tests
                 run.Do("wait 60", "A").Until(() => run.Lines.Last(l => l.StartsWith("[sound] BGM")) == "[sound] BGM: Gallery", 10, "BGM Gallery");
                 Assert.True(run.Shown("[scene] unloaded StaffCreditScene"));
                 Assert.NotNull(Gallery);
+                run.Until(() => !DRAVOVIA.Scene.StaffCreditScene.IsFromGallery(), 5, "the from-gallery mark cleared");
             }
             Directory.Delete(dir, true);
         }
