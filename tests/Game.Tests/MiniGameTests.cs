@@ -107,10 +107,10 @@ namespace Game.Tests
             int start = r.Lines.Count;
             Assert.True(r.Shown("チェキを撮る？（2,000円）"), "the price dialog");
             // Yes, the MINIGAME/CHEKI tutorials, a pose, A to photograph, A to take it; No to the retake question retakes
-            PressUntil(r, "A", () => Count(r, "撮り直す？（2,000円）") == 1, 60, 20, "the first photo");
+            PressUntil(r, "A", () => Count(r, "この写真でいい？（撮り直しは2,000円）") == 1, 60, 20, "the first photo");
             Assert.Equal(8, r.Lines.Where(l => l.Contains("Cheki pose ")).Distinct().Count());
             r.Do("wait 30", "B", "wait 30");
-            PressUntil(r, "A", () => Count(r, "撮り直す？（2,000円）") == 2, 60, 20, "the second photo");
+            PressUntil(r, "A", () => Count(r, "この写真でいい？（撮り直しは2,000円）") == 2, 60, 20, "the second photo");
             r.Do("wait 30");
             PlayWithA(r, () => r.Shown("Conversation start [KANA_4101170"));
             Assert.True(r.Shown("Conversation start [KANA_4101015") || r.Shown("Conversation start [KANA_4101016"), "the cheki done talk");
