@@ -46,8 +46,14 @@ namespace Game.Tests
         // presses A (conversations, tutorials, dialogs) until Home waits on its grid
         static void ToHome(GameRun run)
         {
-            for (int i = 0; i < 120 && !HomeReady(); i++) run.Do("wait 30", HomeReady() ? "wait 1" : "A");
-            run.Until(HomeReady, 10, "Home");
+            for (int i = 0; i < 120; i++)
+            {
+                run.Do("wait 30");
+                if (HomeReady()) run.Do("wait 20");
+                if (HomeReady()) break;
+                run.Do("A");
+            }
+            Assert.True(HomeReady(), "Home\n" + string.Join("\n", run.Lines.TakeLast(30)));
             used = Home;
         }
 
@@ -69,9 +75,16 @@ namespace Game.Tests
         // moves the cursor to an app and presses A
         static void Open(GameRun run, int app)
         {
-            while ((int)Field(Home, "m_select") % 3 != app % 3) run.Do("Right", "wait 5");
-            while ((int)Field(Home, "m_select") / 3 != app / 3) run.Do("Down", "wait 5");
+            for (int i = 0; i < 3 && (int)Field(Home, "m_select") % 3 != app % 3; i++) run.Do("Right", "wait 5");
+            for (int i = 0; i < 3 && (int)Field(Home, "m_select") / 3 != app / 3; i++) run.Do("Down", "wait 5");
+            Assert.Equal(app, (int)Field(Home, "m_select"));
             run.Do("A", "wait 60");
+        }
+
+        // the first time an app opens it shows its tutorial: A closes it
+        static void CloseTutorial(GameRun run, string button = "A")
+        {
+            run.Do(button).Until(() => (bool)Call(Sys, "IsTutorialDone"), 5, "the tutorial closed").Do("wait 30");
         }
 
         static int Count(GameRun run, string line) => run.Lines.Count(l => l == line);
@@ -87,6 +100,130 @@ namespace Game.Tests
             Assert.Contains("[text] text: 明日からがんばろう。", run.Lines);
             Assert.True(run.Lines.IndexOf("[scene] loaded HomeScene") > run.Lines.IndexOf("[text] text: 明日からがんばろう。"));
             Assert.Equal(GameData.GAME_START_DATE, Data.GetGameDate());
+        }
+
+        [Fact]
+        public void HomeOpensOnlyBarAndSaveOnTheFirstDayThenEveryApp()
+        {
+            using var run = NewGame();
+            Assert.Contains("[text] text: 今日から新しい生活だ。", run.Lines);
+            var icons = (System.Collections.IList)Field(Home, "m_icons");
+            Assert.Equal(new[] { BAR, SAVE }, Enumerable.Range(0, 9).Where(i => (bool)Field(icons[i], "m_isSelectable")));
+            Open(run, SHOP);
+            Assert.Equal("[text] text: Home not available", run.Lines.Last(l => l.StartsWith("[text]") && !l.Contains("Keyhelp") && l != "[text] text: はい"));
+            run.Do("A", "wait 30");
+            Assert.Equal("MAIN", State);
+            run.Do("Start", "wait 30");
+            var pause = Field(Sys, "m_pauseMenu");
+            Assert.True((bool)pause.GetType().GetProperty("IsActive").GetValue(pause));
+            run.Do("B", "wait 60");
+
+            // the next day every app opens, the shop has new items; in debt the day begins with a debt talk and the DEBT tutorial
+            Data.SpendMoney(200000);
+            NextDay(run);
+            icons = (System.Collections.IList)Field(Home, "m_icons");
+            Assert.True(Enumerable.Range(0, 9).All(i => (bool)Field(icons[i], "m_isSelectable")));
+            Assert.True(((Component)Field(icons[SHOP], "m_noticeIcon")).gameObject.activeSelf);
+            Assert.Contains(run.Lines, l => l.StartsWith("[sound] Voice: ACTION_10910") && (l.Contains("18_0_0") || l.Contains("19_0_0") || l.Contains("20_0_0")));
+            Assert.Contains("[text] text: チュートリアル：debt", run.Lines);
+        }
+
+        [Fact]
+        public void PaydayAddsTheSalaryOnSaturday()
+        {
+            using var run = NewGame();
+            Assert.Contains("[text] text: 給料日！30,000円もらった。", run.Lines);
+            Assert.Equal(80000, Data.GetMoney());
+            NextDay(run); // Sunday: no salary
+            Assert.Equal(80000, Data.GetMoney());
+            Assert.Equal(1, Count(run, "[text] text: 給料日！30,000円もらった。"));
+        }
+
+        [Fact]
+        public void ShopSellsAPresentAfterConfirming()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            var lineup = Data.GetShopLineup();
+            Open(run, SHOP);
+            CloseTutorial(run, "Right"); // Right: A would also reach the shop in the frame the tutorial closes
+            var selector = Field(Field(Home, "m_shop"), "m_selector");
+            for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
+            run.Do("A", "wait 60"); // the fourth item: Kana's birthday present
+            Assert.Contains("[text] text: 買う", run.Lines);
+            run.Do("Right", "wait 10", "A", "wait 60"); // No
+            Assert.Equal(80000, Data.GetMoney());
+            run.Do("A", "wait 60", "A", "wait 60"); // again, Yes
+            int price = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams[lineup[3]].Price;
+            Assert.Equal(80000 - price, Data.GetMoney());
+            Assert.True(Data.HasPresent(lineup[3]));
+            Assert.True(Data.IsPurchasedBirthdayPresent(CharID.KANA));
+            run.Do("A", "wait 60"); // sold out
+            Assert.Equal("[sound] SE: Beep", run.Lines.Last());
+            run.Do("B", "wait 60");
+            Assert.Equal("MAIN", State);
+        }
+
+        [Fact]
+        public void CalendarShowsTheMonthAndClosesOnB()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            Open(run, CALENDAR);
+            var calendar = Field(Home, "m_calendar");
+            Assert.Equal(42, ((System.Collections.IList)Field(calendar, "m_dayPanels")).Count);
+            Assert.Equal("CALENDAR", State);
+            run.Do("B", "wait 60");
+            Assert.Equal("MAIN", State);
+            Assert.Empty((System.Collections.IList)Field(calendar, "m_dayPanels"));
+        }
+
+        [Fact]
+        public void GambleAddsItsAmountAndTheTenthPlayEndsTheDay()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            Open(run, GAMBLE);
+            CloseTutorial(run);
+            run.Do("A", "wait 20s");
+            var gamble = Field(Home, "m_gamble");
+            string Text(string label) => ((TMPro.TextMeshProUGUI)Field(Field(gamble, label), "m_text")).text;
+            int Yen(string text) => int.Parse(text.Replace("円", "").Replace(",", "").Replace("+", ""));
+            Assert.Equal(80000, Yen(Text("m_moneyText")));
+            Assert.Equal(Data.GetMoney(), Yen(Text("m_totalText")));
+            Assert.Equal(Data.GetMoney() - 80000, Yen(Text("m_gambleText")));
+            Assert.Equal(1, Data.GetGambleTotalPlayCount());
+
+            for (int i = 0; i < 8; i++) Data.AddGambleCount(); // the ninth and tenth plays of the day
+            run.Do("A", "wait 20s");
+            Assert.Equal(new DateTime(2023, 5, 13), Data.GetGameDate());
+        }
+
+        [Fact]
+        public void HolidayAfterTakesAnInvitedGirlOutOnSaturday()
+        {
+            using var run = NewGame();
+            Data.SetHolidayAfterAvailable(CharID.RIN);
+            NextDay(run);
+            Open(run, HOLIDAY_AFTER);
+            CloseTutorial(run);
+            run.Do("Right", "wait 10", "A", "wait 60"); // Rin
+            Assert.Contains("[text] text: Holiday after cannot", run.Lines);
+            run.Do("A", "wait 60", "B", "wait 60");
+            Open(run, SLEEP);
+            CloseTutorial(run);
+            run.Do("A", "wait 60"); // Yes
+            ToHome(run);
+
+            Open(run, HOLIDAY_AFTER);
+            run.Do("Right", "wait 10", "A", "wait 60", "A", "wait 60");
+            Assert.Equal(110000 - 30000, Data.GetMoney());
+            Assert.Contains("[scene] loaded HolidayAfterScene", run.Lines);
+            ToHome(run);
+            Assert.Contains("[sound] Voice: ACTION_1091013_0_0_0_TEXT", run.Lines);
+            Assert.Equal(new DateTime(2023, 5, 20), Data.GetGameDate());
+            Assert.True(Data.IsHolidayAfterGone(CharID.RIN));
+            Assert.Contains("[log] AddLikability [RIN] : 0 + 100 => 100", run.Lines);
         }
     }
 }
