@@ -225,5 +225,121 @@ namespace Game.Tests
             Assert.True(Data.IsHolidayAfterGone(CharID.RIN));
             Assert.Contains("[log] AddLikability [RIN] : 0 + 100 => 100", run.Lines);
         }
+        [Fact]
+        public void WorkPaysTheDaysSalaryOnSaturdayOnly()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            Open(run, WORK);
+            Assert.Contains("[text] text: 今日は仕事がない。", run.Lines);
+            run.Do("A", "wait 60");
+            Open(run, SLEEP);
+            CloseTutorial(run);
+            run.Do("A", "wait 60");
+            ToHome(run);
+
+            int salary = ((dynamic)Call(Sys, "RefScheduleParamToday")).GetSalary(), money = Data.GetMoney();
+            Open(run, WORK);
+            CloseTutorial(run);
+            run.Do("A", "wait 12s", "A");
+            ToHome(run);
+            Assert.Equal(money + salary + 30000, Data.GetMoney()); // the day's salary, then the next Saturday's pay
+            Assert.Equal(new DateTime(2023, 5, 20), Data.GetGameDate());
+            Assert.Equal(1, Data.GetWorkConsecutiveDays());
+            Assert.Contains("[sound] Voice: ACTION_1091015_0_0_0_TEXT", run.Lines);
+        }
+
+        [Fact]
+        public void ChekiAlbumShowsTakenPhotosAndBeepsOnEmptySlots()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            Call(Sys, "SaveCheki", 1, 0); // the photo the bar's cheki game takes
+            run.Do("wait 5");
+            Open(run, CHEKI);
+            CloseTutorial(run);
+            var selector = Field(Field(Home, "m_cheki"), "m_chekiListSelector");
+            run.Do("A", "wait 30");
+            Assert.Equal("[sound] SE: Beep", run.Lines.Last());
+            run.Do("Right", "wait 10", "A", "wait 30");
+            Assert.Equal("SELECTED", Field(selector, "m_state").ToString());
+            run.Do("B", "wait 30", "B", "wait 60");
+            Assert.Equal("MAIN", State);
+        }
+
+        [Fact]
+        public void SleepMovesToTheNextPlayDay()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            Open(run, SLEEP);
+            CloseTutorial(run);
+            Assert.Contains("[text] text: 寝る？", run.Lines);
+            run.Do("Right", "wait 10", "A", "wait 60"); // No
+            Assert.Equal("MAIN", State);
+            Open(run, SLEEP);
+            run.Do("A", "wait 60");
+            ToHome(run);
+            Assert.Equal(new DateTime(2023, 5, 13), Data.GetGameDate());
+            Assert.Equal(new DateTime(2023, 5, 7), Data.GetGamePreDate());
+        }
+
+        [Fact]
+        public void SaveMenuSavesASlotAndLoadsIt()
+        {
+            using var run = NewGame();
+            Open(run, SAVE);
+            run.Do("A", "wait 60", "A", "wait 60"); // Save, slot 1
+            Assert.Contains("[text] gameDate: 05/06", run.Lines);
+            run.Do("A", "wait 60");
+            Assert.Contains("[text] text: セーブしますか？", run.Lines);
+            run.Do("A", "wait 60", "B", "wait 60", "B", "wait 60");
+            Assert.True(System.IO.Directory.GetFiles(run.DataDir).Length > 0);
+
+            NextDay(run);
+            Data.SpendMoney(1000);
+            Open(run, SAVE);
+            run.Do("Down", "wait 30", "A", "wait 60", "Down", "wait 30", "A", "wait 60"); // Load, the empty slot 2
+            Assert.Equal("[sound] SE: Beep", run.Lines.Last());
+            run.Do("Up", "wait 30", "A", "wait 60", "A");
+            ToHome(run);
+            Assert.Equal(GameData.GAME_START_DATE, Data.GetGameDate());
+            Assert.Equal(80000, Data.GetMoney());
+        }
+
+        [Fact]
+        public void HiddenCommandChangesTheClothes()
+        {
+            using var run = NewGame();
+            object Clothes() => Call(Sys, "GetClothesOverride");
+            var before = Clothes();
+            run.Do("Up", "Up", "Right", "Right", "Down", "Down", "B", "B", "B", "wait 60");
+            Assert.Equal("[sound] SE: LikabilityUp_High", run.Lines.Last(l => l.StartsWith("[sound]")));
+            Assert.NotEqual(before, Clothes());
+            run.Do("Up", "Up", "Right", "Right", "Down", "Left", "B", "B", "B", "wait 60"); // a wrong key
+            Assert.Equal(1, Count(run, "[sound] SE: LikabilityUp_High"));
+        }
+
+        // issue 12: the params load and a new game sleeps through the season to an ending
+        [Fact]
+        public void ANewGameSleepsThroughTheSeason()
+        {
+            using var run = NewGame();
+            NextDay(run); // the first night is the bar's
+            while (Data.GetGameDate() < new DateTime(2023, 9, 30))
+            {
+                var day = Data.GetGameDate();
+                Open(run, SLEEP);
+                if (day == new DateTime(2023, 5, 7)) CloseTutorial(run);
+                run.Do("A", "wait 30");
+                if (Data.GetGameDate() < new DateTime(2023, 9, 30)) ToHome(run);
+                Assert.True(Data.GetGameDate() > day);
+            }
+            for (int i = 0; i < 60 && Count(run, "[scene] loaded TitleScene") < 2; i++) run.Do("A", "wait 30"); // the ending's talk
+            Assert.Equal(2, Count(run, "[scene] loaded TitleScene"));
+            Assert.Contains("[text] text: Swimwear event notice", run.Lines);
+            Assert.Contains("[text] text: 誰とも仲良くなれなかった。", run.Lines); // BAD_LONELY
+            Assert.DoesNotContain(run.Errors, e => !e.Contains("updateTalkReactionMotion"));
+        }
     }
 }
