@@ -2144,5 +2144,6 @@ namespace DRAVOVIA
         TITLE_NEWGAME,
         TITLE_LOADGAME,
         TITLE_QUIT,
+        TUTORIAL_PAYDAY_2,
     }
 }
