@@ -2144,6 +2144,7 @@ namespace DRAVOVIA
         TITLE_NEWGAME,
         TITLE_LOADGAME,
         TITLE_QUIT,
+        STAFF_CREDIT,
         TUTORIAL_PAYDAY_2,
     }
 }
