@@ -2145,5 +2145,6 @@ namespace DRAVOVIA
         TITLE_LOADGAME,
         TITLE_QUIT,
         STAFF_CREDIT,
+        TUTORIAL_PAYDAY_2,
     }
 }
