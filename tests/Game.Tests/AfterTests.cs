@@ -157,7 +157,7 @@ namespace Game.Tests
             Befriend();
             Night(r, "A", true, () => r.Shown("Conversation start [KANA_4120001_0_0_0_TEXT]"));
             Assert.True(Data.IsDrunkConversation());
-            Assert.True(r.Shown("SE: Drunk") && r.Shown("Conversation start [KANA_410101"), "her drunk reaction");
+            Assert.True(r.Shown("SE: Drunk") && new[] { 17, 18, 19 }.Any(n => r.Shown($"Conversation start [KANA_41010{n}_0_0_0_TEXT]")), "her drunk reaction");
             Assert.True(r.Shown("BGM: Drunk"));
             Assert.True(Call<bool>("IsDrunkEffectActive"), "the drunk effect");
             // the After: she sobers up first; the effect goes
