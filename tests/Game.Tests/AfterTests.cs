@@ -18,11 +18,7 @@ namespace Game.Tests
     // the propose After), the drunk talk and an event picture. Played from a new game, days passed by Home's SLEEP.
     public class AfterTests
     {
-        // GBSystem is internal to the game: reached through reflection.
-        static readonly Type SysType = typeof(GameData).Assembly.GetType("DRAVOVIA.GBSystem");
-        static object Sys => SysType.GetProperty("Instance").GetValue(null);
-        static T Call<T>(string method) => (T)SysType.GetMethod(method, Type.EmptyTypes).Invoke(Sys, null);
-        static GameData Data => Call<GameData>("RefGameData");
+        static GameData Data => GBSystem.Instance.RefGameData();
 
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         static string StateOf<T>(string field = "m_state") where T : Object
@@ -31,27 +27,20 @@ namespace Game.Tests
             return o == null ? "" : Field<object>(o, field).ToString();
         }
 
-        static int Count(GameRun r, string text) => r.Lines.Count(l => l.Contains(text));
         static string[] ErrorsFrom(GameRun r, int line) => r.Lines.Skip(line).Where(l => l.StartsWith("[error]")).ToArray();
 
         // Home's menu, once the day's start (talk, payday) is over.
         static bool HomeMain(GameRun r) => Object.FindObjectsOfType<HomeScene>().Length == 1 && StateOf<HomeScene>() == "MAIN" && StateOf<HomeScene>("m_returnTitle") == "False"
             && r.Lines.FindLastIndex(l => l.Contains("SE: DayStart")) > r.Lines.FindLastIndex(l => l.Contains("] loaded HomeScene"));
 
-        // Presses the button every `every` frames until the condition holds.
-        static void PressUntil(GameRun r, string button, Func<bool> cond, float seconds = 90, int every = 20, string what = null)
-        {
-            for (int f = 0; f < seconds * 60 && !cond(); f += every + 2) r.Do(button, "wait " + every);
-            r.Until(cond, 0, what);
-        }
 
         // New game, the prologue, the first night with A, then Home's SLEEP (Down Down Right, A, Yes) until the date.
         static GameRun NewGameTo(DateTime date)
         {
             var r = new GameRun();
             r.UntilShown("BGM: Title", 30).Do("wait 30");
-            PressUntil(r, "A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
-            PressUntil(r, "A", () => r.Shown("Date Changed"), 180, 20, "the second day");
+            r.PressUntil("A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
+            r.PressUntil("A", () => r.Shown("Date Changed"), 180, 20, "the second day");
             SleepTo(r, date);
             return r;
         }
@@ -60,11 +49,11 @@ namespace Game.Tests
         {
             while (true)
             {
-                PressUntil(r, "A", () => HomeMain(r), 60, 20, "Home's menu");
+                r.PressUntil("A", () => HomeMain(r), 60, 20, "Home's menu");
                 if (Data.GetGameDate() >= date) return;
-                int days = Count(r, "Date Changed");
+                int days = r.Count("Date Changed");
                 r.Do("Down", "wait 5", "Down", "wait 5", "Right", "wait 5");
-                PressUntil(r, "A", () => Count(r, "Date Changed") > days, 30, 30, "the next day");
+                r.PressUntil("A", () => r.Count("Date Changed") > days, 30, 30, "the next day");
             }
         }
 
@@ -78,13 +67,13 @@ namespace Game.Tests
         // to the Champagne on the cast's drink orders when `champagne`) until `until`, or else the next day's Home menu.
         static void Night(GameRun r, string invite = "A", bool champagne = false, Func<bool> until = null)
         {
-            int days = Count(r, "Date Changed"), asked = Count(r, Decline), begs = 0;
-            until ??= () => Count(r, "Date Changed") > days && HomeMain(r);
+            int days = r.Count("Date Changed"), asked = r.Count(Decline), begs = 0;
+            until ??= () => r.Count("Date Changed") > days && HomeMain(r);
             for (int f = 0; f < 240 * 60 && !until(); f += 22)
             {
-                bool inviting = Count(r, Decline) > asked;
-                asked = Count(r, Decline);
-                int b = Count(r, "Conversation start [ACTION_KANA_410115");   // her "buy me one too?"
+                bool inviting = r.Count(Decline) > asked;
+                asked = r.Count(Decline);
+                int b = r.Count("Conversation start [ACTION_KANA_410115");   // her "buy me one too?"
                 if (champagne && b > begs && StateOf<BarScene>() == "PURCHASE_DRINK" && StateOf<DrinkPurchase>() == "SELECT")
                 {
                     begs = b;
@@ -102,10 +91,10 @@ namespace Game.Tests
             using var r = NewGameTo(new DateTime(2023, 6, 4));
             int start = r.Lines.Count;
             Befriend();
-            int money = 0, afters = Count(r, "] loaded AfterScene");
+            int money = 0, afters = r.Count("] loaded AfterScene");
             Night(r, "A", until: () =>
             {
-                if (Count(r, "] loaded AfterScene") == afters) money = Data.GetMoney();      // the bar's bill paid, not the After's
+                if (r.Count("] loaded AfterScene") == afters) money = Data.GetMoney();      // the bar's bill paid, not the After's
                 return r.Shown("Conversation start [ACTION_1091003_0_0_0_TEXT]");          // the walk home
             });
             Assert.True(r.Shown(Decline), "the invitation's choice");
@@ -159,11 +148,11 @@ namespace Game.Tests
             Assert.True(Data.IsDrunkConversation());
             Assert.True(r.Shown("SE: Drunk") && new[] { 17, 18, 19 }.Any(n => r.Shown($"Conversation start [KANA_41010{n}_0_0_0_TEXT]")), "her drunk reaction");
             Assert.True(r.Shown("BGM: Drunk"));
-            Assert.True(Call<bool>("IsDrunkEffectActive"), "the drunk effect");
+            Assert.True(GBSystem.Instance.IsDrunkEffectActive(), "the drunk effect");
             // the After: she sobers up first; the effect goes
             Night(r, "A");
             Assert.True(r.Shown("Conversation start [KANA_4101031_0_0_0_TEXT]"), "the sober-up talk");
-            Assert.False(Call<bool>("IsDrunkEffectActive"));
+            Assert.False(GBSystem.Instance.IsDrunkEffectActive());
             Assert.True(Data.IsInvitedBirthday(CharID.KANA));
 
             // Sat 07-15, her birthday: the third round's talk shows her birthday picture and unlocks it in the gallery
@@ -174,7 +163,7 @@ namespace Game.Tests
             Assert.True(cg.gameObject.activeInHierarchy);
             var picture = cg.GetEventCGParams().Params.First(x => x.Type == EventCG.CGType.KANA_BIRTHDAY).Sprites[0];
             Assert.Same(picture, Field<List<Image>>(cg, "m_image")[1].sprite);
-            Assert.Equal(GalleryUnlockState.UNLOCKED_NEW, Call<SaveData>("RefSaveData").GetEventCGUnlockState((int)EventCG.CGType.KANA_BIRTHDAY));
+            Assert.Equal(GalleryUnlockState.UNLOCKED_NEW, GBSystem.Instance.RefSaveData().GetEventCGUnlockState((int)EventCG.CGType.KANA_BIRTHDAY));
             Assert.Empty(ErrorsFrom(r, start));
         }
     }

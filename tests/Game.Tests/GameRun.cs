@@ -43,6 +43,15 @@ public sealed class GameRun : IDisposable
 
     public bool Shown(string text) => Lines.Any(l => l.Contains(text));
 
+    public int Count(string text) => Lines.Count(l => l.Contains(text));
+
+    // Presses the button every `every` frames until the condition holds.
+    public GameRun PressUntil(string button, Func<bool> condition, float seconds = 90, int every = 20, string what = null)
+    {
+        for (int f = 0; f < seconds * 60 && !condition(); f += every + 2) Do(button, "wait " + every);
+        return Until(condition, 0, what);
+    }
+
     public IEnumerable<string> Errors => Lines.Where(l => l.StartsWith("[error]"));
 
     public void Dispose()

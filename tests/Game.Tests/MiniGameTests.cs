@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using DRAVOVIA;
 using DRAVOVIA.Bar;
 using DRAVOVIA.Game;
 using DRAVOVIA.Scene;
@@ -13,8 +14,7 @@ namespace Game.Tests
     // Issue 17: the bar mini-games, played from a new game: Home's SLEEP to June, then a night at the bar to the invitation.
     public class MiniGameTests
     {
-        static readonly Type SysType = typeof(GameData).Assembly.GetType("DRAVOVIA.GBSystem");
-        static GameData Data => (GameData)SysType.GetMethod("RefGameData").Invoke(SysType.GetProperty("Instance").GetValue(null), null);
+        static GameData Data => GBSystem.Instance.RefGameData();
 
         static string StateOf<T>(string field = "m_state") where T : Object
         {
@@ -27,41 +27,34 @@ namespace Game.Tests
             && r.Lines.FindLastIndex(l => l.Contains("SE: DayStart")) > r.Lines.FindLastIndex(l => l.Contains("] loaded HomeScene"));
         static string MiniGameState => StateOf<Conversation>("m_minigameState");
 
-        // Presses the button every `every` frames until the condition holds.
-        static void PressUntil(GameRun r, string button, Func<bool> cond, float seconds = 90, int every = 20, string what = null)
-        {
-            for (int f = 0; f < seconds * 60 && !cond(); f += every + 2) r.Do(button, "wait " + every);
-            r.Until(cond, 0, what);
-        }
 
         // New game, the prologue, then Home's SLEEP (Down Down Right, A, Yes) until June.
         static GameRun NewGameToJune(int day = 3)
         {
             var r = new GameRun();
             r.UntilShown("BGM: Title", 30).Do("wait 30");
-            PressUntil(r, "A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
+            r.PressUntil("A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
             // the first day only opens the bar: a night with A (first item, Yes) to the next day's Home
-            PressUntil(r, "A", () => r.Shown("Date Changed"), 180, 20, "the second day");
+            r.PressUntil("A", () => r.Shown("Date Changed"), 180, 20, "the second day");
             while (true)
             {
-                PressUntil(r, "A", () => HomeMain(r), 60, 20, "Home's menu");
+                r.PressUntil("A", () => HomeMain(r), 60, 20, "Home's menu");
                 if (Data.GetGameDate() >= new DateTime(2023, 6, day)) return r;
                 int days = r.Lines.Count(l => l.Contains("Date Changed"));
                 r.Do("Down", "wait 5", "Down", "wait 5", "Right", "wait 5");
-                PressUntil(r, "A", () => r.Lines.Count(l => l.Contains("Date Changed")) > days, 30, 30, "the next day");
+                r.PressUntil("A", () => r.Lines.Count(l => l.Contains("Date Changed")) > days, 30, 30, "the next day");
             }
         }
 
         static object MiniGame => typeof(Conversation).GetField("m_miniGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Object.FindObjectOfType<Conversation>());
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        static int Count(GameRun r, string text) => r.Lines.Count(l => l.Contains(text));
 
         // From Home's menu: today's cast made close (her likability set through GameData: below the VIP room's 200
         // unless `vip`), BAR, then the night with A to her invitation.
         static void ToInvitation(GameRun r, bool vip = false)
         {
             Befriend(vip);
-            PressUntil(r, "A", () => StateOf<Conversation>() == "MINIGAME" && MiniGameState == "CONFIRM", 180, 20, "the invitation");
+            r.PressUntil("A", () => StateOf<Conversation>() == "MINIGAME" && MiniGameState == "CONFIRM", 180, 20, "the invitation");
         }
 
         static void Befriend(bool vip = false)
@@ -81,11 +74,11 @@ namespace Game.Tests
         // A through the rest of the night, Down on her dinner invitation, to the next day's Home menu.
         static void ToNextHome(GameRun r)
         {
-            int homes = Count(r, "] loaded HomeScene"), choices = Count(r, "ごめん、今日は帰るよ。");
-            for (int f = 0; f < 120 * 60 && !(Count(r, "] loaded HomeScene") > homes && HomeMain(r)); f += 22)
+            int homes = r.Count("] loaded HomeScene"), choices = r.Count("ごめん、今日は帰るよ。");
+            for (int f = 0; f < 120 * 60 && !(r.Count("] loaded HomeScene") > homes && HomeMain(r)); f += 22)
             {
-                bool dinner = Count(r, "ごめん、今日は帰るよ。") > choices;
-                choices = Count(r, "ごめん、今日は帰るよ。");
+                bool dinner = r.Count("ごめん、今日は帰るよ。") > choices;
+                choices = r.Count("ごめん、今日は帰るよ。");
                 r.Do(dinner ? "Down" : "A", "wait 20");
             }
             r.Until(() => HomeMain(r), 0, "the next day's Home");
@@ -94,7 +87,7 @@ namespace Game.Tests
         // Yes to the invitation, then A every 20 frames until the game is over and her done talk has been played.
         static void PlayWithA(GameRun r, Func<bool> until = null)
         {
-            PressUntil(r, "A", until ?? (() => StateOf<Conversation>("m_isDone") == "True" || MiniGameState == "WAIT" && r.Shown("Conversation start [KANA_4101170")), 240, 20, "the game's end");
+            r.PressUntil("A", until ?? (() => StateOf<Conversation>("m_isDone") == "True" || MiniGameState == "WAIT" && r.Shown("Conversation start [KANA_4101170")), 240, 20, "the game's end");
         }
 
         static string[] ErrorsFrom(GameRun r, int line) => r.Lines.Skip(line).Where(l => l.StartsWith("[error]")).ToArray();
@@ -107,10 +100,10 @@ namespace Game.Tests
             int start = r.Lines.Count;
             Assert.True(r.Shown("チェキを撮る？（2,000円）"), "the price dialog");
             // Yes, the MINIGAME/CHEKI tutorials, a pose, A to photograph, A to take it; No to the retake question retakes
-            PressUntil(r, "A", () => Count(r, "この写真でいい？（撮り直しは2,000円）") == 1, 60, 20, "the first photo");
+            r.PressUntil("A", () => r.Count("この写真でいい？（撮り直しは2,000円）") == 1, 60, 20, "the first photo");
             Assert.Equal(8, r.Lines.Where(l => l.Contains("Cheki pose ")).Distinct().Count());
             r.Do("wait 30", "B", "wait 30");
-            PressUntil(r, "A", () => Count(r, "この写真でいい？（撮り直しは2,000円）") == 2, 60, 20, "the second photo");
+            r.PressUntil("A", () => r.Count("この写真でいい？（撮り直しは2,000円）") == 2, 60, 20, "the second photo");
             r.Do("wait 30");
             PlayWithA(r, () => r.Shown("Conversation start [KANA_4101170"));
             Assert.True(r.Shown("Conversation start [KANA_4101015") || r.Shown("Conversation start [KANA_4101016"), "the cheki done talk");
@@ -161,7 +154,7 @@ namespace Game.Tests
             ToInvitation(r);
             int start = r.Lines.Count;
             // Yes, the tutorial, the countdown; A at once misses and asks to continue (Yes)
-            PressUntil(r, "A", () => Count(r, "もう一回遊ぶ？（3,000円）") == 1, 60, 20, "the continue question");
+            r.PressUntil("A", () => r.Count("もう一回遊ぶ？（3,000円）") == 1, 60, 20, "the continue question");
             r.Do("wait 30", "A");
             // five hits in the timing window: she falls
             for (int level = 0; level < 5; level++)
@@ -187,7 +180,7 @@ namespace Game.Tests
             Assert.True(Data.IsInVipRoom());
             Assert.Equal(MiniGameType.ASMR, Field<MiniGameType>(Object.FindObjectOfType<Conversation>(), "m_miniGameType"));
             // Yes, the guide (A), the talk in ASMR mode; L asks to skip, Yes
-            PressUntil(r, "A", () => MiniGameState == "START" && !Field<bool>(MiniGame, "m_inSetup"), 60, 20, "the ASMR talk");
+            r.PressUntil("A", () => MiniGameState == "START" && !Field<bool>(MiniGame, "m_inSetup"), 60, 20, "the ASMR talk");
             r.Do("wait 60", "L", "wait 30", "A");
             PlayWithA(r);
             Assert.True(r.Shown("Conversation start [KANA_4102001"), "the ASMR talk");
