@@ -55,15 +55,9 @@ namespace DRAVOVIA
         }
 
         // シーン切り替え用 (黒で覆う)
-        public async UniTask TransitionOutAsync(float time)
-        {
-            await fade(Color.black, 0.0f, 1.0f, time, FadeState.FADEOUT, FadeState.FADEOUT_DONE);
-        }
+        public UniTask TransitionOutAsync(float time) => BlackOutAsync(time);
 
-        public async UniTask TransitionInAsync(float time)
-        {
-            await fade(Color.black, 1.0f, 0.0f, time, FadeState.FADEIN, FadeState.FADEIN_DONE);
-        }
+        public UniTask TransitionInAsync(float time) => BlackInAsync(time);
 
         private async UniTask fade(Color color, float from, float to, float time, FadeState state, FadeState doneState)
         {
