@@ -21,41 +21,7 @@ namespace Game.Tests
         static GameData Data => GBSystem.Instance.RefGameData();
 
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
-        static string StateOf<T>(string field = "m_state") where T : Object
-        {
-            var o = Object.FindObjectOfType<T>();
-            return o == null ? "" : Field<object>(o, field).ToString();
-        }
-
         static string[] ErrorsFrom(GameRun r, int line) => r.Lines.Skip(line).Where(l => l.StartsWith("[error]")).ToArray();
-
-        // Home's menu, once the day's start (talk, payday) is over.
-        static bool HomeMain(GameRun r) => Object.FindObjectsOfType<HomeScene>().Length == 1 && StateOf<HomeScene>() == "MAIN" && StateOf<HomeScene>("m_returnTitle") == "False"
-            && r.Lines.FindLastIndex(l => l.Contains("SE: DayStart")) > r.Lines.FindLastIndex(l => l.Contains("] loaded HomeScene"));
-
-
-        // New game, the prologue, the first night with A, then Home's SLEEP (Down Down Right, A, Yes) until the date.
-        static GameRun NewGameTo(DateTime date)
-        {
-            var r = new GameRun();
-            r.UntilShown("BGM: Title", 30).Do("wait 30");
-            r.PressUntil("A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
-            r.PressUntil("A", () => r.Shown("Date Changed"), 180, 20, "the second day");
-            SleepTo(r, date);
-            return r;
-        }
-
-        static void SleepTo(GameRun r, DateTime date)
-        {
-            while (true)
-            {
-                r.PressUntil("A", () => HomeMain(r), 60, 20, "Home's menu");
-                if (Data.GetGameDate() >= date) return;
-                int days = r.Count("Date Changed");
-                r.Do("Down", "wait 5", "Down", "wait 5", "Right", "wait 5");
-                r.PressUntil("A", () => r.Count("Date Changed") > days, 30, 30, "the next day");
-            }
-        }
 
         // Today's cast (KANA) made close enough for the After: likability at least `like`, day likability +60.
         static void Befriend(float like = 200) =>
@@ -68,18 +34,18 @@ namespace Game.Tests
         static void Night(GameRun r, string invite = "A", bool champagne = false, Func<bool> until = null)
         {
             int days = r.Count("Date Changed"), asked = r.Count(Decline), begs = 0;
-            until ??= () => r.Count("Date Changed") > days && HomeMain(r);
+            until ??= () => r.Count("Date Changed") > days && r.HomeMain();
             for (int f = 0; f < 240 * 60 && !until(); f += 22)
             {
                 bool inviting = r.Count(Decline) > asked;
                 asked = r.Count(Decline);
                 int b = r.Count("Conversation start [ACTION_KANA_410115");   // her "buy me one too?"
-                if (champagne && b > begs && StateOf<BarScene>() == "PURCHASE_DRINK" && StateOf<DrinkPurchase>() == "SELECT")
+                if (champagne && b > begs && GameRun.StateOf<BarScene>() == "PURCHASE_DRINK" && GameRun.StateOf<DrinkPurchase>() == "SELECT")
                 {
                     begs = b;
                     r.Do("Right", "wait 5", "Right", "wait 5", "Right", "wait 5", "Right", "wait 5");
                 }
-                r.Do(inviting ? invite : StateOf<Conversation>("m_minigameState") == "CONFIRM" ? "B" : "A", "wait 20");
+                r.Do(inviting ? invite : GameRun.StateOf<Conversation>("m_minigameState") == "CONFIRM" ? "B" : "A", "wait 20");
             }
             r.Until(until, 0, "the end of the night");
         }
@@ -88,7 +54,7 @@ namespace Game.Tests
         public void AfterDateThenDeclineWithSendOff()
         {
             // Sun 06-04, KANA's first After day: Yes
-            using var r = NewGameTo(new DateTime(2023, 6, 4));
+            using var r = GameRun.NewGameTo(new DateTime(2023, 6, 4));
             int start = r.Lines.Count;
             Befriend();
             int money = 0, afters = r.Count("] loaded AfterScene");
@@ -107,7 +73,7 @@ namespace Game.Tests
             Assert.False(Data.IsAfter());
 
             // Sat 06-24, her fourth After day: No -> her goodbye in front of the bar, the walk home, the next day
-            SleepTo(r, new DateTime(2023, 6, 24));
+            r.SleepTo(new DateTime(2023, 6, 24));
             Befriend();
             int night = r.Lines.Count;
             Night(r, "Down");
@@ -124,7 +90,7 @@ namespace Game.Tests
         [Fact]
         public void ProposeAfterConfirmed()
         {
-            using var r = NewGameTo(new DateTime(2023, 9, 16));
+            using var r = GameRun.NewGameTo(new DateTime(2023, 9, 16));
             int start = r.Lines.Count;
             Data.AddLikability(CharID.KANA, 850 - Data.GetLikability(CharID.KANA), 0, GameData.AddLikabilityEffect.None);   // past LikabilityParams.Propose
             Night(r, "A", until: () => r.Shown("Date Changed 09/16 (Sat) => 09/17 (Sun)"));
@@ -140,7 +106,7 @@ namespace Game.Tests
         public void DrunkNightThenBirthdayEventCG()
         {
             // five nights with KANA (AdvNo 6: she may get drunk), then Sat 06-24, her fourth After day, with champagne
-            using var r = NewGameTo(new DateTime(2023, 6, 4));
+            using var r = GameRun.NewGameTo(new DateTime(2023, 6, 4));
             int start = r.Lines.Count;
             while (Data.GetGameDate() < new DateTime(2023, 6, 24)) Night(r);
             Befriend();
@@ -156,7 +122,7 @@ namespace Game.Tests
             Assert.True(Data.IsInvitedBirthday(CharID.KANA));
 
             // Sat 07-15, her birthday: the third round's talk shows her birthday picture and unlocks it in the gallery
-            SleepTo(r, new DateTime(2023, 7, 15));
+            r.SleepTo(new DateTime(2023, 7, 15));
             Night(r, "A", until: () => r.Shown("EventCG [KANA_BIRTHDAY] Unlock"));
             Assert.True(r.Shown("Conversation start [KANA_4130001_0_3_0_TEXT]"));
             var cg = Object.FindObjectOfType<EventCG>();

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using DRAVOVIA;
+using DRAVOVIA.Scene;
 using UnityEngine;
 using Xunit;
 
@@ -53,6 +55,40 @@ public sealed class GameRun : IDisposable
     }
 
     public IEnumerable<string> Errors => Lines.Where(l => l.StartsWith("[error]"));
+
+    // The m_state-like private field of the live T, as text ("" when there is none).
+    public static string StateOf<T>(string field = "m_state") where T : UnityEngine.Object
+    {
+        var o = UnityEngine.Object.FindObjectOfType<T>();
+        return o == null ? "" : typeof(T).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(o).ToString();
+    }
+
+    // Home's menu, once the day's start (talk, payday) is over.
+    public bool HomeMain() => UnityEngine.Object.FindObjectsOfType<HomeScene>().Length == 1 && StateOf<HomeScene>() == "MAIN" && StateOf<HomeScene>("m_returnTitle") == "False"
+        && Lines.FindLastIndex(l => l.Contains("SE: DayStart")) > Lines.FindLastIndex(l => l.Contains("] loaded HomeScene"));
+
+    // New game, the prologue, the first night with A (the first day only opens the bar), then Home's SLEEP to the date.
+    public static GameRun NewGameTo(DateTime date)
+    {
+        var r = new GameRun();
+        r.UntilShown("BGM: Title", 30).Do("wait 30");
+        r.PressUntil("A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
+        r.PressUntil("A", () => r.Shown("Date Changed"), 180, 20, "the second day");
+        return r.SleepTo(date);
+    }
+
+    // Home's SLEEP (Down Down Right, A, Yes) until the date.
+    public GameRun SleepTo(DateTime date)
+    {
+        while (true)
+        {
+            PressUntil("A", HomeMain, 60, 20, "Home's menu");
+            if (GBSystem.Instance.RefGameData().GetGameDate() >= date) return this;
+            int days = Count("Date Changed");
+            Do("Down", "wait 5", "Down", "wait 5", "Right", "wait 5");
+            PressUntil("A", () => Count("Date Changed") > days, 30, 30, "the next day");
+        }
+    }
 
     public void Dispose()
     {

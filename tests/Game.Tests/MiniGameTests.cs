@@ -16,35 +16,10 @@ namespace Game.Tests
     {
         static GameData Data => GBSystem.Instance.RefGameData();
 
-        static string StateOf<T>(string field = "m_state") where T : Object
-        {
-            var o = Object.FindObjectOfType<T>();
-            return o == null ? "" : typeof(T).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o).ToString();
-        }
+        static string MiniGameState => GameRun.StateOf<Conversation>("m_minigameState");
 
-        // Home's menu, once the day's start (talk, payday) is over.
-        static bool HomeMain(GameRun r) => Object.FindObjectsOfType<HomeScene>().Length == 1 && StateOf<HomeScene>() == "MAIN" && StateOf<HomeScene>("m_returnTitle") == "False"
-            && r.Lines.FindLastIndex(l => l.Contains("SE: DayStart")) > r.Lines.FindLastIndex(l => l.Contains("] loaded HomeScene"));
-        static string MiniGameState => StateOf<Conversation>("m_minigameState");
-
-
-        // New game, the prologue, then Home's SLEEP (Down Down Right, A, Yes) until June.
-        static GameRun NewGameToJune(int day = 3)
-        {
-            var r = new GameRun();
-            r.UntilShown("BGM: Title", 30).Do("wait 30");
-            r.PressUntil("A", () => r.Shown("loaded HomeScene"), 120, 30, "Home");
-            // the first day only opens the bar: a night with A (first item, Yes) to the next day's Home
-            r.PressUntil("A", () => r.Shown("Date Changed"), 180, 20, "the second day");
-            while (true)
-            {
-                r.PressUntil("A", () => HomeMain(r), 60, 20, "Home's menu");
-                if (Data.GetGameDate() >= new DateTime(2023, 6, day)) return r;
-                int days = r.Lines.Count(l => l.Contains("Date Changed"));
-                r.Do("Down", "wait 5", "Down", "wait 5", "Right", "wait 5");
-                r.PressUntil("A", () => r.Lines.Count(l => l.Contains("Date Changed")) > days, 30, 30, "the next day");
-            }
-        }
+        // Home's SLEEP to June.
+        static GameRun NewGameToJune(int day = 3) => GameRun.NewGameTo(new DateTime(2023, 6, day));
 
         static object MiniGame => typeof(Conversation).GetField("m_miniGame", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Object.FindObjectOfType<Conversation>());
         static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
@@ -54,7 +29,7 @@ namespace Game.Tests
         static void ToInvitation(GameRun r, bool vip = false)
         {
             Befriend(vip);
-            r.PressUntil("A", () => StateOf<Conversation>() == "MINIGAME" && MiniGameState == "CONFIRM", 180, 20, "the invitation");
+            r.PressUntil("A", () => GameRun.StateOf<Conversation>() == "MINIGAME" && MiniGameState == "CONFIRM", 180, 20, "the invitation");
         }
 
         static void Befriend(bool vip = false)
@@ -75,19 +50,19 @@ namespace Game.Tests
         static void ToNextHome(GameRun r)
         {
             int homes = r.Count("] loaded HomeScene"), choices = r.Count("ごめん、今日は帰るよ。");
-            for (int f = 0; f < 120 * 60 && !(r.Count("] loaded HomeScene") > homes && HomeMain(r)); f += 22)
+            for (int f = 0; f < 120 * 60 && !(r.Count("] loaded HomeScene") > homes && r.HomeMain()); f += 22)
             {
                 bool dinner = r.Count("ごめん、今日は帰るよ。") > choices;
                 choices = r.Count("ごめん、今日は帰るよ。");
                 r.Do(dinner ? "Down" : "A", "wait 20");
             }
-            r.Until(() => HomeMain(r), 0, "the next day's Home");
+            r.Until(() => r.HomeMain(), 0, "the next day's Home");
         }
 
         // Yes to the invitation, then A every 20 frames until the game is over and her done talk has been played.
         static void PlayWithA(GameRun r, Func<bool> until = null)
         {
-            r.PressUntil("A", until ?? (() => StateOf<Conversation>("m_isDone") == "True" || MiniGameState == "WAIT" && r.Shown("Conversation start [KANA_4101170")), 240, 20, "the game's end");
+            r.PressUntil("A", until ?? (() => GameRun.StateOf<Conversation>("m_isDone") == "True" || MiniGameState == "WAIT" && r.Shown("Conversation start [KANA_4101170")), 240, 20, "the game's end");
         }
 
         static string[] ErrorsFrom(GameRun r, int line) => r.Lines.Skip(line).Where(l => l.StartsWith("[error]")).ToArray();
