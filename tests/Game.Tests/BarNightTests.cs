@@ -61,6 +61,7 @@ namespace Game.Tests
         {
             using var r = NewGameToBar();
             r.PressUntil("A", Ordering, what: "the player's order");
+            Assert.Contains("1,000円\n[text] text: 1,500円\n[text] text: 3,000円", string.Join("\n", r.Lines)); // the drinks' prices
             // Beer, then No on the confirm (B): back to the carousel; Highball, Yes
             r.Do("A", "wait 30", "B", "wait 30");
             r.Until(Ordering, 5, "back to the carousel");

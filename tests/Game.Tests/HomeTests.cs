@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -89,6 +90,9 @@ namespace Game.Tests
 
         static int Count(GameRun run, string line) => run.Lines.Count(l => l == line);
 
+        // the printed lines of money labels (CURRENCY_UNIT), one after another
+        static string Yen(params int[] money) => string.Join("\n", money.Select(m => "[text] text: " + m.ToString("#,0", CultureInfo.InvariantCulture) + "円"));
+
         [Fact]
         public void NewGamePlaysThePrologueThenHome()
         {
@@ -147,6 +151,8 @@ namespace Game.Tests
             var lineup = Data.GetShopLineup();
             Open(run, SHOP);
             CloseTutorial(run, "Right"); // Right: A would also reach the shop in the frame the tutorial closes
+            var presents = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams;
+            Assert.Contains(Yen(lineup.Select(i => presents[i].Price).ToArray()), string.Join("\n", run.Lines)); // each tile's price
             var selector = Field(Field(Home, "m_shop"), "m_selector");
             for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
             run.Do("A", "wait 60"); // the fourth item: Kana's birthday present
@@ -154,7 +160,7 @@ namespace Game.Tests
             run.Do("Right", "wait 10", "A", "wait 60"); // No
             Assert.Equal(80000, Data.GetMoney());
             run.Do("A", "wait 60", "A", "wait 60"); // again, Yes
-            int price = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams[lineup[3]].Price;
+            int price = presents[lineup[3]].Price;
             Assert.Equal(80000 - price, Data.GetMoney());
             Assert.True(Data.HasPresent(lineup[3]));
             Assert.True(Data.IsPurchasedBirthdayPresent(CharID.KANA));
@@ -241,7 +247,9 @@ namespace Game.Tests
             int salary = ((dynamic)Call(Sys, "RefScheduleParamToday")).GetSalary(), money = Data.GetMoney();
             Open(run, WORK);
             CloseTutorial(run);
+            Assert.Contains(Yen(salary), run.Lines); // the offered salary
             run.Do("A", "wait 12s", "A");
+            Assert.Contains(Yen(money, salary, money + salary), string.Join("\n", run.Lines)); // the result
             ToHome(run);
             Assert.Equal(money + salary + 30000, Data.GetMoney()); // the day's salary, then the next Saturday's pay
             Assert.Equal(new DateTime(2023, 5, 20), Data.GetGameDate());
