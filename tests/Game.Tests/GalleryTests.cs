@@ -85,6 +85,7 @@ namespace Game.Tests
             {
                 s.SetEventCGUnlockState((int)EventCG.CGType.KANA_BIRTHDAY, GalleryUnlockState.UNLOCKED_NEW);
                 s.SetEventCGUnlockState((int)EventCG.CGType.KANA_HOLIDAY_AFTER_1, GalleryUnlockState.UNLOCKED);
+                s.SetEventCGUnlockState((int)EventCG.CGType.KANA_PROPOSE, GalleryUnlockState.UNLOCKED_NEW);
             });
             using (var run = ToGallery(dir))
             {
@@ -116,6 +117,8 @@ namespace Game.Tests
             {
                 run.UntilShown("[sound] BGM: Title");
                 Assert.Equal(GalleryUnlockState.UNLOCKED, Sys.RefSaveData().GetEventCGUnlockState((int)EventCG.CGType.KANA_BIRTHDAY));
+                // the cursor never reached the propose CG: it stays NEW
+                Assert.Equal(GalleryUnlockState.UNLOCKED_NEW, Sys.RefSaveData().GetEventCGUnlockState((int)EventCG.CGType.KANA_PROPOSE));
             }
             Directory.Delete(dir, true);
         }
