@@ -177,6 +177,7 @@ namespace Game.Tests
             File.Delete(SaveFile(run));
             Directory.CreateDirectory(SaveFile(run)); // the file can't be written
             Sys.Save();
+            Assert.False(Sys.ForcePauseGBBehaviour); // the write fails later, through the awaited UniTask
             run.UntilShown(Text(MSGID.SAVEDATA_SAVE_FAILED), 5);
             Assert.True(Sys.ForcePauseGBBehaviour);
             Ready(run).Do("A").Until(() => !Sys.ForcePauseGBBehaviour, 2);

@@ -79,11 +79,11 @@ namespace DRAVOVIA.Save
 			m_data.GetSavedGameData(slot).UpdateData(GBSystem.Instance.RefGameData());
 		}
 
-		/// <summary> 書き込む(失敗したら例外) </summary>
+		/// <summary> 書き込む(別スレッドで。失敗したら例外) </summary>
 		public UniTask Save()
 		{
-			writeFile(SaveSerializer.Write(m_data));
-			return UniTask.CompletedTask;
+			var bytes = SaveSerializer.Write(m_data);
+			return UniTask.RunOnThreadPool(() => writeFile(bytes));
 		}
 
 		/// <summary> チェキ用に画面を撮る(300x400 RGBA) </summary>
