@@ -8,7 +8,8 @@ namespace Cysharp.Threading.Tasks
 {
     internal static class LoopRunner
     {
-        // Each item is called once per frame at its timing until it returns true.
+        // Each item is called once per frame at its timing until it returns true. As UniTask's PlayerLoopHelper inserts
+        // them: FixedUpdate and Update first in their phase (before the behaviours'), LastUpdate last in the Update phase.
         static readonly List<Func<bool>> fixedUpdate = new List<Func<bool>>();
         static readonly List<Func<bool>> update = new List<Func<bool>>();
         static readonly List<Func<bool>> lastUpdate = new List<Func<bool>>();
@@ -50,7 +51,7 @@ namespace Cysharp.Threading.Tasks
             hooked = true;
             Engine.EarlyUpdate += CancelDestroyed;
             Engine.FixedUpdate += () => Run(fixedUpdate);
-            Engine.Update += () => Run(update);
+            Engine.PreUpdate += () => Run(update);
             Engine.LateUpdate += () => Run(lastUpdate);
         }
 

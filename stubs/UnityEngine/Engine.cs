@@ -26,7 +26,9 @@ namespace UnityEngine
         static Engine() { SynchronizationContext.SetSynchronizationContext(context); }
 
         // Per-frame services (input, UniTask, DOTween, UniRx) subscribe to these; Reset clears them.
-        public static event Action EarlyUpdate, FixedUpdate, Update, LateUpdate, EndOfFrame;
+        // FixedUpdate, PreUpdate and LateUpdate come before the behaviours' FixedUpdate, Update and LateUpdate
+        // (where UniTask puts its runners), Update after the behaviours' Update and the coroutines.
+        public static event Action EarlyUpdate, FixedUpdate, PreUpdate, Update, LateUpdate, EndOfFrame;
         // Raised at the start of Reset (not cleared): services drop their state here.
         public static event Action Resetting;
         public static event Action<string, string> Printed;
@@ -47,7 +49,7 @@ namespace UnityEngine
             pendingWake.Clear(); batchDepth = 0;
             lock (background) background.Clear();
             context.Clear();
-            EarlyUpdate = null; FixedUpdate = null; Update = null; LateUpdate = null; EndOfFrame = null;
+            EarlyUpdate = null; FixedUpdate = null; PreUpdate = null; Update = null; LateUpdate = null; EndOfFrame = null;
             SceneManager.ResetScenes();
             Time.ResetTime();
             Random.InitState(seed);
@@ -350,8 +352,9 @@ namespace UnityEngine
             RunOperations();
 
             ForEachRunning(mb => { if (!mb.started) { mb.started = true; Send(mb, Messages.Of(mb.GetType()).Start); } });
-            ForEachRunning(mb => Send(mb, Messages.Of(mb.GetType()).FixedUpdate));
             Raise(FixedUpdate);
+            ForEachRunning(mb => Send(mb, Messages.Of(mb.GetType()).FixedUpdate));
+            Raise(PreUpdate);
             ForEachRunning(mb =>
             {
                 var m = Messages.Of(mb.GetType());
@@ -360,8 +363,8 @@ namespace UnityEngine
             });
             ResumeCoroutines(false);
             Raise(Update);
-            ForEachRunning(mb => { if (mb.started) Send(mb, Messages.Of(mb.GetType()).LateUpdate); });
             Raise(LateUpdate);
+            ForEachRunning(mb => { if (mb.started) Send(mb, Messages.Of(mb.GetType()).LateUpdate); });
             ResumeCoroutines(true);
             Raise(EndOfFrame);
 
