@@ -118,8 +118,8 @@ namespace Game.Tests
         [Fact]
         public void Present()
         {
-            // Kana's lingerie D (PresentParams[4]) owned, as if bought in the shop
-            using var r = NewGameToBar(() => Data.AddPresent(4));
+            // Kana's lingerie D (PresentParams[11]) owned, as if bought in the shop
+            using var r = NewGameToBar(() => Data.AddPresent(11));
             r.PressUntil("A", InMenu, what: "the menu");
             float like = Data.GetLikability(CharID.KANA);
             r.Do("Down", "wait 10", "A", "wait 90", "A", "wait 30");

@@ -149,7 +149,7 @@ namespace Game.Tests
             CloseTutorial(run, "Right"); // Right: A would also reach the shop in the frame the tutorial closes
             var selector = Field(Field(Home, "m_shop"), "m_selector");
             for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
-            run.Do("A", "wait 60"); // the fourth item: Kana's birthday present
+            run.Do("A", "wait 60"); // the fourth item
             Assert.Contains("[text] text: 買う", run.Lines);
             run.Do("Right", "wait 10", "A", "wait 60"); // No
             Assert.Equal(80000, Data.GetMoney());
@@ -157,7 +157,6 @@ namespace Game.Tests
             int price = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams[lineup[3]].Price;
             Assert.Equal(80000 - price, Data.GetMoney());
             Assert.True(Data.HasPresent(lineup[3]));
-            Assert.True(Data.IsPurchasedBirthdayPresent(CharID.KANA));
             run.Do("A", "wait 60"); // sold out
             Assert.Equal("[sound] SE: Beep", run.Lines.Last());
             run.Do("B", "wait 60");
