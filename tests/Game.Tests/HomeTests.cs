@@ -163,6 +163,29 @@ namespace Game.Tests
             Assert.Equal("MAIN", State);
         }
 
+        // issue 25: the shop sells the ten ordinary presents; a girl's birthday present only after her birthday invitation
+        [Fact]
+        public void ShopSellsABirthdayPresentOnlyAfterTheInvitation()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            var presents = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams;
+            bool Ordinary(int i) => presents[i].PresentType == DRAVOVIA.Game.Params.OnlyOncePresentType.Num && !presents[i].IsBirthdayPresent;
+            Assert.Equal(10, Data.GetShopLineup().Length);
+            Assert.All(Data.GetShopLineup(), i => Assert.True(Ordinary(i)));
+
+            // Kana's invitation, as her fourth After leaves it (GameData.ToNextDay): her present heads the next day's shop
+            var kana = ((Array)Field(Data, "m_perCharacterDatas")).GetValue((int)CharID.KANA);
+            kana.GetType().GetProperty("IsInvitedBirthday").SetValue(kana, true);
+            NextDay(run);
+            Open(run, SHOP);
+            CloseTutorial(run, "Right");
+            Assert.Contains("[text] text: Birthday present for Kana", run.Lines);
+            var lineup = Data.GetShopLineup();
+            Assert.True(presents[lineup[0]].IsBirthdayPresent && presents[lineup[0]].WhoseItems() == CharID.KANA);
+            Assert.All(lineup.Skip(1), i => Assert.True(Ordinary(i)));
+        }
+
         [Fact]
         public void CalendarShowsTheMonthAndClosesOnB()
         {
