@@ -155,7 +155,7 @@ namespace Game.Tests
             Assert.Contains(Yen(lineup.Select(i => presents[i].Price).ToArray()), string.Join("\n", run.Lines)); // each tile's price
             var selector = Field(Field(Home, "m_shop"), "m_selector");
             for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
-            run.Do("A", "wait 60"); // the fourth item: Kana's birthday present
+            run.Do("A", "wait 60"); // the fourth item
             Assert.Contains("[text] text: 買う", run.Lines);
             run.Do("Right", "wait 10", "A", "wait 60"); // No
             Assert.Equal(80000, Data.GetMoney());
@@ -163,11 +163,33 @@ namespace Game.Tests
             int price = presents[lineup[3]].Price;
             Assert.Equal(80000 - price, Data.GetMoney());
             Assert.True(Data.HasPresent(lineup[3]));
-            Assert.True(Data.IsPurchasedBirthdayPresent(CharID.KANA));
             run.Do("A", "wait 60"); // sold out
             Assert.Equal("[sound] SE: Beep", run.Lines.Last());
             run.Do("B", "wait 60");
             Assert.Equal("MAIN", State);
+        }
+
+        // issue 25: the shop sells the ten ordinary presents; a girl's birthday present only after her birthday invitation
+        [Fact]
+        public void ShopSellsABirthdayPresentOnlyAfterTheInvitation()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            var presents = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams;
+            bool Ordinary(int i) => presents[i].PresentType == DRAVOVIA.Game.Params.OnlyOncePresentType.Num && !presents[i].IsBirthdayPresent;
+            Assert.Equal(10, Data.GetShopLineup().Length);
+            Assert.All(Data.GetShopLineup(), i => Assert.True(Ordinary(i)));
+
+            // Kana's invitation, as her fourth After leaves it (GameData.ToNextDay): her present heads the next day's shop
+            var kana = ((Array)Field(Data, "m_perCharacterDatas")).GetValue((int)CharID.KANA);
+            kana.GetType().GetProperty("IsInvitedBirthday").SetValue(kana, true);
+            NextDay(run);
+            Open(run, SHOP);
+            CloseTutorial(run, "Right");
+            Assert.Contains("[text] text: Birthday present for Kana", run.Lines);
+            var lineup = Data.GetShopLineup();
+            Assert.True(presents[lineup[0]].IsBirthdayPresent && presents[lineup[0]].WhoseItems() == CharID.KANA);
+            Assert.All(lineup.Skip(1), i => Assert.True(Ordinary(i)));
         }
 
         [Fact]
