@@ -155,6 +155,7 @@ namespace Game.Tests
             Assert.Contains(Yen(lineup.Select(i => presents[i].Price).ToArray()), string.Join("\n", run.Lines)); // each tile's price
             var selector = Field(Field(Home, "m_shop"), "m_selector");
             for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
+            Assert.True(!Data.GetNewItemState(lineup[1]) && Data.GetNewItemState(lineup[9])); // NEW is cleared only where the cursor went (issue 26)
             run.Do("A", "wait 60"); // the fourth item
             Assert.Contains("[text] text: 買う", run.Lines);
             run.Do("Right", "wait 10", "A", "wait 60"); // No
