@@ -19,6 +19,7 @@ namespace Game.Tests
 
         static object Sys => typeof(GameData).Assembly.GetType("DRAVOVIA.GBSystem").GetProperty("Instance").GetValue(null);
         static GameData Data => (GameData)Call(Sys, "RefGameData");
+        static DRAVOVIA.Game.Params.PurchasableParam[] Presents => ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams;
 
         static object Call(object o, string method, params object[] args) =>
             o.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, args.Select(a => a.GetType()).ToArray()).Invoke(o, args);
@@ -151,8 +152,7 @@ namespace Game.Tests
             var lineup = Data.GetShopLineup();
             Open(run, SHOP);
             CloseTutorial(run, "Right"); // Right: A would also reach the shop in the frame the tutorial closes
-            var presents = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams;
-            Assert.Contains(Yen(lineup.Select(i => presents[i].Price).ToArray()), string.Join("\n", run.Lines)); // each tile's price
+            Assert.Contains(Yen(lineup.Select(i => Presents[i].Price).ToArray()), string.Join("\n", run.Lines)); // each tile's price
             var selector = Field(Field(Home, "m_shop"), "m_selector");
             for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
             Assert.True(!Data.GetNewItemState(lineup[1]) && Data.GetNewItemState(lineup[9])); // NEW is cleared only where the cursor went (issue 26)
@@ -161,7 +161,7 @@ namespace Game.Tests
             run.Do("Right", "wait 10", "A", "wait 60"); // No
             Assert.Equal(80000, Data.GetMoney());
             run.Do("A", "wait 60", "A", "wait 60"); // again, Yes
-            int price = presents[lineup[3]].Price;
+            int price = Presents[lineup[3]].Price;
             Assert.Equal(80000 - price, Data.GetMoney());
             Assert.True(Data.HasPresent(lineup[3]));
             run.Do("A", "wait 60"); // sold out
@@ -176,8 +176,7 @@ namespace Game.Tests
         {
             using var run = NewGame();
             NextDay(run);
-            var presents = ((DRAVOVIA.Game.Params.PurchasableParams)Call(Sys, "RefPurchasableParams")).PresentParams;
-            bool Ordinary(int i) => presents[i].PresentType == DRAVOVIA.Game.Params.OnlyOncePresentType.Num && !presents[i].IsBirthdayPresent;
+            bool Ordinary(int i) => Presents[i].PresentType == DRAVOVIA.Game.Params.OnlyOncePresentType.Num && !Presents[i].IsBirthdayPresent;
             Assert.Equal(10, Data.GetShopLineup().Length);
             Assert.All(Data.GetShopLineup(), i => Assert.True(Ordinary(i)));
 
@@ -189,7 +188,7 @@ namespace Game.Tests
             CloseTutorial(run, "Right");
             Assert.Contains("[text] text: Birthday present for Kana", run.Lines);
             var lineup = Data.GetShopLineup();
-            Assert.True(presents[lineup[0]].IsBirthdayPresent && presents[lineup[0]].WhoseItems() == CharID.KANA);
+            Assert.True(Presents[lineup[0]].IsBirthdayPresent && Presents[lineup[0]].WhoseItems() == CharID.KANA);
             Assert.All(lineup.Skip(1), i => Assert.True(Ordinary(i)));
         }
 
