@@ -41,6 +41,7 @@ namespace DRAVOVIA.After
 
             m_scenarios = new List<(MSGGROUP, MSGGROUP)>(); 
             m_scenarioIndex = 0;
+            m_state = State.AFTER;
             m_isDone = false;
 
             system.ShowTalk2DScene(gamedata.QueryAfterBGType());
