@@ -57,5 +57,19 @@ namespace Game.Tests
             run.Do("space");
             Assert.Equal($"[text] indexMesh: {groups.OrderBy(g => g).ToList().IndexOf(groups[kana]) + 1}/{n}", index());
         }
+
+        [Fact]
+        public void WordGameLeftAtItsVerdictKeepsTheNextOne()
+        {
+            // Kana's first word game: its line, tutorial and three rows; the verdict left for the list (L), away and back
+            int game = Enum.GetValues<MSGGROUP>().Skip(2).Where((g, i) => i % 2 == 0).ToList().IndexOf(MSGGROUP.KANA_4100001_0_2_BEGIN);
+            using var run = new GameRun("ScenarioCheck");
+            run.UntilShown("[text] indexMesh: 1/").Do(Enumerable.Repeat("Right", game / 10).Concat(Enumerable.Repeat("Down", game % 10)).ToArray());
+            run.Do("wait 60", "R", "A", "wait 40", "A", "wait 40", "A", "wait 40", "A", "wait 40", "A").UntilShown("SE: AddLikability", 5);
+            // read again, skipped (Y) to the word game: its first row leaves it on the second
+            run.Do("wait 60", "L", "Down", "Up", "wait 60", "R", "hold Y 90", "A", "wait 30");
+            Assert.Equal(2, run.Count("SE: Choice_2"));
+            Assert.True(UnityEngine.Object.FindObjectOfType<ConversationWindow>().IsConjunctionConversationActive(), "the word game");
+        }
     }
 }

@@ -63,6 +63,8 @@ namespace DRAVOVIA
 		private int[] m_ownChoice;
 		// 文字列取得補正
 		private int[] m_offset;
+		// 判定後の入力待ち (強制終了で止める)
+		private CancellationTokenSource m_waitCts;
 
 
 		public void Enter(MSGID baseid, MSGID title)
@@ -300,7 +302,9 @@ namespace DRAVOVIA
 				.ToUniTask(cancellationToken: token);
 
 				// 入力を待つ
-				await waitInput(token);
+				m_waitCts?.Dispose();
+				m_waitCts = CancellationTokenSource.CreateLinkedTokenSource(token);
+				if (await waitInput(m_waitCts.Token).SuppressCancellationThrow()) return;
 				m_isDone = true;
 
 			}).Play().SetAutoKill(true);
@@ -344,6 +348,7 @@ namespace DRAVOVIA
 		/// </summary>
 		public void ForceExit()
 		{
+			m_waitCts?.Cancel();
 			m_isDone = false;
 			resetDecision(m_correct, m_correctEffect);
 			resetDecision(m_wrong, m_wrongEffect);
