@@ -60,6 +60,7 @@ namespace DRAVOVIA
         public void Rewind()
         {
             m_sequence.Rewind();
+            m_isPlaying = false;
 
             transform.localPosition = m_startPos;
         }
