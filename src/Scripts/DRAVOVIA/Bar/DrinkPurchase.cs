@@ -210,6 +210,7 @@ namespace DRAVOVIA.Bar
 
         async UniTask selectYes(CancellationToken cts)
         {
+            m_cts?.Dispose();
             m_cts = new CancellationTokenSource();
             m_state = State.WAIT;
             m_confirmDialog.Exit();
