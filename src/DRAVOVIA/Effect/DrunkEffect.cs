@@ -20,6 +20,7 @@ namespace DRAVOVIA
 
         public void Show()
         {
+            m_drunkEffect.DOKill();
             m_drunkEffect.gameObject.SetActive(true);
             m_drunkEffect.DOFade(1.0f, FADE_DURATION).OnComplete(() => {
                 m_drunkEffect.DOFade(LOOP_END_VALUE, LOOP_DURATION).SetLoops(-1, LoopType.Yoyo)
