@@ -58,7 +58,7 @@ namespace DRAVOVIA
         private int TextLength => GBSystem.Instance.RefMessage().RefText(m_text).Length;
         public bool IsDone => m_isDone;
 
-        ~ConversationWindow()
+        private void OnDestroy()
         {
             if (m_params != null)
             {
