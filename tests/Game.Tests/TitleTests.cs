@@ -80,7 +80,7 @@ namespace Game.Tests
             // the three routes cleared: rich mode opens on the next boot
             foreach (var route in new[] { EndingType.KANA, EndingType.RIN, EndingType.MIUKA }) Save.SetClearRoute((int)route);
             Sys.Save();
-            run.UntilShown("[sound] SE: Save", 5);
+            run.Until(() => run.Count("[sound] SE: Save") == 2, 5); // the first was the remade save's
             using var again = new GameRun(dataDir: run.DataDir);
             Ready(again.UntilShown(Text(MSGID.RICH_MODE_OPEN), 30)).Do("A");
             Ready(again.UntilShown(Text(MSGID.HAREM_NOTIFY), 5)).Do("A");
