@@ -119,6 +119,12 @@ namespace Game.Tests
         [Fact]
         public void QuitAsksAndEndsOnYes()
         {
+            using (var boot = new GameRun())   // before the title: no env scene shown yet
+            {
+                boot.UntilShown("warning text fade in done", 10).Do("quit").UntilShown(Text(MSGID.TITLE_QUIT_CONFIRM), 2);
+                Ready(boot).Do("A").Until(() => Application.HasQuit, 10);
+            }
+
             using var run = ToTitle(new GameRun());
             run.Do("quit").UntilShown(Text(MSGID.TITLE_QUIT_CONFIRM), 2);
             Ready(run).Do("Right", "A").Until(() => !Sys.IsInConfirmQuit, 2);

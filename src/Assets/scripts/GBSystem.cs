@@ -907,14 +907,14 @@ namespace DRAVOVIA
         {
             var name = id.ToString();
             m_sound.PlayVoice(name);
-            GetActiveEnvScene().StartLipSync(charID, GetVoiceAudioSource());
+            GetActiveEnvScene()?.StartLipSync(charID, GetVoiceAudioSource());
         }
 
 
         public void PlayVoice(DRAVOVIA.Game.CharID charID, string name)
         {
             m_sound.PlayVoice(name);
-            GetActiveEnvScene().StartLipSync(charID, GetVoiceAudioSource());
+            GetActiveEnvScene()?.StartLipSync(charID, GetVoiceAudioSource());
         }
         
         public void StopVoice()
