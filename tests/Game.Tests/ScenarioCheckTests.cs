@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using DRAVOVIA;
 using DRAVOVIA.Debug_;
 using DRAVOVIA.Game;
@@ -45,9 +46,16 @@ namespace Game.Tests
             run.Do("Select");
             Assert.Equal($"[text] indexMesh: {n}/{n}", index());
 
+            void pick(int i) => run.Do("Start").Do(Enumerable.Repeat("Right", i / 10).Concat(Enumerable.Repeat("Down", i % 10)).ToArray());
+            // Kana's drunk talk: Kana loaded drunk
+            pick(groups.IndexOf("KANA_4120001_0_0_BEGIN"));
+            var kanaHandle = ((System.Collections.IList)typeof(DRAVOVIA.Scene.EnvSceneBase).GetField("m_characters", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(UnityEngine.Object.FindObjectOfType<ScenarioCheck>()))[0];
+            Assert.True((bool)kanaHandle.GetType().GetField("m_isDrunk", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kanaHandle));
+
             // Kana's first conversation: set in the window with Kana loaded
             int kana = groups.FindIndex(g => g.StartsWith("KANA_"));
-            run.Do("Start").Do(Enumerable.Repeat("Right", kana / 10).Concat(Enumerable.Repeat("Down", kana % 10)).ToArray());
+            pick(kana);
             Assert.Equal($"[text] indexMesh: {kana + 1}/{n}", index());
             Assert.True(run.Shown($"Conversation start [{groups[kana].Replace("_BEGIN", "_0_TEXT")}]"));
             run.UntilShown("[Character/PC01_Kana/01_Uniform/PC01_Kana.prefab] preload done.");

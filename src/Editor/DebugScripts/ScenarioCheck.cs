@@ -299,7 +299,7 @@ namespace DRAVOVIA.Debug_
                 GBSystem.Instance.RefGameData().SetCastCharacter(charId);
             }
 
-            GBSystem.Instance.GetActiveEnvScene().SetDrunk(0, m_dic[m_select].Item1.ToString().Contains($"_4{(int)m_nowDisplayChara + 1}200"));
+            GBSystem.Instance.GetActiveEnvScene().SetDrunk(0, m_dic[m_select].Item1.ToString().Contains($"_4{(int)charId + 1}200"));
         }
     }
 }
