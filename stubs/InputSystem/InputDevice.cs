@@ -64,7 +64,11 @@ namespace UnityEngine.InputSystem
     // The mouse stays put and does not scroll; EventSystem.Click presses its left button.
     public class Mouse : InputDevice
     {
-        public static Mouse current { get; } = new Mouse();
+        internal static readonly Mouse device = new Mouse();
+        public static Mouse current { get; internal set; } = device;
+
+        // A gamepad-only machine: no mouse (current is null) until the engine is reset.
+        public static void Unplug() => current = null;
 
         Mouse() : base("Mouse")
         {

@@ -16,7 +16,8 @@ namespace UnityEngine.InputSystem
             Engine.Resetting += () =>
             {
                 Keyboard.current.Clear();
-                Mouse.current.Clear();
+                Mouse.current = Mouse.device;
+                Mouse.device.Clear();
                 EventSystem.Clear();
                 latching = false; // Reset drops the EarlyUpdate subscribers
             };
@@ -30,7 +31,7 @@ namespace UnityEngine.InputSystem
             Engine.EarlyUpdate += () =>
             {
                 Keyboard.current.Latch();
-                Mouse.current.Latch();
+                Mouse.device.Latch();
                 EventSystem.SendPendingClicks();
             };
         }

@@ -71,6 +71,7 @@ namespace Game.Tests
         public void Cheki()
         {
             using var r = NewGameToJune();
+            UnityEngine.InputSystem.Mouse.Unplug();   // a gamepad-only machine: the camera reads the wheel and the mouse
             ToInvitation(r);
             int start = r.Lines.Count;
             Assert.True(r.Shown("チェキを撮る？（2,000円）"), "the price dialog");

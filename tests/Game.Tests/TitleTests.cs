@@ -101,6 +101,7 @@ namespace Game.Tests
             run.Do("Right", "Down", "Right");                       // display, text speed
             run.Do("Down", "Down", "Down", "Down", "Down", "Down", "Left"); // voice volume
             Assert.Contains(run.Lines, l => l.StartsWith("[sound] Voice: ACTION_KANA_4101101"));
+            Assert.Equal(0f, GBInput.ScrollAxis);                    // the wheel not turned
             int before = run.Lines.Count;
             run.Do("Down", "Right");                                // language
             Assert.Equal(Language.English, Save.GetLanguage());

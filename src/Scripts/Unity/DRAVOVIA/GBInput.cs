@@ -251,7 +251,7 @@ namespace DRAVOVIA
 
         static float getScrollAxis(float value)
         {
-            return value / Mathf.Abs(value);
+            return value != 0f ? value / Mathf.Abs(value) : 0f;
         }
 
         static private Vector2 GetStickValue(InputAction stick)
@@ -354,13 +354,13 @@ namespace DRAVOVIA
         static public Vector2 LStick { get { return GetStickValue(leftStick); } }
         static public Vector2 RStick { get { return GetStickValue(rightStick); } }
 
-        static public float ScrollAxis { get { return getScrollAxis(scrollWheel.ReadValue().y); } }
+        static public float ScrollAxis { get { return scrollWheel != null ? getScrollAxis(scrollWheel.ReadValue().y) : 0f; } }
         static public bool LeftClick { get { return isMouseTriggered(leftClick); } }
         static public bool RightClick { get { return isMouseTriggered(rightClick); } }
 
         static public Vector2 CameraControll()
         {
-            if (RStick == Vector2.zero)
+            if (RStick == Vector2.zero && mouseCamera != null)
             {
                 return mouseCamera.ReadValue<Vector2>();
             }
@@ -450,7 +450,7 @@ namespace DRAVOVIA
         static public Vector2 s_mousePrePos;
         static public void UpdateMouse()
         {
-            if (s_inputDevice.Value != Mouse.current)
+            if (Mouse.current != null && s_inputDevice.Value != Mouse.current)
             {
                 // 実行時のマウスポジションが使われてしまうので事前に取得しておいて比較する．
                 var pos = Mouse.current.position.value;
