@@ -166,7 +166,13 @@ namespace Game.Tests
             Ready(again).Do("Down", "A");
             Assert.Equal(1, Count(again, "[sound] SE: Beep")); // slot 6 is empty
             again.Do("Up", "Up", "Up", "Up", "A").UntilShown(Text(MSGID.SAVE_LOAD_LOAD_CONFIRM), 2);
-            Ready(again).Do("A").UntilShown("[scene] loaded HomeScene", 10);
+            // No, and at once a click on the slot: asked again
+            var slot2 = Get<System.Collections.Generic.List<GameObject>>(Get<LoadMenuUI>(menu, "m_ui"), "m_saveSlot")[2];
+            Ready(again).Do("B");
+            Engine.ClickHook(slot2);
+            Ready(again.Do("wait 2"));
+            Assert.True(Sys.GetConfirmDialog().IsActive());
+            again.Do("A").UntilShown("[scene] loaded HomeScene", 10);
             Assert.Equal(money + 2000, Sys.RefGameData().GetMoney());
             Assert.Equal(DRAVOVIA.Game.GameData.GAME_START_DATE.AddDays(1), Sys.RefGameData().GetGameDate());
         }

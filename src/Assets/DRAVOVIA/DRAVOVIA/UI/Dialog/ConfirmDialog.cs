@@ -102,6 +102,7 @@ namespace DRAVOVIA
                 footer.ForceShow(FooterType.Default);
             }
 
+            gameObject.transform.DOKill(); // 閉じ途中のアニメーションが開いたダイアログを消さないように
             gameObject.transform.localScale = Vector3.zero;
             gameObject.SetActive(true);
             gameObject.transform.DOScale(Vector3.one, SCALE_DURATION).SetUpdate(UpdateType.Normal, true).Play().OnComplete(() => {
