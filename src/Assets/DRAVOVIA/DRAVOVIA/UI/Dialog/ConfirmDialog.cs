@@ -268,9 +268,9 @@ namespace DRAVOVIA
                 return;
             }
 
-            await selectedYes(this.GetCancellationTokenOnDestroy());
-
             m_result = State.YES;
+
+            await selectedYes(this.GetCancellationTokenOnDestroy());
         }
 
         public void OnNoButton()
@@ -291,9 +291,9 @@ namespace DRAVOVIA
                 return;
             }
 
-            await selectedNo(this.GetCancellationTokenOnDestroy());
-
             m_result = State.NO;
+
+            await selectedNo(this.GetCancellationTokenOnDestroy());
         }
 
         public void SetEnablePointerEventInConfirmQuit(bool enable)
