@@ -201,7 +201,7 @@ namespace DRAVOVIA
             if (!GBSystem.Instance.RefGameData().HasScouter())
                 return;
 
-            Vector3 startPos = m_likabilityUIContainer.transform.localPosition;
+            Vector3 startPos = m_likabilityUIStartPos;
             setActiveLikabilityUI(true);
             
             for (int i = 0; i < 3; i++)
@@ -217,6 +217,7 @@ namespace DRAVOVIA
         {
             // hide 단계 생략. 곧 off 될것이므로 의미 없음
             setActiveLikabilityUI(false);
+            m_likabilityUIContainer.transform.DOKill();
             m_likabilityUIContainer.transform.localPosition = m_likabilityUIStartPos;
         }
 

@@ -36,6 +36,7 @@ namespace DRAVOVIA
             m_index = 0;
             m_image.sprite = m_sprites[m_index];
             this.gameObject.SetActive(true);            
+            this.transform.DOKill(); // 隠し途中のアニメーションに消されないように
             this.transform.DOLocalMoveY(-450f, TRANSFORM_DURATION).SetUpdate(UpdateType.Normal, true).Play().SetAutoKill();
 
             m_isPlaying = true;
