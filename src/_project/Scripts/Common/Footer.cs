@@ -92,7 +92,9 @@ namespace DRAVOVIA
 			m_preTypeList.RemoveAt(m_preTypeList.Count - preIndex);
 			if (footerType == FooterType.NUM)
 			{
-				Hide();
+				// 非表示に戻すだけ(Hideだと今のフッターを積み直してしまう)
+				m_nowType = FooterType.NUM;
+				gameObject.SetActive(false);
 				return;
 			}
 			setup(footerType);

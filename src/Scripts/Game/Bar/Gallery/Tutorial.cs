@@ -152,7 +152,7 @@ namespace DRAVOVIA.Gallery {
                 setupItem(i, i);
                 m_items[i].SetSelected(i == 0);
             }
-            m_scrollBar.SetBarSize((float)m_items.Count / (m_tutorialCount - m_items.Count));
+            m_scrollBar.SetBarSize((float)m_items.Count / m_tutorialCount);
             m_scrollBar.SetBarPosition(0f, true);
         }
         public void hide() {
