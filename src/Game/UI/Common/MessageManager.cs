@@ -62,9 +62,11 @@ namespace DRAVOVIA
         // Public Method ----
         public async UniTask Setup()
         {
-            TextAsset textAsset = await Addressables.LoadAssetAsync<TextAsset>("msg.csv");
+            var handle = Addressables.LoadAssetAsync<TextAsset>("msg.csv");
+            TextAsset textAsset = await handle;
 
             string[] sts = textAsset.text.Split("\n");
+            Addressables.Release(handle); // テキストは分割済みなので解放する
 
             // 各行から順番に一つ一つ読み込む。
             foreach (string st in sts)

@@ -33,6 +33,12 @@ namespace DRAVOVIA.Title
             m_textLabel.SetColor(isSelectable ? Color.white : Color.gray);
         }
 
+        private void OnDestroy()
+        {
+            // Setupで作ったマテリアルを破棄する
+            Destroy(m_base.material);
+        }
+
         public void SetSelected(bool selected)
         {
             if (m_effectContainer.activeSelf == selected) { return; }

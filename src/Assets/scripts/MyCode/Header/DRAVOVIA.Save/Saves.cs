@@ -91,6 +91,9 @@ namespace DRAVOVIA.Save
 		{
 			yield return new WaitForEndOfFrame();
 
+			// 前の写真はGameDataに写し済みなので削除
+			UnityEngine.Object.Destroy(m_chekiTexture);
+
 			// 代替エンジンの画面は空なので、切り抜き・縮小は空の写真を作るだけ
 			m_chekiTexture = new Texture2D(GameData.CHEKI_WIDTH, GameData.CHEKI_HEIGHT);
 		}
