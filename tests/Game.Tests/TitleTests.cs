@@ -80,7 +80,7 @@ namespace Game.Tests
             // the three routes cleared: rich mode opens on the next boot
             foreach (var route in new[] { EndingType.KANA, EndingType.RIN, EndingType.MIUKA }) Save.SetClearRoute((int)route);
             Sys.Save();
-            run.UntilShown("[sound] SE: Save", 5);
+            run.Until(() => run.Count("[sound] SE: Save") == 2, 5); // the first was the remade save's
             using var again = new GameRun(dataDir: run.DataDir);
             Ready(again.UntilShown(Text(MSGID.RICH_MODE_OPEN), 30)).Do("A");
             Ready(again.UntilShown(Text(MSGID.HAREM_NOTIFY), 5)).Do("A");
@@ -101,6 +101,7 @@ namespace Game.Tests
             run.Do("Right", "Down", "Right");                       // display, text speed
             run.Do("Down", "Down", "Down", "Down", "Down", "Down", "Left"); // voice volume
             Assert.Contains(run.Lines, l => l.StartsWith("[sound] Voice: ACTION_KANA_4101101"));
+            Assert.Equal(0f, GBInput.ScrollAxis);                    // the wheel not turned
             int before = run.Lines.Count;
             run.Do("Down", "Right");                                // language
             Assert.Equal(Language.English, Save.GetLanguage());
@@ -119,6 +120,12 @@ namespace Game.Tests
         [Fact]
         public void QuitAsksAndEndsOnYes()
         {
+            using (var boot = new GameRun())   // before the title: no env scene shown yet
+            {
+                boot.UntilShown("warning text fade in done", 10).Do("quit").UntilShown(Text(MSGID.TITLE_QUIT_CONFIRM), 2);
+                Ready(boot).Do("A").Until(() => Application.HasQuit, 10);
+            }
+
             using var run = ToTitle(new GameRun());
             run.Do("quit").UntilShown(Text(MSGID.TITLE_QUIT_CONFIRM), 2);
             Ready(run).Do("Right", "A").Until(() => !Sys.IsInConfirmQuit, 2);
@@ -159,7 +166,13 @@ namespace Game.Tests
             Ready(again).Do("Down", "A");
             Assert.Equal(1, Count(again, "[sound] SE: Beep")); // slot 6 is empty
             again.Do("Up", "Up", "Up", "Up", "A").UntilShown(Text(MSGID.SAVE_LOAD_LOAD_CONFIRM), 2);
-            Ready(again).Do("A").UntilShown("[scene] loaded HomeScene", 10);
+            // No, and at once a click on the slot: asked again
+            var slot2 = Get<System.Collections.Generic.List<GameObject>>(Get<LoadMenuUI>(menu, "m_ui"), "m_saveSlot")[2];
+            Ready(again).Do("B");
+            Engine.ClickHook(slot2);
+            Ready(again.Do("wait 2"));
+            Assert.True(Sys.GetConfirmDialog().IsActive());
+            again.Do("A").UntilShown("[scene] loaded HomeScene", 10);
             Assert.Equal(money + 2000, Sys.RefGameData().GetMoney());
             Assert.Equal(DRAVOVIA.Game.GameData.GAME_START_DATE.AddDays(1), Sys.RefGameData().GetGameDate());
         }

@@ -102,6 +102,7 @@ namespace DRAVOVIA
                 footer.ForceShow(FooterType.Default);
             }
 
+            gameObject.transform.DOKill(); // 閉じ途中のアニメーションが開いたダイアログを消さないように
             gameObject.transform.localScale = Vector3.zero;
             gameObject.SetActive(true);
             gameObject.transform.DOScale(Vector3.one, SCALE_DURATION).SetUpdate(UpdateType.Normal, true).Play().OnComplete(() => {
@@ -267,9 +268,9 @@ namespace DRAVOVIA
                 return;
             }
 
-            await selectedYes(this.GetCancellationTokenOnDestroy());
-
             m_result = State.YES;
+
+            await selectedYes(this.GetCancellationTokenOnDestroy());
         }
 
         public void OnNoButton()
@@ -290,9 +291,9 @@ namespace DRAVOVIA
                 return;
             }
 
-            await selectedNo(this.GetCancellationTokenOnDestroy());
-
             m_result = State.NO;
+
+            await selectedNo(this.GetCancellationTokenOnDestroy());
         }
 
         public void SetEnablePointerEventInConfirmQuit(bool enable)
