@@ -128,6 +128,10 @@ namespace DRAVOVIA
 
         private void setup()
         {
+            // 前回の演出で動かした分を戻す
+            m_dateScaleContainer.transform.localPosition += new Vector3(m_addValue * MOVE_DISTANCE, 0, 0);
+            m_addValue = 0;
+
             m_preDateParam = GBSystem.Instance.RefGameData().GetGamePreDate();
 
             setMainDate(m_preDateParam);

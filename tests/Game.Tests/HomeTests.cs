@@ -312,6 +312,17 @@ namespace Game.Tests
             ToHome(run);
             Assert.Equal(new DateTime(2023, 5, 13), Data.GetGameDate());
             Assert.Equal(new DateTime(2023, 5, 7), Data.GetGamePreDate());
+
+            // issue 33: the date window entered again counts the six days again, from where its scale began
+            var window = (DRAVOVIA.DateWindow)Field(Home, "m_dateWindow");
+            var scale = ((Component)Field(window, "m_dateScaleContainer")).transform;
+            float x = scale.localPosition.x;
+            int steps = Count(run, "[sound] SE: CalendarWeekday");
+            window.Enter();
+            window.Play();
+            run.Until(() => window.IsDone, 30, "the date window");
+            Assert.Equal(steps + 5, Count(run, "[sound] SE: CalendarWeekday"));
+            Assert.Equal(x, scale.localPosition.x);
         }
 
         [Fact]
