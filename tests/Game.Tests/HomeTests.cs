@@ -192,6 +192,27 @@ namespace Game.Tests
             Assert.All(lineup.Skip(1), i => Assert.True(Ordinary(i)));
         }
 
+        // issue 33: a lineup of three rows scrolls down to its last row and wraps to the first; the shop opens again on the first
+        [Fact]
+        public void ShopScrollsPastTheSecondRow()
+        {
+            using var run = NewGame();
+            NextDay(run);
+            typeof(GameData).GetField("m_shopLineup", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Data, Enumerable.Range(0, 13).ToArray());
+            Open(run, SHOP);
+            CloseTutorial(run, "Right");
+            var selector = Field(Field(Home, "m_shop"), "m_selector");
+            var items = ((GameObject)Field(selector, "m_itemContainer")).transform;
+            run.Do("Down", "wait 10", "Down", "wait 30");
+            Assert.Equal(2, (int)Field(selector, "m_select") / 5);
+            Assert.Equal(400f, items.localPosition.y);
+            run.Do("Down", "wait 30");
+            Assert.Equal((0, 0f), ((int)Field(selector, "m_select") / 5, items.localPosition.y));
+            run.Do("Up", "wait 30", "B", "wait 60");
+            Open(run, SHOP);
+            Assert.Equal((0, 0f), ((int)Field(selector, "m_select") / 5, items.localPosition.y));
+        }
+
         [Fact]
         public void CalendarShowsTheMonthAndClosesOnB()
         {

@@ -108,6 +108,12 @@ namespace DRAVOVIA.Home
         private PurchasableParams purchasableParams
             => GBSystem.Instance.RefPurchasableParams();
 
+        /// <summary>
+        /// 行数 (表示される行数より少なければ表示される行数)
+        /// </summary>
+        private int rowNum
+            => Mathf.Max((m_items.Count - 1) / ICON_NUM_PER_ROW + 1, SHOWN_ROW);
+
         void Start()
         {
             createShopItem(GBSystem.Instance.RefGameData().GetShopLineup());
@@ -152,6 +158,8 @@ namespace DRAVOVIA.Home
             m_state = State.WAIT;
 
             m_select = 0;
+            m_shownArea = 0;
+            m_itemContainer.transform.localPosition = Vector3.zero;
             gameObject.SetActive(true);
             m_base.transform.localPosition = new Vector3(-440, 175, 0);
             m_base.transform.DOLocalMove(Vector3.zero, FADE_DURATION).Play();
@@ -224,7 +232,7 @@ namespace DRAVOVIA.Home
             else if (GBInput.UpTriggeredR)
             {
                 GBSystem.Instance.PlaySelectSE();
-                y = ((y - 1) + SHOWN_ROW) % SHOWN_ROW;
+                y = ((y - 1) + rowNum) % rowNum;
                 if (y < m_shownArea)
                 {
                     m_shownArea = m_shownArea - 1;
@@ -239,7 +247,7 @@ namespace DRAVOVIA.Home
             else if (GBInput.DownTriggeredR)
             {
                 GBSystem.Instance.PlaySelectSE();
-                y = (y + 1) % SHOWN_ROW;
+                y = (y + 1) % rowNum;
                 if (y >= m_shownArea + SHOWN_ROW)
                 {
                     m_shownArea = m_shownArea + 1;
@@ -277,7 +285,7 @@ namespace DRAVOVIA.Home
         /// <returns>判定値</returns>
         private bool isBottomRow(int row)
         {
-            return row == SHOWN_ROW-1;
+            return row == rowNum-1;
         }
 
         /// <summary>
