@@ -34,6 +34,11 @@ namespace DRAVOVIA.Game.Params
         //Inspector表示の日付をよしなに
         private void updateItemName()
         {
+            // 追加したばかりの要素 (0月0日) や2023年に無い日付は名前を付けない
+            if (m_month < 1 || m_month > 12 || m_day < 1 || m_day > DateTime.DaysInMonth(2023, m_month))
+            {
+                return;
+            }
             DateTime date = new DateTime(2023, m_month, m_day);
             m_itemName = date.ToString("MM/dd (ddd)");
         }
