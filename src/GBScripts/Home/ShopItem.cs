@@ -172,7 +172,7 @@ namespace DRAVOVIA.Home
             {
                 // 浮遊演出をする
                 var ratio = Mathf.Sin(Time.time * m_speed) * m_width + m_itemPos.y;
-                m_itemImg.transform.localPosition = new Vector3(0, ratio, 0);
+                m_itemImg.transform.localPosition = new Vector3(m_itemPos.x, ratio, m_itemPos.z);
             }
             else
             {
