@@ -150,6 +150,7 @@ namespace DRAVOVIA.Home
 						exit( false );
 						m_confirmDialog.Exit( );
 						m_confirmDialog = null;
+						m_state = State.DONE;
 						await GBSystem.Instance.ChangeSceneAsyncFromTo( "HomeScene", "HolidayAfterScene" );
 					}
 					else if ( m_confirmDialog.IsNoSelected( ) )
