@@ -761,7 +761,7 @@ namespace DRAVOVIA.Scene
                 return;
             }
 
-            GBSystem.Instance.PlayDecideSE();
+            // 決定音は enterIcon で鳴らす
             await enterIcon(this.GetCancellationTokenOnDestroy());
         }
 
