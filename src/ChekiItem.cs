@@ -39,7 +39,7 @@ namespace DRAVOVIA.ListSelector
             }
 
             // 写真のバイナリ(RGBA)からテクスチャを作る
-            m_texture = new Texture2D(GameData.CHEKI_WIDTH, GameData.CHEKI_HEIGHT);
+            m_texture = new Texture2D(GameData.CHEKI_WIDTH, GameData.CHEKI_HEIGHT, TextureFormat.RGBA32, false);
             m_texture.LoadRawTextureData(gameData.GetRawChekiData(slot));
             m_texture.Apply();
             m_photo.texture = m_texture;

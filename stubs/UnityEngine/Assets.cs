@@ -11,19 +11,40 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
+    public enum TextureFormat { RGBA32 = 4 }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
+    }
+
+    // As Unity's: RGBA32 with a full mip chain unless asked otherwise; the raw data holds every level.
     public class Texture2D : Texture
     {
         byte[] data;
 
-        public Texture2D(int width, int height)
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            data = new byte[width * height * 4];
+            int size = 0;
+            for (int w = width, h = height; ; w = Math.Max(1, w / 2), h = Math.Max(1, h / 2))
+            {
+                size += w * h * 4;
+                if (!mipChain || w == 1 && h == 1) break;
+            }
+            data = new byte[size];
         }
 
         public byte[] GetRawTextureData() => (byte[])data.Clone();
-        public void LoadRawTextureData(byte[] bytes) => data = (byte[])bytes.Clone();
+
+        public void LoadRawTextureData(byte[] bytes)
+        {
+            if (bytes.Length < data.Length) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            Array.Copy(bytes, data, data.Length);
+        }
         public void Apply() { }
 
         internal override Object CloneObject()

@@ -203,8 +203,8 @@ namespace Game.Tests
         {
             var dir = Data(s =>
             {
-                Sys.RefGameData().SaveCheki(0, new Texture2D(300, 400), 1);
-                Sys.RefGameData().SaveCheki(1, new Texture2D(300, 400), 2);
+                Sys.RefGameData().SaveCheki(0, new Texture2D(300, 400, TextureFormat.RGBA32, false), 1);
+                Sys.RefGameData().SaveCheki(1, new Texture2D(300, 400, TextureFormat.RGBA32, false), 2);
                 Sys.UpdateSaveSlot(2);
             });
             using (var run = ToGallery(dir))

@@ -92,7 +92,7 @@ namespace DRAVOVIA.Save
 			yield return new WaitForEndOfFrame();
 
 			// 代替エンジンの画面は空なので、切り抜き・縮小は空の写真を作るだけ
-			m_chekiTexture = new Texture2D(GameData.CHEKI_WIDTH, GameData.CHEKI_HEIGHT);
+			m_chekiTexture = new Texture2D(GameData.CHEKI_WIDTH, GameData.CHEKI_HEIGHT, TextureFormat.RGBA32, false);
 		}
 
 		public Texture2D GetChekiTexture()
