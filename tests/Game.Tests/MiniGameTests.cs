@@ -86,6 +86,9 @@ namespace Game.Tests
             Assert.Equal(2 * 2000, Data.GetMiniGamePayment());
             Assert.True(Data.IsChekiValid(0), "the photo in the first slot");
             Assert.False(Data.IsChekiValid(1));
+            // the pose items go with the game, so the next cheki's list does not pile on them
+            var ui = Object.FindObjectOfType<Conversation>().GetComponentInChildren<DRAVOVIA.Bar.MiniGame.ChekiUI>(true);
+            Assert.Equal(0, Field<GameObject>(ui, "m_itemsRoot").transform.childCount);
             Assert.Empty(ErrorsFrom(r, start));
         }
 

@@ -135,7 +135,7 @@ namespace DRAVOVIA.Bar.MiniGame
                 m_chekiGroup.DOFade(0.0f, FADE_TIME).SetLink(gameObject).Play().ToUniTask()
                 ).AttachExternalCancellation(cts);
 
-            m_items.ForEach(x => Destroy(x));
+            m_items.ForEach(x => Destroy(x.gameObject));
             m_items.Clear();
 
             m_cheki.PurgeTexture();
