@@ -80,6 +80,12 @@ namespace Game.Tests
             Assert.Equal(-1, Data.GetPurchasedDrink()[1 * 4 + (int)CharID.KANA]);
             Assert.Equal(like + 15 * 0.5f, Data.GetLikability(CharID.KANA));           // Highball x AddDrinkHaitoRatio
             Assert.Empty(BarErrors(r));
+            // a cast in the hall who is not talking walks as on the change: her talk reaction (every 7-15 s) does not cut it
+            var hole = GBSystem.Instance.GetHoleScene();
+            var idle = Data.GetTodayCastOrderList().First(c => c != CharID.KANA && c != Data.GetCastCharacter());
+            hole.PlayCharacterMotion(idle, EnvSceneBase.MOTION.WALK);
+            r.Do("wait 16s");
+            Assert.True(hole.FindCharacterRootByCharID(idle).GetComponentInChildren<UnityEngine.Animator>().GetCurrentAnimatorStateInfo(2).IsName("Walk"));
         }
 
         [Fact]

@@ -626,7 +626,7 @@ namespace DRAVOVIA.Scene
 
                 // animation condition
                 var state = m_animator.GetCurrentAnimatorStateInfo((int)Layer.LAYER_BASE);
-                if (state.IsName(MOTION.WALK.ToString()))
+                if (state.IsName(MOTION_NAME[(int)MOTION.WALK]))
                 {
                     return;
                 }
