@@ -289,11 +289,6 @@ namespace DRAVOVIA.Scene
                 m_loadState = LoadState.UNLOAD;
             }
 
-            ~CharacterHandle()
-            {
-                Unload();
-            }
-
             public void ChangeParent(GameObject parent)
             {
                 m_parent = parent;
@@ -681,10 +676,7 @@ namespace DRAVOVIA.Scene
                 m_face.SetBlendShapeWeight(m_lipSyncBlendShapeIndex, m_lipSyncWeight);
 
                 // blush
-                if (m_isDrunk)
-                {
-                    m_blushHigh.enabled = true;
-                }
+                m_blushHigh.enabled = m_isDrunk;
 
                 if (m_eyeCloseBlendShapeIndex != -1)
                 {
@@ -887,6 +879,12 @@ namespace DRAVOVIA.Scene
                 m_characters.Add(new CharacterHandle(m_characterRoot[i]));
                 m_initialCharacterRootTransform.Add((m_characterRoot[i].transform.localPosition, m_characterRoot[i].transform.localEulerAngles));
             }
+        }
+
+        // キャラクターの解放はシーン破棄時に(ファイナライザはメインスレッド外で動くため)
+        private void OnDestroy()
+        {
+            m_characters?.ForEach(x => x.Unload());
         }
 
         public void PlayCharacterFacial(DRAVOVIA.Game.CharID id, FACIAL facialID, float duration = 0.2f)
