@@ -416,6 +416,7 @@ namespace DRAVOVIA.Bar.MiniGame
                 m_dialog.Exit();
                 startPoseSelect();
                 m_rotx = m_roty = 0;
+                m_zoom = 0.5f;
                 m_posOffset = Vector3.zero;
 
                 await UniTask.WhenAll(

@@ -177,8 +177,7 @@ namespace DRAVOVIA.Bar.MiniGame
                 m_ui.PlayPushEffect();
                 await showResult(cts);
             }
-
-            if (m_isFinishedNote)
+            else if (m_isFinishedNote)
             {
                 await showResult(cts);
             }

@@ -55,7 +55,7 @@ namespace DRAVOVIA.Bar.MiniGame
 
             GBSystem.Instance.PlayBGM(GetBGM());
 
-            doSetup( cts );
+            doSetup( cts ).Forget();
 
 			// Character setup
 			var cr = GBSystem.Instance.GetGameRoomScene().FindCharacterRootByCharID( GBSystem.Instance.RefGameData().GetCastCharacter() );
