@@ -97,6 +97,7 @@ namespace DRAVOVIA.Gallery
 			int index)
 		{
 			m_miniGameType = miniGameType;
+			m_isDrunk = isDrunk;
 			GBSystem.Instance.RefGameData().SetCastCharacter(charID);
 			var drunkIdStr = isDrunk ? 1 : 0;
 			var ASMRIDStr = string.Format("{0}_4{1}{2}200{3:0}_0_0",

@@ -174,7 +174,6 @@ namespace DRAVOVIA.Scene
                 }
                 else
                 {
-                    GBSystem.Instance.PlayDecideSE();
                     await enterBackTitle(cts);
                 }
             }
