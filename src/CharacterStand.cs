@@ -1,6 +1,7 @@
 using Cysharp.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
+using UnityEngine.ResourceManagement.AsyncOperations;
 
 namespace DRAVOVIA.Game
 {
@@ -8,6 +9,7 @@ namespace DRAVOVIA.Game
     {
         private GameObject m_parent;
         private GameObject m_chara;
+        private AsyncOperationHandle<GameObject> m_handle;
         private Animator m_animator;
 
         private const int LAYER_FACIAL = 1;
@@ -23,7 +25,8 @@ namespace DRAVOVIA.Game
                 "Character/PC03_Miuka/01_Uniform/PC03_Miuka.prefab"
             };
 
-            m_chara = Addressables.InstantiateAsync(charaAddress[(int)chara], m_parent.transform, false, trackHandle:true).WaitForCompletion();
+            m_handle = Addressables.InstantiateAsync(charaAddress[(int)chara], m_parent.transform, false, trackHandle:true);
+            m_chara = m_handle.WaitForCompletion();
             m_animator = m_chara.GetComponent<Animator>();
 
             m_animator.Play("facial_laugh", LAYER_FACIAL); // 表情
@@ -34,7 +37,7 @@ namespace DRAVOVIA.Game
 
         public void Release()
         {
-            Object.Destroy(m_chara);
+            Addressables.ReleaseInstance(m_handle);
         }
 
         public void SetIdleMotion(string name)
