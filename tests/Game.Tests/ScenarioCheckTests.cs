@@ -13,10 +13,16 @@ namespace Game.Tests
     // The scenario viewer (--scene ScenarioCheck): list, moves, reading, language, sort, the girl loaded.
     public class ScenarioCheckTests
     {
+        // The viewer's list: each conversation's BEGIN, after the two DUMMY rows
+        static readonly System.Collections.Generic.List<string> Groups = Enum.GetValues<MSGGROUP>().Skip(2).Where((g, i) => i % 2 == 0).Select(g => g.ToString()).ToList();
+
+        // The list's i-th entry: Start (the first), Right by ten, Down by one
+        static void Pick(GameRun run, int i) => run.Do("Start").Do(Enumerable.Repeat("Right", i / 10).Concat(Enumerable.Repeat("Down", i % 10)).ToArray());
+
         [Fact]
         public void ViewerListsSetsAndReadsEveryConversation()
         {
-            var groups = Enum.GetValues<MSGGROUP>().Skip(2).Where((g, i) => i % 2 == 0).Select(g => g.ToString()).ToList();
+            var groups = Groups;
             int n = groups.Count;
             var rows = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Addressables", "msg.csv")).Split("\n");
             var second = rows[(int)Enum.Parse<MSGGROUP>(groups[0]) + 3].Split(",,"); // the first conversation's second line
@@ -46,16 +52,15 @@ namespace Game.Tests
             run.Do("Select");
             Assert.Equal($"[text] indexMesh: {n}/{n}", index());
 
-            void pick(int i) => run.Do("Start").Do(Enumerable.Repeat("Right", i / 10).Concat(Enumerable.Repeat("Down", i % 10)).ToArray());
             // Kana's drunk talk: Kana loaded drunk
-            pick(groups.IndexOf("KANA_4120001_0_0_BEGIN"));
+            Pick(run, groups.IndexOf("KANA_4120001_0_0_BEGIN"));
             var kanaHandle = ((System.Collections.IList)typeof(DRAVOVIA.Scene.EnvSceneBase).GetField("m_characters", BindingFlags.NonPublic | BindingFlags.Instance)
                 .GetValue(UnityEngine.Object.FindObjectOfType<ScenarioCheck>()))[0];
             Assert.True((bool)kanaHandle.GetType().GetField("m_isDrunk", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kanaHandle));
 
             // Kana's first conversation: set in the window with Kana loaded
             int kana = groups.FindIndex(g => g.StartsWith("KANA_"));
-            pick(kana);
+            Pick(run, kana);
             Assert.Equal($"[text] indexMesh: {kana + 1}/{n}", index());
             Assert.True(run.Shown($"Conversation start [{groups[kana].Replace("_BEGIN", "_0_TEXT")}]"));
             run.UntilShown("[Character/PC01_Kana/01_Uniform/PC01_Kana.prefab] preload done.");
@@ -70,9 +75,8 @@ namespace Game.Tests
         public void WordGameLeftAtItsVerdictKeepsTheNextOne()
         {
             // Kana's first word game: its line, tutorial and three rows; the verdict left for the list (L), away and back
-            int game = Enum.GetValues<MSGGROUP>().Skip(2).Where((g, i) => i % 2 == 0).ToList().IndexOf(MSGGROUP.KANA_4100001_0_2_BEGIN);
             using var run = new GameRun("ScenarioCheck");
-            run.UntilShown("[text] indexMesh: 1/").Do(Enumerable.Repeat("Right", game / 10).Concat(Enumerable.Repeat("Down", game % 10)).ToArray());
+            Pick(run.UntilShown("[text] indexMesh: 1/"), Groups.IndexOf(nameof(MSGGROUP.KANA_4100001_0_2_BEGIN)));
             run.Do("wait 60", "R", "A", "wait 40", "A", "wait 40", "A", "wait 40", "A", "wait 40", "A").UntilShown("SE: AddLikability", 5);
             // read again, skipped (Y) to the word game: its first row leaves it on the second
             run.Do("wait 60", "L", "Down", "Up", "wait 60", "R", "hold Y 90", "A", "wait 30");
