@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using DG.Tweening;
-using GB.Common.Event;
 using DRAVOVIA.Game;
 using DRAVOVIA.Save;
 using DRAVOVIA.Game.Params;

@@ -1,5 +1,4 @@
 using Cysharp.Threading.Tasks;
-using GameDataBase;
 using DRAVOVIA.Game;
 using DRAVOVIA.Scene;
 

@@ -6,7 +6,6 @@ using DG.Tweening;
 using UnityEngine;
 using DRAVOVIA.Game;
 using DRAVOVIA.Game.Params;
-using GB.UI;
 using DRAVOVIA.Bar;
 
 namespace DRAVOVIA.Scene

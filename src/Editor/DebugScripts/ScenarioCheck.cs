@@ -9,7 +9,6 @@ using DRAVOVIA.Game;
 using Cysharp.Threading.Tasks;
 using UnityEngine.AddressableAssets;
 using UnityEngine.ResourceManagement.AsyncOperations;
-using GB.Conversation;
 using DRAVOVIA.Save;
 using DG.Tweening;
 

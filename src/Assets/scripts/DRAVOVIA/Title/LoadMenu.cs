@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using GameDataBase;
 using UniRx;
 using DRAVOVIA.Save;
 using DRAVOVIA.Game;

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using DRAVOVIA.Game;
 using DRAVOVIA.Save;
-using GB.Localize;
 
 using Cysharp.Threading.Tasks;
 using Cysharp.Threading.Tasks.Linq;
