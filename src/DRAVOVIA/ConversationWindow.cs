@@ -95,19 +95,19 @@ namespace DRAVOVIA
                     if (m_choice.IsLikabilityUpChoice())
                     {
                         var gamedata = GBSystem.Instance.RefGameData();
-                        var aEffect = GameData.AddLikabilityEffect.Middle;
+                        var effect = GameData.AddLikabilityEffect.Middle;
 
                         var likabilityParam = GBSystem.Instance.RefLikabilityParams();
-                        var addConsldt = likabilityParam.AddConversation;
-                        var addConsLikt = likabilityParam.AddConversationDayLikability;
+                        var addLikability = likabilityParam.AddConversation;
+                        var addDayLikability = likabilityParam.AddConversationDayLikability;
                         if (gamedata.IsDrunkConversation())
                         {
-                            aEffect = GameData.AddLikabilityEffect.High;
+                            effect = GameData.AddLikabilityEffect.High;
 
-                            addConsldt = likabilityParam.AddConversationDrunk;
-                            addConsLikt = likabilityParam.AddConversationDrunkDayLikability;
+                            addLikability = likabilityParam.AddConversationDrunk;
+                            addDayLikability = likabilityParam.AddConversationDrunkDayLikability;
                         }
-                        gamedata.AddLikability(gamedata.GetCastCharacter(), addConsldt, addConsLikt, aEffect);
+                        gamedata.AddLikability(gamedata.GetCastCharacter(), addLikability, addDayLikability, effect);
                     }
 
                     textRoutine(cts);
