@@ -18,7 +18,7 @@ namespace DRAVOVIA.Bar
 
         ConfirmDialog m_confirmDialog;
         Camera m_camera;
-        List<CharID> m_chargeChastList = new List<CharID>();
+        List<CharID> m_chargeCastList = new List<CharID>();
 
         const float ANGLE = 10;
 
@@ -54,13 +54,13 @@ namespace DRAVOVIA.Bar
         //現在のチャージNoを取得
         int nowBarCharge => GBSystem.Instance.RefGameData().GetBarCharge();
 
-        public void SetChargeChastList(List<CharID> list)
+        public void SetChargeCastList(List<CharID> list)
         {
-            m_chargeChastList = list;
+            m_chargeCastList = list;
         }
-        public void ClearChargeChastList()
+        public void ClearChargeCastList()
         {
-            m_chargeChastList.Clear();
+            m_chargeCastList.Clear();
             m_castChangeCount = 0;
         }
 
@@ -423,7 +423,7 @@ namespace DRAVOVIA.Bar
             CharID newCastID;
 
 
-            newCastID = m_chargeChastList[m_castChangeCount];
+            newCastID = m_chargeCastList[m_castChangeCount];
             gameData.SetCastCharacter(newCastID);
             gameData.SetChargeCast(newCastID, nowBarCharge);
 

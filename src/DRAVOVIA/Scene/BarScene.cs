@@ -258,28 +258,28 @@ namespace DRAVOVIA.Scene
 		{
 			//相席は本日のキャスおよび、デート申し込み中のキャスのみが相席可能でそのほかはスキップ
 			GameData gamedata = GBSystem.Instance.RefGameData();
-			List<CharID> chragelist = new List<CharID>();
+			List<CharID> chargeList = new List<CharID>();
 			if (gamedata.GetTodayCastOrderList().Count() == 3)
 			{
-				chragelist = gamedata.GetTodayCastOrderList()
+				chargeList = gamedata.GetTodayCastOrderList()
 					.OrderBy(x => System.Guid.NewGuid())
 					.ToList();
 
 				//キャス加工処理
-				if (chragelist.Remove(gamedata.GetCastCharacter()))
-					chragelist.Insert(0, gamedata.GetCastCharacter());
+				if (chargeList.Remove(gamedata.GetCastCharacter()))
+					chargeList.Insert(0, gamedata.GetCastCharacter());
 
 				//キャスをリストの最後に加える
-				chragelist.Add(gamedata.GetCastCharacter());
+				chargeList.Add(gamedata.GetCastCharacter());
 			}
 			else
 			{
-				chragelist = gamedata.GetTodayCastOrderList().Concat(gamedata.GetTodayCastOrderList()).ToList();
+				chargeList = gamedata.GetTodayCastOrderList().Concat(gamedata.GetTodayCastOrderList()).ToList();
 			}
 
 
 			//ドリンク購入キャラXLを表示するキャラのリスト
-			m_drinkPurchase.SetChargeChastList(chragelist);
+			m_drinkPurchase.SetChargeCastList(chargeList);
 		}
 
 
@@ -957,7 +957,7 @@ namespace DRAVOVIA.Scene
 			m_state = State.NONE;
 
 			//注文リストをクリアしておく（遷移後に更新して大丈夫だが、ミニゲーム中断した時用）
-			m_drinkPurchase.ClearChargeChastList();
+			m_drinkPurchase.ClearChargeCastList();
 
 			GameData gamedata = GBSystem.Instance.RefGameData();
 
