@@ -485,17 +485,17 @@ namespace DRAVOVIA.Scene
 			else
 			{
 				//話しかけてくるキャス
-				var ParseList = gameData.QueryComeCloseChara();
+				var comeCloseCharas = gameData.QueryComeCloseChara();
 
 				//本日のキャスは除外
-				var ParseList2 = ParseList.Where(x => x != gameData.GetCastCharacter()).ToList();
+				var otherCharas = comeCloseCharas.Where(x => x != gameData.GetCastCharacter()).ToList();
 
 				//カメラのポジション
 				List<Vector3> orgpos = new List<Vector3>();
 				List<Vector3> orgrot = new List<Vector3>();
-				for (int i = 0; i < ParseList2.Count; i++)
+				for (int i = 0; i < otherCharas.Count; i++)
 				{
-					GameObject charRoot = sys.GetActiveEnvScene().FindCharacterRootByCharID(ParseList2[i]);
+					GameObject charRoot = sys.GetActiveEnvScene().FindCharacterRootByCharID(otherCharas[i]);
 					orgpos.Add( charRoot.transform.localPosition );
 					orgrot.Add( charRoot.transform.localEulerAngles );
 					charRoot.transform.localPosition = COME_CLOSE_TRANSFORM[i].Item1;
@@ -503,20 +503,20 @@ namespace DRAVOVIA.Scene
 				}
 
 				//会話を順に再生
-				foreach (var cto in msg)
+				foreach (var ids in msg)
 				{
-					await sys.ExecuteConversation(cts, cto, false);
+					await sys.ExecuteConversation(cts, ids, false);
 				}
 
 				//終了時.
 				await sys.CrossFade( 0.5f );
 
-				for (int i = 0; i < ParseList2.Count; i++)
+				for (int i = 0; i < otherCharas.Count; i++)
 				{
-					GameObject charRoot = sys.GetActiveEnvScene().FindCharacterRootByCharID(ParseList2[i]);
+					GameObject charRoot = sys.GetActiveEnvScene().FindCharacterRootByCharID(otherCharas[i]);
 					charRoot.transform.localPosition = orgpos[i];
 					charRoot.transform.localEulerAngles = orgrot[i];
-					sys.GetActiveEnvScene().PlayCharacterMotion(ParseList2[i], EnvSceneBase.MOTION.IDLE, 0f);
+					sys.GetActiveEnvScene().PlayCharacterMotion(otherCharas[i], EnvSceneBase.MOTION.IDLE, 0f);
 				}
 			}
 			GBSystem.Instance.GetHoleScene().SetEnableTalkReactionMotion(true);
