@@ -56,12 +56,12 @@ namespace DRAVOVIA
 		/// <summary>
 		/// セットアップ
 		/// </summary>
-		/// <param name="mSGID"></param>
+		/// <param name="id"></param>
 		/// <param name="rowIndex"></param>
 		/// <param name="columnIndex"></param>
-		public void Setup(MSGID mSGID, int rowIndex, int columnIndex)
+		public void Setup(MSGID id, int rowIndex, int columnIndex)
 		{
-			m_textLabel.Set(mSGID);
+			m_textLabel.Set(id);
 			m_rowIndex = rowIndex;
 			m_columnIndex = columnIndex;
 		}

@@ -95,7 +95,7 @@ namespace DRAVOVIA
 				{
 					var item = Instantiate(m_choiceItem, m_choiceContainer[i].transform).GetComponent<ConjunctionChoiceItem>();
 					item.Setup(lst[i, j], i, j);
-					item.SetCallBack(onItemBuuton, onEnterItemButton);
+					item.SetCallBack(onEnterItemButton, onClickItemButton);
 					item.SetActive(i == m_rowIndex);
 					items.Add(item);
 				}
@@ -218,16 +218,16 @@ namespace DRAVOVIA
 		/// ポインタがボタンに入った時のコールバック
 		/// </summary>
 		/// <param name="rowIndex"></param>
-		/// <param name="columIndex"></param>
-		private void onItemBuuton(int rowIndex, int columIndex)
+		/// <param name="columnIndex"></param>
+		private void onEnterItemButton(int rowIndex, int columnIndex)
 		{
-			if (m_columnIndex == columIndex) return;
+			if (m_columnIndex == columnIndex) return;
 
 			// 選択のリセットもあるので仕方なく入れてる
 			if (m_rowIndex == rowIndex)
 			{
 				GBSystem.Instance.PlaySelectSE();
-				m_columnIndex = columIndex;
+				m_columnIndex = columnIndex;
 			}
 		}
 
@@ -235,7 +235,7 @@ namespace DRAVOVIA
 		/// 選択肢がクリックされたときのコールバック
 		/// </summary>
 		/// <param name="rowIndex"></param>
-		public void onEnterItemButton(int rowIndex)
+		public void onClickItemButton(int rowIndex)
 		{
 			if (m_rowIndex == rowIndex) onSelected();
 		}
