@@ -214,7 +214,7 @@ namespace DRAVOVIA
 
             //好感度アップ表示
             var hasLikabilityUp = getLikabilityUpChoice() != 0;
-            var type = (LikabilityUpChance.PanelType)(GBSystem.Instance.RefGameData().IsDrunkConversation() ? 1 : 0);
+            var type = GBSystem.Instance.RefGameData().IsDrunkConversation() ? LikabilityUpChance.PanelType.Gold : LikabilityUpChance.PanelType.Normal;
             m_likabilityUpChance2.gameObject.SetActive(hasLikabilityUp);
             m_likabilityUpChance2.ChangePanel(type);
             m_likabilityUpChance3.gameObject.SetActive(hasLikabilityUp);

@@ -45,8 +45,8 @@ namespace DRAVOVIA.Bar
         {
             var seq = DOTween.Sequence();
             seq.Append(m_notice.transform.DOLocalMoveX(0f, MOVE_DURATION))
-                .Append(m_circle.transform.DOScale(CIRCLE_MAX_SIZE, 0.5f).SetLoops(LOOP_COUNT))
-                .Join(m_circle.DOFade(0f, 0.5f).SetLoops(LOOP_COUNT))
+                .Append(m_circle.transform.DOScale(CIRCLE_MAX_SIZE, FADE_DURATION).SetLoops(LOOP_COUNT))
+                .Join(m_circle.DOFade(0f, FADE_DURATION).SetLoops(LOOP_COUNT))
                 .Append(m_notice.transform.DOLocalMoveX(NOTICE_DISTANCE, MOVE_DURATION).SetDelay(LOOP_COUNT))
                 .Play()
                 .OnComplete(() =>

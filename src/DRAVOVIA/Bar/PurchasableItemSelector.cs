@@ -362,7 +362,7 @@ namespace DRAVOVIA.Bar
         private void createNotBuyingFrame()
         {
             PurchasableItem _notBuy = Instantiate(m_purchasableItem, m_itemContainer.transform);
-            _notBuy.transform.SetSiblingIndex(4);
+            _notBuy.transform.SetSiblingIndex(EMPTY_FRAME_ITEM_COUNT);
             _notBuy.SetNotBuyingItem();
             _notBuy.SetCallBack(OnClick);
             _notBuy.SetSelectable(false);
@@ -386,7 +386,7 @@ namespace DRAVOVIA.Bar
         }
         private void moveOneFrame()
         {
-            m_itemContainer.transform.DOLocalMoveX(m_itemContainer.transform.localPosition.x + -250f, 0).Play();
+            m_itemContainer.transform.DOLocalMoveX(m_itemContainer.transform.localPosition.x - ITEM_MOVE_DISTANCE, 0).Play();
             m_description.Set(m_purchasableItems[m_select].DescriptionID);
 
             m_itemContainer.CalculateLayoutInputHorizontal();
