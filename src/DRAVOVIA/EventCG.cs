@@ -82,8 +82,8 @@ namespace DRAVOVIA
         /// </summary>
         public void Hide(bool immediate)
         {
-            var alpha = immediate ? 0 : FADE_DURATION;
-            m_image[0].DOFade(0.01f, alpha).OnComplete(() =>
+            var duration = immediate ? 0 : FADE_DURATION;
+            m_image[0].DOFade(0.01f, duration).OnComplete(() =>
             {
                 gameObject.SetActive(false);
                 m_image.ForEach(x => x.color = new Color(1, 1, 1, 0));
