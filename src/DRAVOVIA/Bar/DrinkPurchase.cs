@@ -30,7 +30,7 @@ namespace DRAVOVIA.Bar
         float m_zoom = 0;
         float m_rotx = 0;
         float m_roty = 0;
-        public static readonly Vector3 VIP_ROOM_CAMERA_POS = new Vector3(-6f, -170f, 0f);
+        public static readonly Vector3 VIP_ROOM_CAMERA_ROTATION = new Vector3(-6f, -170f, 0f);
         ExpensiveRank m_expensiveRank;
 
         Quaternion m_camRotate = Quaternion.identity;
@@ -350,7 +350,7 @@ namespace DRAVOVIA.Bar
 
             if (GBSystem.Instance.RefGameData().IsInVipRoom())
             {
-                await m_camera.transform.DOLocalRotate(VIP_ROOM_CAMERA_POS, 4f).Play()
+                await m_camera.transform.DOLocalRotate(VIP_ROOM_CAMERA_ROTATION, 4f).Play()
                     .SetAutoKill()
                     .ToUniTask(cancellationToken: m_cts.Token);
                 m_camRotate = m_camera.transform.localRotation;

@@ -131,7 +131,7 @@ namespace DRAVOVIA.Bar
             m_state = State.CONFIRM;
         }
 
-        private int presentIndedx(PurchasableParam item)
+        private int presentIndex(PurchasableParam item)
         {
             return GBSystem.Instance.RefPurchasableParams().PresentParams.ToList().FindIndex(x => (x == item));
         }
@@ -148,12 +148,12 @@ namespace DRAVOVIA.Bar
 
             Debug.Log("You gave " + param.NameTextLabel);
 
-            CharID now = GBSystem.Instance.RefGameData().GetCastCharacter();
+            CharID cast = GBSystem.Instance.RefGameData().GetCastCharacter();
 
-            m_presentIndex = presentIndedx(param);
+            m_presentIndex = presentIndex(param);
 
             gameData.SpendPresent(m_presentIndex);
-            gameData.AddLikability(now, param.AddLikability + param.AddFavoriteLikability(now), param.AddDayLikablity + param.AddFavoriteDayLikability(now), param.AddFavoriteLikability(now) > 0 ? GameData.AddLikabilityEffect.PresentSpecialFavorite : GameData.AddLikabilityEffect.PresentNormalFavorite);
+            gameData.AddLikability(cast, param.AddLikability + param.AddFavoriteLikability(cast), param.AddDayLikablity + param.AddFavoriteDayLikability(cast), param.AddFavoriteLikability(cast) > 0 ? GameData.AddLikabilityEffect.PresentSpecialFavorite : GameData.AddLikabilityEffect.PresentNormalFavorite);
             gameData.SetGavePresent(m_charID);
 
             if (param.PresentType == OnlyOncePresentType.Panties_d ||

@@ -166,9 +166,9 @@ namespace DRAVOVIA.Bar
 
         private void move(int direction)
         {
-            int _select = m_select;
+            int prevSelect = m_select;
             m_select = System.Math.Clamp(m_select + direction, 0, m_purchasableItems.Count - 1);
-            if (m_select != _select)
+            if (m_select != prevSelect)
             {
                 GBSystem.Instance.PlaySelectSE();
                 playAnimation(direction * -1);
