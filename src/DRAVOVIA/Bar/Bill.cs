@@ -120,9 +120,6 @@ namespace DRAVOVIA.Bar
 
         private void setupAfter(MSGID msgid, int price)
         {
-            var gameData = GBSystem.Instance.RefGameData();
-            var itemParams = GBSystem.Instance.RefPurchasableParams();
-
             m_totalAmount = 0;
 
             m_orders.Add(new Order(msgid, price));
@@ -145,9 +142,7 @@ namespace DRAVOVIA.Bar
                 m_billOrders.Add(instance);
             }
 
-            var total = m_totalAmount;
-
-            m_total.SetMoneyTag(total);
+            m_total.SetMoneyTag(m_totalAmount);
             m_total.Set(MSGID.CURRENCY_UNIT);
 
             // 表示

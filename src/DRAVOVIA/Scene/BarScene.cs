@@ -167,7 +167,6 @@ namespace DRAVOVIA.Scene
 		private async UniTask updateMain(CancellationToken cts)
 		{
 			GameData gamedata = GBSystem.Instance.RefGameData();
-			CharID chara = gamedata.GetCastCharacter();
 
 			switch (m_state)
 			{
