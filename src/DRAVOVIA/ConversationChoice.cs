@@ -181,8 +181,8 @@ namespace DRAVOVIA
                 //会話タグが見つかるならば続ける
                 while (true)
                 {
-                    string tmp = GBSystem.Instance.RefMessage().RefText((MSGID)((int)baseid + (index - 1)));
-                    if (!ConversationWindow.CONVERSATION_TAGS.Any(x => tmp.Contains(x)))
+                    string text = GBSystem.Instance.RefMessage().RefText((MSGID)((int)baseid + (index - 1)));
+                    if (!ConversationWindow.CONVERSATION_TAGS.Any(x => text.Contains(x)))
                     {
                         break;
                     }

@@ -151,8 +151,8 @@ namespace DRAVOVIA.Bar
                     var currentChar = gameData.GetCastCharacter();
                     if (gameData.IsBirthday(currentChar) && gameData.GetBarCharge() == 3 && m_scenarioIndex == m_scenarios.Count - 1)
                     {
-                        var parm = sys.RefLikabilityParams();
-                        gameData.AddLikability(currentChar, parm.AddBirthdayAfter, parm.AddBirthdayAfterDayLikability, GameData.AddLikabilityEffect.Middle);
+                        var param = sys.RefLikabilityParams();
+                        gameData.AddLikability(currentChar, param.AddBirthdayAfter, param.AddBirthdayAfterDayLikability, GameData.AddLikabilityEffect.Middle);
                     }
 
                     m_scenarioIndex++;
