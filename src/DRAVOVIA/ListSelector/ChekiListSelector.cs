@@ -109,7 +109,7 @@ namespace DRAVOVIA.ListSelector
                 if (isOutOfRange(m_select)) m_select = getNewIndex(1);
                 else
                 {
-                    m_select = (m_select + 1) % 12;
+                    m_select = (m_select + 1) % DRAVOVIA.Game.GameData.CHEKI_COUNT;
                     move(m_select);
                 }
             }
@@ -119,7 +119,7 @@ namespace DRAVOVIA.ListSelector
                 if (isOutOfRange(m_select)) m_select = getNewIndex(-1);
                 else
                 {
-                    m_select = (m_select - 1 + 12) % 12;
+                    m_select = (m_select - 1 + DRAVOVIA.Game.GameData.CHEKI_COUNT) % DRAVOVIA.Game.GameData.CHEKI_COUNT;
                     move(m_select);
                 }
             }

@@ -12,7 +12,7 @@ namespace DRAVOVIA.Scene
         public void SetVisibleBirthdayObjects()
         {
             var data = GBSystem.Instance.RefScheduleParamToday();
-            for (int i = 0; i < 3; ++i)
+            for (int i = 0; i < (int)CharID.NUM; ++i)
             {
                 m_birthdayBalloon[i].SetActive(data.IsBirthDay((CharID)i));
                 m_birthdayBottle[i].SetActive(data.IsBirthDay((CharID)i));

@@ -252,7 +252,7 @@ namespace DRAVOVIA.Bar.MiniGame
         {
             GBSystem.Instance.PlaySE(SoundManager.SE.Shutter);
             m_flash.color = Color.white;
-            await m_flash.DOFade(0.0f, 0.2f).SetLink(gameObject).Play().ToUniTask(cancellationToken: cts);
+            await m_flash.DOFade(0.0f, FADE_TIME).SetLink(gameObject).Play().ToUniTask(cancellationToken: cts);
             await UniTask.Delay(300, cancellationToken: cts);
         }
 
@@ -271,13 +271,13 @@ namespace DRAVOVIA.Bar.MiniGame
         /// <param name="slot"></param>
         public void ShowCheki(int slot)
         {
-            m_frame.DOFade(0.0f, 0.2f).OnComplete(() =>
+            m_frame.DOFade(0.0f, FADE_TIME).OnComplete(() =>
             {
                 m_frame.gameObject.SetActive(false);
             }).SetLink(gameObject).Play();
 
             m_chekiGroup.gameObject.SetActive(true);
-            m_chekiGroup.DOFade(1.0f, 0.2f).SetLink(gameObject).Play();
+            m_chekiGroup.DOFade(1.0f, FADE_TIME).SetLink(gameObject).Play();
 
             m_cheki.SetupCheki(GBSystem.Instance.RefGameData(), slot);
             m_cheki.SetNewLabelActive(false);

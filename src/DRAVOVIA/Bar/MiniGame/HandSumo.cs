@@ -317,7 +317,7 @@ namespace DRAVOVIA.Bar.MiniGame
             m_state = State.END;
             if (m_isSuccess)
             {
-                if (m_level >= 4 || isDrunkFallDown())
+                if (m_level >= (int)SpeedLevel.LEVEL5 || isDrunkFallDown())
                 {
                     GBSystem.Instance.PlaySE(SoundManager.SE.Minigame_End);
 

@@ -93,7 +93,7 @@ namespace DRAVOVIA.Bar.MiniGame
         {
             m_countDownCircle.gameObject.SetActive(true);
             m_countDownNumber.gameObject.SetActive(true);
-            m_countDownNumber.sprite = m_countDownNumberSprite[2];
+            m_countDownNumber.sprite = m_countDownNumberSprite[COUNT_DOWN_START_VALUE];
             m_countDownCircle.fillAmount = 1f;
         }
 
@@ -170,7 +170,7 @@ namespace DRAVOVIA.Bar.MiniGame
                 .SetLink(gameObject);
 
             DOTween.Sequence()
-                    .Append(m_leftHitEffect.transform.DOScale(2f, HIT_EFFECT_END_SCALE / 5))
+                    .Append(m_leftHitEffect.transform.DOScale(HIT_EFFECT_END_SCALE, 0.4f))
                     .Join(m_leftHitEffect.DOFade(0f, BASE_DURATION).SetDelay(HIT_EFFECT_DELAY))
                     .OnComplete(
                         () =>
@@ -183,7 +183,7 @@ namespace DRAVOVIA.Bar.MiniGame
                     .SetLink(gameObject);
 
             DOTween.Sequence()
-                    .Append(m_rightHitEffect.transform.DOScale(2f, HIT_EFFECT_END_SCALE / 5))
+                    .Append(m_rightHitEffect.transform.DOScale(HIT_EFFECT_END_SCALE, 0.4f))
                     .Join(m_rightHitEffect.DOFade(0f, BASE_DURATION).SetDelay(HIT_EFFECT_DELAY))
                     .OnComplete(
                         () => 

@@ -31,7 +31,7 @@ namespace DRAVOVIA.Bar.MiniGame
         private int m_moveCount;
         private float m_angleY = -(ANGLE + 85f);
         private int m_sePlaying;
-        private const int MOTION_FIRST_INDEX = 29;
+        private const int MOTION_FIRST_INDEX = (int)EnvSceneBase.MOTION.TWISTER_IDLE;
         private const float CAMERA_START_FOV = 55.0f;
         private const float CAMERA_FOV = 50.0f;
         private const float CAMERA_DISTANCE = -1.6f;
@@ -124,7 +124,7 @@ namespace DRAVOVIA.Bar.MiniGame
             await UniTask.WaitUntil(() => m_gameRoomScene.IsEndMotion(m_cast), cancellationToken: cts);
 
             await m_camera.transform
-                .DOMoveY(m_playerPos.y + (ANGLE * 0.1f), ANGLE * 0.4f, false)
+                .DOMoveY(m_playerPos.y + CAMERA_Y_OFFSET, ANGLE * 0.4f, false)
                 .SetAutoKill()
                 .Play()
                 .ToUniTask(TweenCancelBehaviour.Kill, cts);
@@ -168,7 +168,7 @@ namespace DRAVOVIA.Bar.MiniGame
                             }
 
                             var scenario = GBSystem.Instance.RefGameData().QueryTwisterIDs(m_moveCount);
-                            if (m_isDrunk && m_moveCount >= 3)
+                            if (m_isDrunk && m_moveCount >= DRUNK_DOWN_COUNT)
                             {
                                 scenario = GBSystem.Instance.RefGameData().QueryDrunkTwisterIDs();
                             }
@@ -182,9 +182,9 @@ namespace DRAVOVIA.Bar.MiniGame
 
                             m_restTime = TIME_LIMIT;
 
-                            if (m_isDrunk && m_moveCount >= 3)
+                            if (m_isDrunk && m_moveCount >= DRUNK_DOWN_COUNT)
                             {
-                                playMotion(36);
+                                playMotion((int)EnvSceneBase.MOTION.TWISTER_DRUNK);
                             }
                             else
                             {
