@@ -459,9 +459,9 @@ namespace DRAVOVIA.Gallery
             m_state = State.SELECTED;
             GBSystem.Instance.PlayDecideSE();
 
-            var eventCGParam = m_displayedItem[m_select].ItemIndex;
+            var eventCGIndex = m_displayedItem[m_select].ItemIndex;
 
-            m_zoomedImage.sprite = GBSystem.Instance.RefEventCGParams().Params[eventCGParam].Sprites[m_imageIndex];
+            m_zoomedImage.sprite = GBSystem.Instance.RefEventCGParams().Params[eventCGIndex].Sprites[m_imageIndex];
             m_zoomedImage.gameObject.SetActive(true);
             await m_zoomedImage.DOFade(1, m_duration).Play();
 
@@ -472,7 +472,7 @@ namespace DRAVOVIA.Gallery
         {
 
             // ギャラリー項目をインデックス番号に変換
-            var eventCGParam = m_displayedItem[m_select].ItemIndex;
+            var eventCGIndex = m_displayedItem[m_select].ItemIndex;
 
             if (GBInput.BTriggered || GBInput.RightClick)
             {
@@ -484,11 +484,11 @@ namespace DRAVOVIA.Gallery
             {
                 m_imageIndex++;
                 
-                if (m_imageIndex < GBSystem.Instance.RefEventCGParams().Params[eventCGParam].Sprites.Count())
+                if (m_imageIndex < GBSystem.Instance.RefEventCGParams().Params[eventCGIndex].Sprites.Count())
                 {
                     // ページ送り
                     await GBSystem.Instance.CrossFade(0.5f);
-                    m_zoomedImage.sprite = GBSystem.Instance.RefEventCGParams().Params[eventCGParam].Sprites[m_imageIndex];
+                    m_zoomedImage.sprite = GBSystem.Instance.RefEventCGParams().Params[eventCGIndex].Sprites[m_imageIndex];
                 }
                 else
                 {
@@ -506,7 +506,7 @@ namespace DRAVOVIA.Gallery
                 else
                 {
                     await GBSystem.Instance.CrossFade(0.5f);
-                    m_zoomedImage.sprite = GBSystem.Instance.RefEventCGParams().Params[eventCGParam].Sprites[m_imageIndex];
+                    m_zoomedImage.sprite = GBSystem.Instance.RefEventCGParams().Params[eventCGIndex].Sprites[m_imageIndex];
                 }
             }
         }

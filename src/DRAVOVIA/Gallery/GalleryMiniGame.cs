@@ -99,9 +99,9 @@ namespace DRAVOVIA.Gallery
 			m_miniGameType = miniGameType;
 			m_isDrunk = isDrunk;
 			GBSystem.Instance.RefGameData().SetCastCharacter(charID);
-			var drunkIdStr = isDrunk ? 1 : 0;
+			var drunkId = isDrunk ? 1 : 0;
 			var ASMRIDStr = string.Format("{0}_4{1}{2}200{3:0}_0_0",
-				charID.ToString(), ((int)charID + 1), drunkIdStr, index + 1);
+				charID.ToString(), ((int)charID + 1), drunkId, index + 1);
 			m_miniGame = new ASMR();
 
 			Debug.LogWarning($"[Start ASMR] Chara : {charID}, IsDrunk : {isDrunk}, Name : {ASMRIDStr}");

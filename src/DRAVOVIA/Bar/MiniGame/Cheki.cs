@@ -349,8 +349,8 @@ namespace DRAVOVIA.Bar.MiniGame
                 var currentCast = GBSystem.Instance.RefGameData().GetCastCharacter();
 
                 // 落書きIDの算出
-                int aGraffitiID = GBSystem.Instance.RefChekiGraffitiParams().AllGraffitisCount() / 6;
-                int graffitiID = aGraffitiID * 2 * (int)currentCast + UnityEngine.Random.Range(0,aGraffitiID) + (m_isDrunk ? aGraffitiID : 0);
+                int graffitiCount = GBSystem.Instance.RefChekiGraffitiParams().AllGraffitisCount() / 6;
+                int graffitiID = graffitiCount * 2 * (int)currentCast + UnityEngine.Random.Range(0,graffitiCount) + (m_isDrunk ? graffitiCount : 0);
 
                 gb.SetActiveFooter(false);
                 await GBSystem.Instance.SaveCheki(m_chekiSlot, graffitiID);

@@ -103,13 +103,13 @@ namespace DRAVOVIA.Bar.MiniGame
             // アイコンの高さ
             float iconHeight = 60.0f;
             // 間隔(上から)
-            float shelterFirst = (fullHeight - iconHeight * Cheki.ALL_POSE_COUNT) / (Cheki.ALL_POSE_COUNT + 1);
+            float spacingFirst = (fullHeight - iconHeight * Cheki.ALL_POSE_COUNT) / (Cheki.ALL_POSE_COUNT + 1);
             // 間隔(それ以降のアイコン)
-            float shelter = (fullHeight - shelterFirst * 2.0f) / (Cheki.ALL_POSE_COUNT - 1);
+            float spacing = (fullHeight - spacingFirst * 2.0f) / (Cheki.ALL_POSE_COUNT - 1);
             for (int i = 0; i < motionList.Count; i++)
             {
                 ChekiPoseItem item = Instantiate(m_itemPrefab, m_itemsRoot.transform);
-                float height = (450.0f - shelterFirst) - (shelter * i);
+                float height = (450.0f - spacingFirst) - (spacing * i);
                 item.transform.localPosition = new Vector3(0, height, 0);
                 item.Setup(motionList[i].GetText());
                 item.SetIndex(i);
