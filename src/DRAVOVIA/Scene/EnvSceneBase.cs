@@ -773,9 +773,9 @@ namespace DRAVOVIA.Scene
                 {
                     const float power = 3f;
                     var intensity = Mathf.Pow(2f, power);
-                    var r = (float)color.r * intensity;
-                    var g = (float)color.g * intensity;
-                    var b = (float)color.b * intensity;
+                    var r = color.r * intensity;
+                    var g = color.g * intensity;
+                    var b = color.b * intensity;
                     gl.material.SetColor("_EmissionColor", new Color(r, g, b));
                 }
             }

@@ -197,9 +197,7 @@ namespace DRAVOVIA.Bar.MiniGame
             // 最初の場合
             if( isFromExtra == false)
             {
-                var ASMRIDs = GBSystem.Instance.RefGameData().QueryASMRConversationIDs();
-
-                return ASMRIDs;
+                return GBSystem.Instance.RefGameData().QueryASMRConversationIDs();
             }
 
             return m_ASMRIDs;
