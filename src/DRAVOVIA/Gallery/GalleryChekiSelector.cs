@@ -34,8 +34,7 @@ namespace DRAVOVIA.Gallery
 			m_select = 0;
 			m_state = State.SELECT;
 
-			var id = MSGID.SAVEDATA_TITLE;
-			m_ui.Setup(m_select, 0, new System.Action<int>(OnItemButton), new System.Action(OnClickItemButton), id);
+			m_ui.Setup(m_select, 0, new System.Action<int>(OnItemButton), new System.Action(OnClickItemButton), MSGID.SAVEDATA_TITLE);
 			gameObject.SetActive(true);
 
 
