@@ -103,13 +103,13 @@ namespace DRAVOVIA.Bar.MiniGame
             // アイコンの高さ
             float iconHeight = 60.0f;
             // 間隔(上から)
-            float shelterFirst = (fullHeight - iconHeight * Cheki.ALL_POSE_COUNT) / (Cheki.ALL_POSE_COUNT + 1);
+            float spacingFirst = (fullHeight - iconHeight * Cheki.ALL_POSE_COUNT) / (Cheki.ALL_POSE_COUNT + 1);
             // 間隔(それ以降のアイコン)
-            float shelter = (fullHeight - shelterFirst * 2.0f) / (Cheki.ALL_POSE_COUNT - 1);
+            float spacing = (fullHeight - spacingFirst * 2.0f) / (Cheki.ALL_POSE_COUNT - 1);
             for (int i = 0; i < motionList.Count; i++)
             {
                 ChekiPoseItem item = Instantiate(m_itemPrefab, m_itemsRoot.transform);
-                float height = (450.0f - shelterFirst) - (shelter * i);
+                float height = (450.0f - spacingFirst) - (spacing * i);
                 item.transform.localPosition = new Vector3(0, height, 0);
                 item.Setup(motionList[i].GetText());
                 item.SetIndex(i);
@@ -252,7 +252,7 @@ namespace DRAVOVIA.Bar.MiniGame
         {
             GBSystem.Instance.PlaySE(SoundManager.SE.Shutter);
             m_flash.color = Color.white;
-            await m_flash.DOFade(0.0f, 0.2f).SetLink(gameObject).Play().ToUniTask(cancellationToken: cts);
+            await m_flash.DOFade(0.0f, FADE_TIME).SetLink(gameObject).Play().ToUniTask(cancellationToken: cts);
             await UniTask.Delay(300, cancellationToken: cts);
         }
 
@@ -271,13 +271,13 @@ namespace DRAVOVIA.Bar.MiniGame
         /// <param name="slot"></param>
         public void ShowCheki(int slot)
         {
-            m_frame.DOFade(0.0f, 0.2f).OnComplete(() =>
+            m_frame.DOFade(0.0f, FADE_TIME).OnComplete(() =>
             {
                 m_frame.gameObject.SetActive(false);
             }).SetLink(gameObject).Play();
 
             m_chekiGroup.gameObject.SetActive(true);
-            m_chekiGroup.DOFade(1.0f, 0.2f).SetLink(gameObject).Play();
+            m_chekiGroup.DOFade(1.0f, FADE_TIME).SetLink(gameObject).Play();
 
             m_cheki.SetupCheki(GBSystem.Instance.RefGameData(), slot);
             m_cheki.SetNewLabelActive(false);
