@@ -171,7 +171,7 @@ namespace DRAVOVIA
 
                 if (quit)
                 {
-                    var id = (DRAVOVIA.Game.CharID)UnityEngine.Random.Range(0, 3);
+                    var id = (DRAVOVIA.Game.CharID)UnityEngine.Random.Range(0, (int)DRAVOVIA.Game.CharID.NUM);
                     PlayVoice(id, string.Format("ACTION_{0}_4{1}01121_0_0_0_TEXT", id, (int)id + 1));
                     UnityEngine.Time.timeScale = 1.0f;
                     await BlackOutAsync();
@@ -1141,9 +1141,9 @@ namespace DRAVOVIA
         // アクティブなシーンを取得する(画面遷移中はそもそも取れない可能性があるので、nullが戻る可能性があるよ)
         public DRAVOVIA.Scene.EnvSceneBase GetActiveEnvScene()
         {
-            foreach (var m_envScene in m_envScenes)
+            foreach (var envScene in m_envScenes)
             {
-                if (m_envScene.IsActive()) return m_envScene;
+                if (envScene.IsActive()) return envScene;
             }
             return null;
         }

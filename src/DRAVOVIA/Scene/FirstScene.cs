@@ -24,7 +24,7 @@ namespace DRAVOVIA.Scene
 		{
 			var ct = this.GetCancellationTokenOnDestroy();
 
-			rd("start first scene");
+			logProgress("start first scene");
 			m_fade.color = Color.black;
 			if (!SaveSettings.ExistSaveDataForFirstBootCheck())
 			{
@@ -32,17 +32,17 @@ namespace DRAVOVIA.Scene
 			}
 			if (Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen)
 			{
-				(int width, int height, bool bRules) = GBSystem.CalcFullScreenResolution();
-				float now = (float)Screen.width / (float)Screen.height;
+				(int width, int height, bool fitWidth) = GBSystem.CalcFullScreenResolution();
+				float now = (float)Screen.width / Screen.height;
 				float game = 16.0f / 9.0f;
-				if ((bRules && width != Screen.width) || (!bRules && height != Screen.height) || (now < (game - 0.05f) || now > (game + 0.05f)))
+				if ((fitWidth && width != Screen.width) || (!fitWidth && height != Screen.height) || (now < (game - 0.05f) || now > (game + 0.05f)))
 				{
 					Screen.SetResolution(width, height, true);
 				}
 			}
 			else
 			{
-				float now = (float)Screen.width / (float)Screen.height;
+				float now = (float)Screen.width / Screen.height;
 				float game = 16.0f / 9.0f;
 				if (now < (game - 0.05f) || now > (game + 0.05f))
 				{
@@ -63,19 +63,19 @@ namespace DRAVOVIA.Scene
 				Debug.Log($"{Time.realtimeSinceStartup} : GBSystem load completed!");
 			};
 
-			rd("start black in");
+			logProgress("start black in");
 			await m_fade.DOColor(Color.white, FADE_TIME).Play();
 
-			rd("start title logo fade in");
+			logProgress("start title logo fade in");
 			m_logo.gameObject.SetActive(true);
 			m_warning.gameObject.SetActive(false);
 			await m_fade.DOFade(0f, FADE_TIME).Play();
 
 			var timeCheck = Time.realtimeSinceStartup;
 
-			rd("show title logo done & wait GBSystem prefab load");
+			logProgress("show title logo done & wait GBSystem prefab load");
 			await handle;
-			rd("GBSyste prefab load done & start GBSystem.Setup & env scene load");
+			logProgress("GBSyste prefab load done & start GBSystem.Setup & env scene load");
 
 			UniTask setupUniTask = GBSystem.Setup(handle.Result);
 
@@ -96,27 +96,27 @@ namespace DRAVOVIA.Scene
 				await UniTask.Delay(toMilliSec(t));
 			}
 
-			rd("start title logo fade out");
+			logProgress("start title logo fade out");
 			await m_fade.DOFade(1f, FADE_TIME).Play();
 
-			rd("title logo fade out done");
+			logProgress("title logo fade out done");
 			await loader1.LoadSceneTask;
 
-			rd("hole scene load done & vip room load start");
+			logProgress("hole scene load done & vip room load start");
 			var loader8 = new EnvSceneLoader("Scenes/Scenes/VIPRoom.unity");
 			await loader8.LoadSceneTask;
 
-			rd("vip room load done & game room load start");
+			logProgress("vip room load done & game room load start");
 			var loader7 = new EnvSceneLoader("Scenes/Scenes/GamingRoom.unity");
 			await loader7.LoadSceneTask;
 
-			rd("game room load done");
+			logProgress("game room load done");
 			await UniTask.WhenAll(loader2.LoadSceneTask, loader2.LoadSceneTask, loader3.LoadSceneTask, loader4.LoadSceneTask, loader5.LoadSceneTask, loader6.LoadSceneTask);
 
-			rd("2d env scene load done");
+			logProgress("2d env scene load done");
 			Talk2DScene.LoadBGSprite();
 
-			rd("GBSystem.Setup done & start load env prefab");
+			logProgress("GBSystem.Setup done & start load env prefab");
 			loader1.DoLoad();
 			loader8.DoLoad();
 			loader7.DoLoad();
@@ -128,12 +128,12 @@ namespace DRAVOVIA.Scene
 
 			GBSystem.Instance.CreateSaveDataIfFirstBoot();
 			
-			rd("start warning text fade in");
+			logProgress("start warning text fade in");
 			m_logo.gameObject.SetActive(false);
 			m_warning.gameObject.SetActive(true);
 			await m_fade.DOFade(0f, FADE_TIME).Play();
 
-			rd("warning text fade in done & wait");
+			logProgress("warning text fade in done & wait");
 
 			timeCheck = Time.realtimeSinceStartup;
 			GBSystem.Instance.InitializeCannotEnableAsync();
@@ -144,11 +144,11 @@ namespace DRAVOVIA.Scene
 				await UniTask.Delay(toMilliSec(time));
 			}
 
-			rd("start warning text fade out");
+			logProgress("start warning text fade out");
 			m_fade.color = new Color(0f, 0f, 0f, 0f);
 			await m_fade.DOFade(1f, FADE_TIME).Play();
 
-			rd("black out done");
+			logProgress("black out done");
 
 			GBSystem.Instance.ShowLoadingIcon();
 			await UniTask.WhenAll(loader1.LoadPrefabTask, loader8.LoadPrefabTask, loader7.LoadPrefabTask, loader2.LoadPrefabTask, loader4.LoadPrefabTask,
@@ -159,7 +159,7 @@ namespace DRAVOVIA.Scene
 			await UniTask.WaitWhile(() => GBSystem.Instance.IsLoadingActive());
 			await GBSystem.Instance.BlackOutAsync(0.01f);
 
-			rd("env scene prefab load done & start load title scene");
+			logProgress("env scene prefab load done & start load title scene");
 
 			var titleSceneLoad = Addressables.LoadSceneAsync("Scenes/TitleScene.unity", LoadSceneMode.Additive, true);
 			titleSceneLoad.Completed += (AsyncOperationHandle<SceneInstance> handle2) =>
@@ -174,7 +174,7 @@ namespace DRAVOVIA.Scene
 
 			await titleSceneLoad;
 
-			rd("title scene load done");
+			logProgress("title scene load done");
 			GBSystem.Instance.SetupEnvScenes();
 			GBSystem.Instance.RegisterScene("Scenes/TitleScene.unity", titleSceneLoad.Result);
 
@@ -190,10 +190,10 @@ namespace DRAVOVIA.Scene
 			}
 			await GBSystem.Instance.BlackInAsync(FADE_TIME);
 
-			rd("finish first scene");
+			logProgress("finish first scene");
 		}
 
-		internal static void rd(string title)
+		internal static void logProgress(string title)
 		{
 			Debug.Log($"{Time.realtimeSinceStartup} : FirstScene check [{title}].");
 		}

@@ -74,7 +74,7 @@ namespace DRAVOVIA.Scene
 		    m_select = hasSavedGameData() ? (int)TitleItem.LOADGAME : (int)TitleItem.NEWGAME;
 		    
 		    // 言語設定が変更された時の反映
-		    sys.RefSaveData().OnLanguageChanged().Subscribe(lang =>changeTitleSptite(lang)).AddTo(this);
+		    sys.RefSaveData().OnLanguageChanged().Subscribe(lang =>changeTitleSprite(lang)).AddTo(this);
 		    
 		    // 初めから始める以外は
 		    setupMenuButton();
@@ -85,7 +85,7 @@ namespace DRAVOVIA.Scene
 			    timing:PlayerLoopTiming.Update);
 		    
 		    // 適当に喋る
-		    CharID characterID = (CharID)UnityEngine.Random.Range(0, 3);
+		    CharID characterID = (CharID)UnityEngine.Random.Range(0, (int)CharID.NUM);
 		    sys.PlayVoice(characterID, $"ACTION_{characterID}_7{(int)characterID + 1}90002_0_0_0_TEXT");
 
 		    // セーブデータが壊れていたらダイアログを呼ぶ
@@ -321,7 +321,7 @@ namespace DRAVOVIA.Scene
 		    Application.Quit();
 	    }
 
-	    private void changeTitleSptite(Language lang)
+	    private void changeTitleSprite(Language lang)
 	    {
 		    m_titleImage.sprite = m_titleSprites[(int) lang];
 	    }
