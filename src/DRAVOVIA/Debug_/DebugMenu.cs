@@ -189,7 +189,7 @@ namespace DRAVOVIA.Debug_
                 get => Rect.size;
                 set => Rect.size = value;
             }
-            public bool PsageVisible;
+            public bool PageVisible;
 
             public List<Page> Pages = new List<Page>();
 

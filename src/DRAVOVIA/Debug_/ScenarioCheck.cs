@@ -48,11 +48,11 @@ namespace DRAVOVIA.Debug_
 
         private int m_displayIndex = 0;
 
-        bool m_isMoveing = false;
+        bool m_isMoving = false;
 
         Vector3 m_startPos;
 
-        List<(MSGGROUP, MSGGROUP)> m_dic = new List<(MSGGROUP, MSGGROUP)>();
+        List<(MSGGROUP, MSGGROUP)> m_conversations = new List<(MSGGROUP, MSGGROUP)>();
 
         List<TextMeshProUGUI> m_meshPros = new List<TextMeshProUGUI>();
 
@@ -87,7 +87,7 @@ namespace DRAVOVIA.Debug_
 
             for(int i = 0; i < v.Count(); i += 2)
             {
-                m_dic.Add((v[i], v[i + 1]));
+                m_conversations.Add((v[i], v[i + 1]));
 
                 var meshPro = Instantiate(m_meshPro, m_container.transform);
                 meshPro.text = v[i].ToString();
@@ -100,7 +100,7 @@ namespace DRAVOVIA.Debug_
                 m_characters.Add(new CharacterHandle(CharacterRoot[charaId]));
             }
 
-            GBSystem.Instance.SetConversationWindow(m_dic[m_select], false);
+            GBSystem.Instance.SetConversationWindow(m_conversations[m_select], false);
             GBSystem.Instance.ShowConversationWindow();
 
             m_state = State.SELECT;
@@ -120,28 +120,28 @@ namespace DRAVOVIA.Debug_
                         if(GBInput.DownTriggeredR)
                         {
                             m_select++;
-                            m_select %= m_dic.Count();
+                            m_select %= m_conversations.Count();
 
                             move(m_select);
                         }
                         else if(GBInput.UpTriggeredR)
                         {
                             m_select--;
-                            m_select = (m_select + m_dic.Count()) % m_dic.Count();
+                            m_select = (m_select + m_conversations.Count()) % m_conversations.Count();
 
                             move(m_select);
                         }
                         else if(GBInput.RightTriggeredR)
                         {
                             m_select += 10;
-                            m_select %= m_dic.Count();
+                            m_select %= m_conversations.Count();
 
                             move(m_select);
                         }
                         else if(GBInput.LeftTriggeredR)
                         {
                             m_select -= 10;
-                            m_select = (m_select + m_dic.Count()) % m_dic.Count();
+                            m_select = (m_select + m_conversations.Count()) % m_conversations.Count();
 
                             move(m_select);
                         }
@@ -152,7 +152,7 @@ namespace DRAVOVIA.Debug_
                         }
                         else if(GBInput.SelectTriggered)
                         {
-                            m_select = m_dic.Count() - 1;
+                            m_select = m_conversations.Count() - 1;
                             move(m_select);
                         }
                         else if(GBInput.RTriggered)
@@ -163,26 +163,26 @@ namespace DRAVOVIA.Debug_
                         }
                         else if(Keyboard.current.spaceKey.wasPressedThisFrame)
                         {
-                            var m = m_dic[m_select];
+                            var m = m_conversations[m_select];
 
                             m_sortType = (SortType)(((int)m_sortType + 1) % (int)SortType.MAX);
 
                             switch(m_sortType)
                             {
                                 case SortType.MSGGROUP:
-                                    m_dic = m_dic.OrderBy(x => x.Item1).ToList();
+                                    m_conversations = m_conversations.OrderBy(x => x.Item1).ToList();
                                     break;
                                 case SortType.FILENAME:
-                                    m_dic = m_dic.OrderBy(x => x.Item1.ToString()).ToList();
+                                    m_conversations = m_conversations.OrderBy(x => x.Item1.ToString()).ToList();
                                     break;
                             }
 
-                            for(int i = 0; i < m_dic.Count; i++)
+                            for(int i = 0; i < m_conversations.Count; i++)
                             {
-                                m_meshPros[i].text = m_dic[i].Item1.ToString();
+                                m_meshPros[i].text = m_conversations[i].Item1.ToString();
                             }
 
-                            m_select = m_dic.FindIndex(x =>x.Item1 == m.Item1 && x.Item2 == m.Item2);
+                            m_select = m_conversations.FindIndex(x =>x.Item1 == m.Item1 && x.Item2 == m.Item2);
                             
                             move(m_select);
                         }
@@ -204,19 +204,19 @@ namespace DRAVOVIA.Debug_
             if(GBInput.ZRTriggered)
             {
                 m_langSelect++;
-                m_langSelect %= 4;
+                m_langSelect %= LANG_MAX;
 
                 save.SetLanguage((Language)m_langSelect);
             }
             else if(GBInput.ZLTriggered)
             {
                 m_langSelect--;
-                m_langSelect = (m_langSelect + 4) % 4;
+                m_langSelect = (m_langSelect + LANG_MAX) % LANG_MAX;
 
                 save.SetLanguage((Language)m_langSelect);
             }
 
-            m_indexMesh.text = $"{m_select + 1}/{m_dic.Count()}";
+            m_indexMesh.text = $"{m_select + 1}/{m_conversations.Count()}";
 
             for(int i = 0; i < m_meshPros.Count(); i++)
             {
@@ -241,21 +241,21 @@ namespace DRAVOVIA.Debug_
                 playAnimation(m_displayIndex);
             }
 
-            GBSystem.Instance.SetConversationWindow(m_dic[m_select], false);
-            chageDisplayCharacter();
+            GBSystem.Instance.SetConversationWindow(m_conversations[m_select], false);
+            changeDisplayCharacter();
         }
 
         private void playAnimation(int nowCount)
         {
-            if (m_isMoveing)
+            if (m_isMoving)
                 m_container.transform.DOComplete();
 
-            m_isMoveing = true;
+            m_isMoving = true;
 
-            m_container.transform.DOLocalMoveY(m_startPos.y + (MOVE_DISTANCE * nowCount), 0.1f).Play().OnComplete(() => { m_isMoveing = false; });
+            m_container.transform.DOLocalMoveY(m_startPos.y + (MOVE_DISTANCE * nowCount), 0.1f).Play().OnComplete(() => { m_isMoving = false; });
         }
 
-        private void chageDisplayCharacter()
+        private void changeDisplayCharacter()
         {
             UnloadCharacter();
 
@@ -299,7 +299,7 @@ namespace DRAVOVIA.Debug_
                 GBSystem.Instance.RefGameData().SetCastCharacter(charId);
             }
 
-            GBSystem.Instance.GetActiveEnvScene().SetDrunk(0, m_dic[m_select].Item1.ToString().Contains($"_4{(int)charId + 1}200"));
+            GBSystem.Instance.GetActiveEnvScene().SetDrunk(0, m_conversations[m_select].Item1.ToString().Contains($"_4{(int)charId + 1}200"));
         }
     }
 }
