@@ -118,10 +118,10 @@ namespace DRAVOVIA
 		}
 
 		#region private methods
-		private void createKeyHelp(KeyIcon keyIcon, MSGID mSGID)
+		private void createKeyHelp(KeyIcon keyIcon, MSGID msgID)
 		{
 			var keyHelp = Instantiate<KeyHelpItem>(m_keyHelpItem, m_gridLayout.transform);
-			keyHelp.Setup(keyIcon, mSGID);
+			keyHelp.Setup(keyIcon, msgID);
 			m_keyHelpItems.Add(keyHelp);
 		}
 

@@ -216,31 +216,31 @@ namespace DRAVOVIA
         #region -------------------- METHOD_FOR PROPERTY --------------------
 
         // 押され始めからREPEAT_START_TIME秒経過してから
-        // REPEAT_INTERVAE_TIME秒ごとにtriggeredとみなす
+        // REPEAT_INTERVAL_TIME秒ごとにtriggeredとみなす
 
         // repeater用パラメータ
         private const float REPEAT_START_TIME = 0.5f;
         private const float REPEAT_INTERVAL_TIME = 0.13333334f;   // = 4/30
 
-        static private bool isTriggeredR(float frames)
+        static private bool isTriggeredR(float time)
         {
             if (GBSystem.Instance.IsInputDisabled())
             {
                 return false;
             }
 
-            if (frames < 0)
+            if (time < 0)
             {
                 return false;
             }
-            else if (frames == 0)
+            else if (time == 0)
             {
                 return true;
             }
-            else if (frames >= REPEAT_START_TIME)
+            else if (time >= REPEAT_START_TIME)
             {
-                int intervalNow = (int)(frames / REPEAT_INTERVAL_TIME);
-                int intervalPre = (int)((frames - Time.unscaledDeltaTime) / REPEAT_INTERVAL_TIME);
+                int intervalNow = (int)(time / REPEAT_INTERVAL_TIME);
+                int intervalPre = (int)((time - Time.unscaledDeltaTime) / REPEAT_INTERVAL_TIME);
 
                 return intervalNow != intervalPre;
             }

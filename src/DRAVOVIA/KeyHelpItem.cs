@@ -21,28 +21,28 @@ namespace DRAVOVIA
 			Keyboard,
 			Switch
 		}
-		private const string INPUT_DEVICE_KEYBORARD = "Keyboard";
+		private const string INPUT_DEVICE_KEYBOARD = "Keyboard";
 		private const string INPUT_DEVICE_SWITCH_PRO = "Pro Controller";
 		private const string INPUT_DEVICE_PS = "Wireless Controller";
 		private const string INPUT_DEVICE_XBOX = "Xbox Controller";
 
-		public void Setup(KeyIcon keyIcon, MSGID mSGID)
+		public void Setup(KeyIcon keyIcon, MSGID msgID)
 		{
 			m_keyIcon = keyIcon;
 			// 文言
-			m_textLabel.Set(mSGID, -1);
+			m_textLabel.Set(msgID, -1);
 			m_keyIconImage.sprite = GBSystem.Instance.RefKeyIconParams().KeyIconParam[(int)m_keyIcon].GetKeyIcon(0);
 
 			GBInput.OnDeviceChanged()
 				.Subscribe(device =>
 				{
-					chageKeyIcon(device);
+					changeKeyIcon(device);
 				})
 				.AddTo(this);
 		}
 
 
-		private void chageKeyIcon(InputDevice inputDevice)
+		private void changeKeyIcon(InputDevice inputDevice)
 		{
 			if (inputDevice == null)
 			{
@@ -61,7 +61,7 @@ namespace DRAVOVIA
 						controllerType = ControllerType.Ps;
 						break;
 					}
-				case INPUT_DEVICE_KEYBORARD:
+				case INPUT_DEVICE_KEYBOARD:
 					{
 						controllerType = ControllerType.Keyboard;
 						break;
