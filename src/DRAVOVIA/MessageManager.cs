@@ -65,14 +65,14 @@ namespace DRAVOVIA
             var handle = Addressables.LoadAssetAsync<TextAsset>("msg.csv");
             TextAsset textAsset = await handle;
 
-            string[] sts = textAsset.text.Split("\n");
+            string[] lines = textAsset.text.Split("\n");
             Addressables.Release(handle); // テキストは分割済みなので解放する
 
             // 各行から順番に一つ一つ読み込む。
-            foreach (string st in sts)
+            foreach (string line in lines)
             {
                 // 改行を抜いてCSVで変換する。
-                List<string> elements = new List<string>(st.Replace("\r", "").Split(",,"));
+                List<string> elements = new List<string>(line.Replace("\r", "").Split(",,"));
 
                 // 一つそれの文字のオブジェクトを作る。
                 var msgItem = new MessageItem();

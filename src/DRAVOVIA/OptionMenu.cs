@@ -231,7 +231,7 @@ namespace DRAVOVIA
             }
             // exitで無い場合はボタンチェック
             else {
-                OptionItemUI item = m_ui[(int)m_optionItem];
+                OptionItemUI item = m_ui[m_optionItem];
                 if (GBInput.LeftTriggeredR || GBInput.ScrollAxis > 0f) {
                     item.ChangeSelect(true);
                 }
@@ -332,7 +332,7 @@ namespace DRAVOVIA
         {
             bool is_se = true;
             SaveData save = GBSystem.Instance.RefSaveData();
-            int selection = m_ui[(int)m_optionItem].GetSelection();
+            int selection = m_ui[m_optionItem].GetSelection();
             switch ((OptionItem)m_optionItem)
             {
                 case OptionItem.DISPLAY:

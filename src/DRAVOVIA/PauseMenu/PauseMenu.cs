@@ -219,9 +219,9 @@ namespace DRAVOVIA.PauseMenu
             dialog.SetText(MSGID.PAUSEMENU_BACK_TO_TITLE_CONFIRM);
             dialog.Enter();
             await UniTask.WaitUntil(() => dialog.IsSelected());
-            var r = dialog.IsNoSelected();
+            var isNoSelected = dialog.IsNoSelected();
             dialog.Exit();
-            if (r)
+            if (isNoSelected)
             {
                 m_darken.transform.SetSiblingIndex(0);
             }

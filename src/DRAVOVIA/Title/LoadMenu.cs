@@ -76,7 +76,7 @@ namespace DRAVOVIA.Title
 
 		async private UniTask updateSelect(System.Threading.CancellationToken cts)
 		{
-			const int maxCount = 10;
+			const int maxCount = SaveData.SLOT_COUNT;
 			int lastsel = m_select;
 
 			if (GBInput.UpTriggeredR)
