@@ -274,7 +274,7 @@ namespace DRAVOVIA.Game
 
             public Presents()
             {
-                m_presents = new Present[6];
+                m_presents = new Present[ALL_PRESENT];
                 m_presents[0] = new Present();
                 m_presents[1] = new Present();
                 m_presents[2] = new Present();
@@ -607,7 +607,7 @@ namespace DRAVOVIA.Game
             var today = GBSystem.Instance.RefScheduleParams().Get(m_gameDate);
             bool isBirthday = new[] { CharID.KANA, CharID.RIN, CharID.MIUKA }.Any(x => IsBirthday(x));
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < (int)CharID.NUM; i++)
             {
                 var id   = (CharID)i;
                 var data = m_perCharacterDatas[i];
@@ -833,7 +833,7 @@ namespace DRAVOVIA.Game
         public void SetPurchasedDrink(int barCharge, CharID chara, int index)
         {
             m_purchasedDrink[barCharge*4+(int)chara] = index;
-            if( (int)chara < 3 && index >= 0 )
+            if( chara < CharID.NUM && index >= 0 )
             {
                 CharData(chara).Drunk += GBSystem.Instance.RefPurchasableParams().DrinkParams[index].AddDrunk;
             }
@@ -890,7 +890,7 @@ namespace DRAVOVIA.Game
                 .Where(x=>!param.IsAbsent(x))
                 .OrderByDescending(x=>CharData(x).Likability)
                 .ToList();
-            for( int i=0; i<3; i++ )
+            for( int i=0; i<(int)CharID.NUM; i++ )
             {
                 var id = (CharID)i;
                 if( GBSystem.Instance.RefScheduleParamToday().IsBirthDay(id))
@@ -923,7 +923,7 @@ namespace DRAVOVIA.Game
         public bool IsAnyoneAbsent()
         {
             var today = GBSystem.Instance.RefScheduleParams().Get(m_gameDate);
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < (int)CharID.NUM; i++)
             {
                 if (today.IsAbsent((CharID)i)) return true;
             }
@@ -1038,7 +1038,7 @@ namespace DRAVOVIA.Game
         /// <summary> 全キャラで告白できる好感度を保持しているか </summary>
         public bool IsProposeLikabilityAll()
         {
-            for( int i=0; i<3; i++ )
+            for( int i=0; i<(int)CharID.NUM; i++ )
             {
                 if( !IsProposeLikability((CharID)i))
                 {
@@ -1440,7 +1440,7 @@ namespace DRAVOVIA.Game
         // 誕生日なのに誘われていない子がいる場合はバーに入れない
         public bool CanEnterBar()
         {
-            for(int i = 0; i < 3; i++)
+            for(int i = 0; i < (int)CharID.NUM; i++)
             {
                 var chara = (CharID)i;
                 if(IsBirthday(chara) && !IsInvitedBirthday(chara))
@@ -1664,7 +1664,7 @@ namespace DRAVOVIA.Game
         {
             var id = type == MiniGameType.TWISTER ? 10 :
                      type == MiniGameType.HAND_SUMO ? 11 :
-                     type == MiniGameType.CHEKI ? GameData.CHEKI_COUNT :
+                     type == MiniGameType.CHEKI ? 12 :
                      type == MiniGameType.ASMR ? 13 : 0;
 
             int rk = IsDrunk(m_chara) ? 2 : 0;
@@ -1824,7 +1824,7 @@ namespace DRAVOVIA.Game
                         if (mon == 6 && day == 18) iter = 1;
                         if (mon == 7 && day == 1) iter = 3;
                         if (mon == 7 && day == 30) iter = 2;
-                        if (mon == 8 && day == GameData.CHEKI_COUNT) iter = 4;
+                        if (mon == 8 && day == 12) iter = 4;
                         if (mon == 9 && day == 17) iter = 5;
                     }
                     break;
@@ -1934,12 +1934,12 @@ namespace DRAVOVIA.Game
 
         public (MSGGROUP beg, MSGGROUP end) QueryHolidayAfterBackHomeConversationIDs()
         {
-            return ParseConversationID(string.Format($"ACTION_109101{2+(int)m_chara}_0_0"));
+            return ParseConversationID($"ACTION_109101{2+(int)m_chara}_0_0");
         }
 
         public (MSGGROUP beg, MSGGROUP end) QueryPresentGaveConversationIDs()
         {
-            return ParseConversationID(string.Format("ACTION_1091070_0_0"));
+            return ParseConversationID("ACTION_1091070_0_0");
         }
 
         // プレゼントの返礼用の会話ID
@@ -1971,7 +1971,7 @@ namespace DRAVOVIA.Game
             string key = $"{m_chara.ToString()}_4{getConversationCharaID()}0100{junii + 7}_0_0";
 
             // シャンパンの場合は特別なリアクションに変化
-            if ((int)param.ExpensiveRank >= 1)
+            if (param.ExpensiveRank >= ExpensiveRank.Middle)
             {
                 key = $"{m_chara.ToString()}_4{getConversationCharaID()}01160_0_0";
             }
@@ -2064,7 +2064,7 @@ namespace DRAVOVIA.Game
             }
 
             // バー満タンになってない
-            if (m_barCharge.Value < 3)
+            if (m_barCharge.Value < BAR_CHARGE_MAX)
             {
                 return MiniGameType.NONE;
             }
@@ -2371,7 +2371,7 @@ namespace DRAVOVIA.Game
             }
 
             // 誕生日
-            for (int i=0; i<3; i++)
+            for (int i=0; i<(int)CharID.NUM; i++)
             {
                 // 購入済みCharはスルー
                 if( IsPurchasedBirthdayPresent((CharID)i ) )
@@ -2402,7 +2402,7 @@ namespace DRAVOVIA.Game
             }
 
             // 下着
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < (int)CharID.NUM; i++)
             {
                 if ( GetPresentState((CharID)i, OnlyOncePresentType.Panties_d) == PresentState.NotPurchased &&
                     GetAdvno((CharID)i) >= 7 &&
@@ -2475,7 +2475,7 @@ namespace DRAVOVIA.Game
         
         public bool GetHolidayAfterNoticeActive()
         {
-            for(int id = 0; id < 3; id++){
+            for(int id = 0; id < (int)CharID.NUM; id++){
                 if( IsHolidayAfterAvailable((CharID)id) && m_holidayAfterNewState[id] ){
                     return true;
                 }

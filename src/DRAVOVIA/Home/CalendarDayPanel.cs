@@ -43,7 +43,7 @@ namespace DRAVOVIA.Home
 
 			var scheduleParam = GBSystem.Instance.RefScheduleParams().Get(date);
 			int birthDay = -1;
-			for(int i = 0; i < 3; i++) {
+			for(int i = 0; i < (int)CharID.NUM; i++) {
 				if(scheduleParam != null && scheduleParam.IsBirthDay((CharID)i) && gameData.IsInvitedBirthday((CharID)i)) {
 					birthDay = i;
 					break;

@@ -58,7 +58,7 @@ namespace DRAVOVIA.Home
 		{
 			m_select = 0;
 			m_lastSelect = 0;
-			for ( int i = 0; i < 3; i++ )
+			for ( int i = 0; i < (int)CharID.NUM; i++ )
 			{
 				m_charas[i].Setup( (CharID)i, paymentParams.HolidayAfter );
 				m_charas[i].SetSelected( i == m_select );
@@ -208,7 +208,7 @@ namespace DRAVOVIA.Home
 		{
 			GBSystem.Instance.PlayDecideSE( );
 			m_confirmDialog = GBSystem.Instance.GetConfirmDialog( );
-			if ( ((int)GBSystem.Instance.RefGameData().GetGameDate().DayOfWeek) == 6 )
+			if ( GBSystem.Instance.RefGameData().GetGameDate().DayOfWeek == DayOfWeek.Saturday )
 			{
 				// SATURDAY
 				m_state = State.CONFIRM;

@@ -109,7 +109,7 @@ namespace DRAVOVIA.Home
             m_state = State.SELECT_SAVE_LOAD;
             // セーブ・ロード選択子を表示
             m_saveLoadSelect.gameObject.SetActive(true);
-            m_saveLoadSelect.transform.localScale = new Vector3(SCALE_DURATION, SCALE_DURATION, SCALE_DURATION);
+            m_saveLoadSelect.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
             m_saveLoadSelect.transform.DOScale(Vector3.one, SCALE_DURATION).Play();
             m_textPanels[0].Setup(MSGID.SAVE_LOAD_SAVE);
             m_textPanels[0].SetSelected(true);

@@ -214,9 +214,9 @@ namespace DRAVOVIA.Home
             int y = m_select / ICON_NUM_PER_ROW;
             int lastLineLength = ICON_NUM_PER_ROW;
             //5*5
-            if(m_select >= (m_items.Count-1)/5 * 5)
+            if(m_select >= (m_items.Count-1)/ICON_NUM_PER_ROW * ICON_NUM_PER_ROW)
             {
-                lastLineLength = m_items.Count - (m_items.Count-1)/5 * 5;
+                lastLineLength = m_items.Count - (m_items.Count-1)/ICON_NUM_PER_ROW * ICON_NUM_PER_ROW;
             }
 
             if (GBInput.RightTriggeredR)
