@@ -174,9 +174,9 @@ namespace DRAVOVIA
         {
             ++m_addValue;
 
-            var pramDate = m_preDateParam.AddDays(m_addValue);
+            var date = m_preDateParam.AddDays(m_addValue);
 
-            setMainDate(pramDate);
+            setMainDate(date);
 
             m_dateContainer.transform.DOPunchScale(new Vector3(PUNCH_SCALE, PUNCH_SCALE, 0), m_isSkip ? SKIP_DURATION : PUNCH_SCALE_DURATION, 10, 1).Play().SetAutoKill(true);
 

@@ -1703,9 +1703,9 @@ namespace DRAVOVIA.Game
         public (MSGGROUP beg, MSGGROUP end) QueryASMRConversationIDs()
         {
             int rk = IsDrunk(m_chara) ? 1 : 0;
-            int ase = getCastASMRCount(m_chara) % 4;
-            if (ase == 0) { ase = 4; }
-            return ParseConversationID(string.Format("{0}_4{1}{2}200{3:0}_0_0", m_chara.ToString(), getConversationCharaID(), rk, ase));
+            int asmrNo = getCastASMRCount(m_chara) % 4;
+            if (asmrNo == 0) { asmrNo = 4; }
+            return ParseConversationID(string.Format("{0}_4{1}{2}200{3:0}_0_0", m_chara.ToString(), getConversationCharaID(), rk, asmrNo));
         }
 
         public (MSGGROUP beg, MSGGROUP end) QueryAfterInviteConversationIDs()

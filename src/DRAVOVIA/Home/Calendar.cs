@@ -98,8 +98,8 @@ namespace DRAVOVIA.Home
 
 				day = day.AddDays(1.0);
 			}
-			m_monthNumber.sprite = m_monthNumbers[(int)(date.Month - 1)];
-			m_monthWord.sprite = m_monthWords[(int)(date.Month - 1)];
+			m_monthNumber.sprite = m_monthNumbers[date.Month - 1];
+			m_monthWord.sprite = m_monthWords[date.Month - 1];
 			m_showDate = date;
 
         }

@@ -150,7 +150,7 @@ namespace DRAVOVIA.Home
 			}
 		}
 
-		void fadeBline(float alpha, float duration)
+		void fadeBlind(float alpha, float duration)
 		{
 			m_blind.DOFade(alpha, duration).Play();
 		}
@@ -275,7 +275,7 @@ namespace DRAVOVIA.Home
 				m_eyeGroupR.gameObject.SetActive((rand & 2) != 0);
 
 				m_blind.color = new Color(0, 0, 0, 0);
-				fadeBline(1, IMAGE_FADE_TIME);
+				fadeBlind(1, IMAGE_FADE_TIME);
 				fadeText(0, IMAGE_FADE_TIME);
 				fadeButton(0, IMAGE_FADE_TIME);
 				await UniTask.Delay(IMAGE_FADE_TIME_MILLI_SEC, cancellationToken: cts);
@@ -326,7 +326,7 @@ namespace DRAVOVIA.Home
 				while (frame < time_main_2 * 60)
 				{
 					m_lightning.sprite = m_lightnings[(frame / 2) % m_lightnings.Count];
-					m_logoRoot.transform.localPosition = new Vector3((float)Random.Range(-5, 5), (float)Random.Range(-5, 5), 0);
+					m_logoRoot.transform.localPosition = new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), 0);
 					await UniTask.DelayFrame(1, cancellationToken: cts);
 					++frame;
 				}
@@ -335,33 +335,33 @@ namespace DRAVOVIA.Home
 				fadeText(0, IMAGE_FADE_TIME);
 				var col = (rand & 4) != 0 ? Color.white : Color.red;
 				m_blind.color = new Color(col.r, col.b, col.b, 0);
-				fadeBline(1, IMAGE_FADE_TIME);
+				fadeBlind(1, IMAGE_FADE_TIME);
 
 				frame = 0;
 
 				while (frame < 90)
 				{
 					m_lightning.sprite = m_lightnings[(frame / 2) % m_lightnings.Count];
-					m_logoRoot.transform.localPosition = new Vector3((float)Random.Range(-5, 5), (float)Random.Range(-5, 5), 0);
+					m_logoRoot.transform.localPosition = new Vector3(Random.Range(-5, 5), Random.Range(-5, 5), 0);
 					await UniTask.DelayFrame(1, cancellationToken: cts);
 					++frame;
 				}
 
 				await UniTask.Delay(1000, cancellationToken: cts);
 
-				var avg = gamedata.GetMoney();
+				var money = gamedata.GetMoney();
 
 				var totalPlayCount = gamedata.GetGambleTotalPlayCount();
 				var param = totalPlayCount % m_gambleParams.Length;
 				var baseAmount = m_gambleParams.Get(param).BaseAmount;
 				var randAmount = m_gambleParams.Get(param).RandomAmount;
-				var ror = 100;
-				var amount = baseAmount + Random.Range(-randAmount/ror, randAmount/ror)*ror;
+				var unit = 100;
+				var amount = baseAmount + Random.Range(-randAmount/unit, randAmount/unit)*unit;
 
 
-				var isMinus = avg < 0;
+				var isMinus = money < 0;
 				var isSuccess = amount > 0;
-				var isOver = avg + amount < 0;
+				var isOver = money + amount < 0;
 
 				gamedata.AddMoney(amount);
 
@@ -371,7 +371,7 @@ namespace DRAVOVIA.Home
 				m_image.color = Color.white;
 				m_logoGroup.alpha = 0;
 
-				fadeBline(0, IMAGE_FADE_TIME);
+				fadeBlind(0, IMAGE_FADE_TIME);
 				fadeText(1, IMAGE_FADE_TIME);
 				fadeButton(1, IMAGE_FADE_TIME);
 				m_text.Set(MSGID.GAMBLE_CONTINUE);
@@ -379,13 +379,13 @@ namespace DRAVOVIA.Home
 
 				m_resultGroup.gameObject.SetActive(true);
 
-				m_moneyText.SetMoneyTag(avg);
+				m_moneyText.SetMoneyTag(money);
 				m_moneyText.Set(MSGID.CURRENCY_UNIT);
 				m_moneyText.SetMaterial(isMinus ? TextLabel.TextMaterial.BORDER : TextLabel.TextMaterial.DEFAULT);
 				m_gambleText.SetMoneyTag(amount);
 				m_gambleText.Set(isSuccess ? MSGID.GAMBLE_PLUS : MSGID.GAMBLE_MINUS);
 				m_gambleText.SetMaterial(isSuccess ? TextLabel.TextMaterial.BORDER_YELLOW : TextLabel.TextMaterial.BORDER);
-				m_totalText.SetMoneyTag(avg+amount);
+				m_totalText.SetMoneyTag(money+amount);
 				m_totalText.Set(MSGID.CURRENCY_UNIT);
 				m_totalText.SetMaterial(isOver ? TextLabel.TextMaterial.BORDER : TextLabel.TextMaterial.DEFAULT);
 				m_arrowUp.gameObject.SetActive(isSuccess);

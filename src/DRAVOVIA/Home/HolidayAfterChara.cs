@@ -33,8 +33,8 @@ namespace DRAVOVIA.Home
 			m_charID = chara;
 
 			MSGID[] messageList = { MSGID.HOLIDAY_AFTER_KANA, MSGID.HOLIDAY_AFTER_RIN, MSGID.HOLIDAY_AFTER_MIUKA };
-			bool test = GBSystem.Instance.RefGameData( ).IsHolidayAfterAvailable( chara );
-			if ( test )
+			bool isAvailable = GBSystem.Instance.RefGameData( ).IsHolidayAfterAvailable( chara );
+			if ( isAvailable )
 			{
 				m_chara.color = Color.white;
 				m_text.Set( messageList[(int)chara] );

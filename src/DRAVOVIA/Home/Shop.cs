@@ -116,10 +116,10 @@ namespace DRAVOVIA.Home
         {
             var selected = m_selector.GetCurrentItem();
 
-            int state = selected.ItemIndex;
-            var present = m_presentList[state];
+            int itemIndex = selected.ItemIndex;
+            var present = m_presentList[itemIndex];
             GBSystem.Instance.RefGameData().SpendMoney(present.Price, false);
-            GBSystem.Instance.RefGameData().AddPresent(state);
+            GBSystem.Instance.RefGameData().AddPresent(itemIndex);
             m_selector.GetCurrentItem().SetNotSelectable(true);
 
             //誕生日プレゼントなら
@@ -140,7 +140,7 @@ namespace DRAVOVIA.Home
                 GBSystem.Instance.RefGameData().SetHasScouter(true);
             }
 
-            Debug.Log($"You bought item number = {state} : name = {present.NameTextLabel}");
+            Debug.Log($"You bought item number = {itemIndex} : name = {present.NameTextLabel}");
 
             await endDialog();
         }

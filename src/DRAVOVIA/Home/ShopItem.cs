@@ -171,8 +171,8 @@ namespace DRAVOVIA.Home
             if (m_activePanel.activeSelf)
             {
                 // 浮遊演出をする
-                var ratio = Mathf.Sin(Time.time * m_speed) * m_width + m_itemPos.y;
-                m_itemImg.transform.localPosition = new Vector3(m_itemPos.x, ratio, m_itemPos.z);
+                var y = Mathf.Sin(Time.time * m_speed) * m_width + m_itemPos.y;
+                m_itemImg.transform.localPosition = new Vector3(m_itemPos.x, y, m_itemPos.z);
             }
             else
             {

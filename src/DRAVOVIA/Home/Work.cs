@@ -310,10 +310,10 @@ namespace DRAVOVIA.Home
 
                 m_sunMoonGroup.transform.localPosition = new Vector3(0, 0, 0);
                 float time = 6.0f;
-                float bessTime = 0.5f;
+                float blinkTime = 0.5f;
 
                 await UniTask.WhenAll(
-                    m_workingText.DOFade(0, bessTime).SetEase(Ease.Linear).SetLoops((int)(time / bessTime), LoopType.Yoyo).SetLink(gameObject).Play().ToUniTask(),
+                    m_workingText.DOFade(0, blinkTime).SetEase(Ease.Linear).SetLoops((int)(time / blinkTime), LoopType.Yoyo).SetLink(gameObject).Play().ToUniTask(),
                     m_sunMoonGroup.transform.DOLocalMove(new Vector3(-1600, -1000, 0), time).SetEase(Ease.Linear).SetLink(gameObject).Play().ToUniTask()
                 ).AttachExternalCancellation(cts);
 

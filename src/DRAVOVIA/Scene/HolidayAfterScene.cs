@@ -48,14 +48,14 @@ namespace DRAVOVIA.Scene
 
             GBSystem.Instance.PlayBGM(SoundManager.BGM.NormalAfter);
 
-            var charCastID = chara switch
+            var trophy = chara switch
             {
                 CharID.KANA     => "TravelKana",
                 CharID.RIN      => "TravelRin",
                 CharID.MIUKA    => "TravelMiuka",
                 _               => "",
             };
-            Trophy.Unlock(charCastID);
+            Trophy.Unlock(trophy);
         }
 
         protected override async UniTask GBUpdate()
