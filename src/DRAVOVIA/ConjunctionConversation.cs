@@ -51,7 +51,7 @@ namespace DRAVOVIA
 		// すべての選択肢の移動が完了したか
 		private bool m_isChoiceEnd = false;
 		// 選択肢表示バー内を移動中か
-		private bool m_isMoveing = false;
+		private bool m_isMoving = false;
 		// 選択肢ウィンドウオブジェクト
 		private GameObject m_windowObj, m_maskObj;
 		// フッター
@@ -246,16 +246,16 @@ namespace DRAVOVIA
 		/// <param name="direction"></param>
 		private void playAnimation(int direction)
 		{
-			if (m_isMoveing)
+			if (m_isMoving)
 			{
 				m_maskObj.transform.DOComplete();
 			}
-			m_isMoveing = true;
+			m_isMoving = true;
 			m_maskObj.transform.DOLocalMoveX(
 				m_maskObj.transform.localPosition.x + (MASCK_DISTANCE * direction), ANIMATION_DURATION
 			).Play().OnComplete(() =>
 			{
-				m_isMoveing = false;
+				m_isMoving = false;
 			});
 		}
 

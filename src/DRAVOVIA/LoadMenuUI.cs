@@ -99,7 +99,7 @@ namespace DRAVOVIA
         /// <summary>
         /// 選択されてるスロットの色更新
         /// </summary>
-        public void UpdateSelecedSlot(int index)
+        public void UpdateSelectedSlot(int index)
         {
             for (int i = 0; i < SLOT_COUNT; ++i)
             {

@@ -40,7 +40,7 @@ namespace DRAVOVIA.Bar
             setBG(true);
         }
 
-        public void SetSelecedItem(int price, Sprite sprite)
+        public void SetSelectedItem(int price, Sprite sprite)
         {
             m_priceText.Set(MSGID.CURRENCY_UNIT);
             m_priceText.SetMoneyTag(price);
@@ -50,7 +50,7 @@ namespace DRAVOVIA.Bar
             setBG(false);
         }
         
-        public void SetSelecedNoItem()
+        public void SetSelectedNoItem()
         {
             m_priceText.Set(MSGID.DRINK_PURCHASE_NONE);
             m_priceText.SetColor(Color.white);

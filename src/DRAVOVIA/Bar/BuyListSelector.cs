@@ -40,11 +40,11 @@ namespace DRAVOVIA.Bar
             if (itemIndex >= 0)
             {
                 PurchasableParam p = m_purchasableParams[itemIndex];
-                m_buyListItems[index].SetSelecedItem(p.Price,p.Sprite);
+                m_buyListItems[index].SetSelectedItem(p.Price,p.Sprite);
             }
             else
             {
-                m_buyListItems[index].SetSelecedNoItem();
+                m_buyListItems[index].SetSelectedNoItem();
             }
         }
 

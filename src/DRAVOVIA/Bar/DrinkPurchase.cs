@@ -282,14 +282,14 @@ namespace DRAVOVIA.Bar
                     {
                         var drinkParam = GBSystem.Instance.RefPurchasableParams().DrinkParams[kv.Value];
                         var ratio = GBSystem.Instance.RefLikabilityParams().AddDrinkHaitoRatio;
-                        gameData.AddLikability(gameData.GetCastCharacter(), drinkParam.AddLikability * ratio, drinkParam.AddDayLikablity * ratio, GameData.AddLikabilityEffect.None);
+                        gameData.AddLikability(gameData.GetCastCharacter(), drinkParam.AddLikability * ratio, drinkParam.AddDayLikability * ratio, GameData.AddLikabilityEffect.None);
                     }
                     else if (kv.Value != -1)
                     {
                         var drinkParam = GBSystem.Instance.RefPurchasableParams().DrinkParams[kv.Value];
                         m_expensiveRank = drinkParam.ExpensiveRank;
 
-                        gameData.AddLikability(kv.Key, drinkParam.AddLikability + drinkParam.AddFavoriteLikability(kv.Key), drinkParam.AddDayLikablity + drinkParam.AddFavoriteDayLikability(kv.Key), drinkParam.AddFavoriteLikability(kv.Key) > 0 ? GameData.AddLikabilityEffect.FavoriteOffer : GameData.AddLikabilityEffect.OfferDrink);
+                        gameData.AddLikability(kv.Key, drinkParam.AddLikability + drinkParam.AddFavoriteLikability(kv.Key), drinkParam.AddDayLikability + drinkParam.AddFavoriteDayLikability(kv.Key), drinkParam.AddFavoriteLikability(kv.Key) > 0 ? GameData.AddLikabilityEffect.FavoriteOffer : GameData.AddLikabilityEffect.OfferDrink);
 
                         GBSystem.Instance.GetActiveEnvScene().ChangeDrinkColor(drinkParam.Color);
 

@@ -120,7 +120,7 @@ namespace DRAVOVIA.Bar
             var foodList = GBSystem.Instance.RefPurchasableParams().FoodParams.ToList();
             m_selectedFoodIndex = foodList.FindIndex(x => x == food);
             GBSystem.Instance.RefGameData().SetPurchasedFood(nowBarCharge, m_selectedFoodIndex);
-            GBSystem.Instance.RefGameData().AddLikability(cast, food.AddLikability + food.AddFavoriteLikability(cast), food.AddDayLikablity + food.AddFavoriteDayLikability(cast), food.AddFavoriteLikability(cast) > 0 ? GameData.AddLikabilityEffect.FavoriteOffer : GameData.AddLikabilityEffect.OfferDrink);
+            GBSystem.Instance.RefGameData().AddLikability(cast, food.AddLikability + food.AddFavoriteLikability(cast), food.AddDayLikability + food.AddFavoriteDayLikability(cast), food.AddFavoriteLikability(cast) > 0 ? GameData.AddLikabilityEffect.FavoriteOffer : GameData.AddLikabilityEffect.OfferDrink);
             m_purchasableItemSelector.Purge();
 
             m_isDone = true;

@@ -153,7 +153,7 @@ namespace DRAVOVIA.Bar
             m_presentIndex = presentIndex(param);
 
             gameData.SpendPresent(m_presentIndex);
-            gameData.AddLikability(cast, param.AddLikability + param.AddFavoriteLikability(cast), param.AddDayLikablity + param.AddFavoriteDayLikability(cast), param.AddFavoriteLikability(cast) > 0 ? GameData.AddLikabilityEffect.PresentSpecialFavorite : GameData.AddLikabilityEffect.PresentNormalFavorite);
+            gameData.AddLikability(cast, param.AddLikability + param.AddFavoriteLikability(cast), param.AddDayLikability + param.AddFavoriteDayLikability(cast), param.AddFavoriteLikability(cast) > 0 ? GameData.AddLikabilityEffect.PresentSpecialFavorite : GameData.AddLikabilityEffect.PresentNormalFavorite);
             gameData.SetGavePresent(m_charID);
 
             if (param.PresentType == OnlyOncePresentType.Panties_d ||

@@ -40,7 +40,7 @@ namespace DRAVOVIA.Bar
         private int m_purchasableCount;     //ドリンクの購入可能数
         private int m_purchasedCount;     //ドリンクの購入数
 
-        private bool m_isMoveing;
+        private bool m_isMoving;
         private State m_state = State.PAUSE;
         private Vector3 m_startPos;
 
@@ -107,7 +107,7 @@ namespace DRAVOVIA.Bar
             {
                 onSelected();
             }
-            else if (GBInput.BTriggered && m_isMoveing is false) 
+            else if (GBInput.BTriggered && m_isMoving is false) 
             {
                 onCancelled();
             }
@@ -127,7 +127,7 @@ namespace DRAVOVIA.Bar
 
         public void OnClick(int index)
         {
-            if (m_isMoveing)
+            if (m_isMoving)
                 return;
             if (m_state != State.SELECTING)
                 return;
@@ -154,11 +154,11 @@ namespace DRAVOVIA.Bar
 
             m_description.Set(m_purchasableItems[m_select].DescriptionID);
 
-            m_isMoveing = true;
+            m_isMoving = true;
             m_itemContainer.transform.DOLocalMoveX(m_itemContainer.transform.localPosition.x + (ITEM_MOVE_DISTANCE * direction), 0.1f).Play()
                 .OnComplete(() =>
                 {
-                    m_isMoveing = false;
+                    m_isMoving = false;
 
                 });
             showArrow();
@@ -213,14 +213,14 @@ namespace DRAVOVIA.Bar
         private void playAnimation(int direction)
         {
             showArrow();
-            if (m_isMoveing)
+            if (m_isMoving)
             {
                 //強制的に完了状態にする
                 m_itemContainer.transform.DOComplete();
                 m_leftArrow.transform.DOComplete();
                 m_rightArrow.transform.DOComplete();
             }
-            m_isMoveing = true;
+            m_isMoving = true;
 
             if (direction > 0)
             {
@@ -233,7 +233,7 @@ namespace DRAVOVIA.Bar
             m_itemContainer.transform.DOLocalMoveX(m_itemContainer.transform.localPosition.x + (ITEM_MOVE_DISTANCE * direction), 0.1f).Play()
  .OnComplete(() =>
  {
-     m_isMoveing = false;
+     m_isMoving = false;
 
  });
         }
@@ -308,7 +308,7 @@ namespace DRAVOVIA.Bar
             m_purchasableCount = m_purchasedDrinks.Count;
             m_purchasedCount = 0;
             m_select = 0;
-            m_isMoveing = false;
+            m_isMoving = false;
 
             m_startPos = m_itemContainer.transform.localPosition;
 
@@ -431,12 +431,12 @@ namespace DRAVOVIA.Bar
             {
                 m_purchasableItems[i].SetSelected(i == m_select);
             }
-            setLastItmeSelectable();
+            setLastItemSelectable();
             m_buyListSelecter.Selecting(m_purchasedCount);
             m_description.Set(m_purchasableItems[m_select].DescriptionID);
         }
 
-        private void setLastItmeSelectable()
+        private void setLastItemSelectable()
         {
             if (isVipRoomOrBirthday)
             {
@@ -476,7 +476,7 @@ namespace DRAVOVIA.Bar
             m_type = Type.FOOD;
 
             m_select = 0;
-            m_isMoveing = false;
+            m_isMoving = false;
 
             m_startPos = m_itemContainer.transform.localPosition;
 
@@ -513,7 +513,7 @@ namespace DRAVOVIA.Bar
             m_type = Type.PRESENT;
 
             m_select = 0;
-            m_isMoveing = false;
+            m_isMoving = false;
 
             m_startPos = m_itemContainer.transform.localPosition;
 

@@ -115,7 +115,7 @@ namespace DRAVOVIA.Gallery
 			else
 			{
 				//エリア外のスロットは常時再描画する
-				m_ui.UpdateSelecedSlot(m_select);
+				m_ui.UpdateSelectedSlot(m_select);
 			}
 
 			//マウスホイール

@@ -44,7 +44,7 @@ namespace DRAVOVIA.Gallery
 			GBSystem.Instance.RefGameData().SetCastCharacter(charID);
 			var clothType	= isSwimwear ? ClothType.SwimWear : ClothType.Auto;
 			GBSystem.Instance.GetGameRoomScene().PreloadCharacter(0, charID, clothType, true, true);
-			GBSystem.Instance.SetPauseCallBack(async () => await backToAllbum());
+			GBSystem.Instance.SetPauseCallBack(async () => await backToAlbum());
 		}
 
 		public void EnterGameRoom()
@@ -107,7 +107,7 @@ namespace DRAVOVIA.Gallery
 			Debug.LogWarning($"[Start ASMR] Chara : {charID}, IsDrunk : {isDrunk}, Name : {ASMRIDStr}");
 			m_miniGame.SetMSGIDs(GameData.ParseConversationID(ASMRIDStr));
 
-			GBSystem.Instance.SetPauseCallBack(async () => await backToAllbum());
+			GBSystem.Instance.SetPauseCallBack(async () => await backToAlbum());
 		}
 
 		private CancellationTokenSource m_cts = null;
@@ -154,7 +154,7 @@ namespace DRAVOVIA.Gallery
 					await m_miniGame.Update(cts);
 					if (m_miniGame.IsDone())
 					{
-						await backToAllbum();
+						await backToAlbum();
 					}
 					break;
 				case MinigameState.END:
@@ -165,7 +165,7 @@ namespace DRAVOVIA.Gallery
 		}
 
 		// アルバムへ戻る
-		private async UniTask backToAllbum()
+		private async UniTask backToAlbum()
 		{
 			m_isPlaying = false;
 			m_minigameState = MinigameState.END;

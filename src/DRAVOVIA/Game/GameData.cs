@@ -1055,7 +1055,7 @@ namespace DRAVOVIA.Game
         }
 
         /// <summary> 一緒にチェキが撮影できる好感度か </summary>
-        public bool IsAllChekiPoseUAvailable()
+        public bool IsAllChekiPoseAvailable()
         {
             return CharData(m_chara).Likability >= LikabilityParams.ChekiPoseAvailable;
         }

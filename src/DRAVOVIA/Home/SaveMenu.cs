@@ -259,7 +259,7 @@ namespace DRAVOVIA.Home
 
             if (m_select != lastsel || m_reqUpdateUI)
             {
-                m_ui.UpdateSelecedSlot(m_select);
+                m_ui.UpdateSelectedSlot(m_select);
                 m_reqUpdateUI = false;
             }
 
@@ -284,7 +284,7 @@ namespace DRAVOVIA.Home
             GBSystem.Instance.UpdateSaveSlot(m_select);
             // スロット情報更新
             m_ui.UpdateSlot(m_select);
-            m_ui.UpdateSelecedSlot(m_select);
+            m_ui.UpdateSelectedSlot(m_select);
             // スロットの位置座標を保存
             GBSystem.Instance.RefSaveData().SetLastSavedSlot(m_select, m_ui.GetDisplaySlotTop());
             GBSystem.Instance.Save(true);
@@ -487,7 +487,7 @@ namespace DRAVOVIA.Home
             m_ui.gameObject.SetActive(true);
             GBSystem.Instance.SetActiveMoneyUI(false);
             GBSystem.Instance.PlayDecideSE();
-            m_ui.UpdateSelecedSlot(m_select);
+            m_ui.UpdateSelectedSlot(m_select);
         }
 
         /// <summary>

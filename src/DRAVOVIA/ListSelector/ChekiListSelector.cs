@@ -26,7 +26,7 @@ namespace DRAVOVIA.ListSelector
 
         private int m_select;
         private int m_displayIndex;
-        private bool m_isMoveing;
+        private bool m_isMoving;
         private Vector3 m_startPos;
 
         private const int MAX_DISPLAY_COUNT = 4;
@@ -193,12 +193,12 @@ namespace DRAVOVIA.ListSelector
 
         private void playAnimation(int nowCount)
         {
-            if (m_isMoveing)
+            if (m_isMoving)
             {
                 m_chekiContainer.transform.DOComplete();
             }
-            m_isMoveing = true;
-            m_chekiContainer.transform.DOLocalMoveX(m_startPos.x - MOVE_DISTANCE * nowCount, 0.1f).Play().OnComplete(() => m_isMoveing = false);
+            m_isMoving = true;
+            m_chekiContainer.transform.DOLocalMoveX(m_startPos.x - MOVE_DISTANCE * nowCount, 0.1f).Play().OnComplete(() => m_isMoving = false);
             m_scrollBar.SetBarPosition(m_displayIndex / (float)(MAX_SCROLL_COUNT - 1));
         }
 

@@ -104,11 +104,11 @@ namespace DRAVOVIA.Scene
 
 
 				float logoH = m_logo.GetComponent<RectTransform>().rect.height;
-				float steartY = creditH + logoH * 0.5f;
+				float startY = creditH + logoH * 0.5f;
 				Transform logoTran = m_logo.transform;
 
-				logoTran.localPosition = new Vector3(0.0f,creditTran.localPosition.y - steartY,0.0f);
-				m_logoTween = logoTran.DOLocalMoveY((goalY - steartY), STAFF_CREDIT_TIME)
+				logoTran.localPosition = new Vector3(0.0f,creditTran.localPosition.y - startY,0.0f);
+				m_logoTween = logoTran.DOLocalMoveY((goalY - startY), STAFF_CREDIT_TIME)
 					.SetEase(Ease.Linear)
 					.Play()
 					.SetLink(this.gameObject);

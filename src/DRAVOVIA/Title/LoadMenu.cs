@@ -38,7 +38,7 @@ namespace DRAVOVIA.Title
 			m_ui.Setup(m_select, saveData.GetLastSavedDisplaySlotTop() , OnItemButton, OnClickItemButton, MSGID.SAVE_LOAD_LOAD);
 			gameObject.SetActive(true);
 			GBSystem.Instance.SetDisableInputTime(0.2f);
-			m_ui.UpdateSelecedSlot(m_select);
+			m_ui.UpdateSelectedSlot(m_select);
 		}
 
 		async private UniTask exit(System.Threading.CancellationToken cts)
@@ -116,7 +116,7 @@ namespace DRAVOVIA.Title
 
 			if (m_select != lastsel || m_reqUpdateUI)
 			{
-				m_ui.UpdateSelecedSlot(m_select);
+				m_ui.UpdateSelectedSlot(m_select);
 				m_reqUpdateUI = false;
 			}
 			if (GBInput.ScrollAxis > 0) m_ui.MouseScroll(-1);

@@ -93,7 +93,7 @@ namespace DRAVOVIA.Bar.MiniGame
         protected override async UniTask doSetup(CancellationToken cts)
         {
             // ポーズリストの取得
-            m_motionList = (GBSystem.Instance.RefGameData().IsAllChekiPoseUAvailable() || m_isFromExtra) ? MOTION_LIST_HIGH : MOTION_LIST_LOW;
+            m_motionList = (GBSystem.Instance.RefGameData().IsAllChekiPoseAvailable() || m_isFromExtra) ? MOTION_LIST_HIGH : MOTION_LIST_LOW;
 
             // UIコントローラの取得 セットアップ
             m_ui = m_parent.GetComponentInChildren<ChekiUI>(true);

@@ -24,7 +24,7 @@ namespace DRAVOVIA.Game.Params
         public Sprite Sprite => m_sprite;
         public int Price => m_price;
         public float AddLikability => m_addLikability;
-        public float AddDayLikablity => m_addDayLikability;
+        public float AddDayLikability => m_addDayLikability;
         public float AddFavoriteLikability(CharID id) => m_favoriteLikability[(int)id];
         public float AddFavoriteDayLikability(CharID id) => m_favoriteDayLikability[(int)id];
         public virtual bool IsLimited => false;
