@@ -14,7 +14,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    // Issue 16, parts 10 and 7: the After at closing (the date, its bill, the walk home; the decline and the send-off;
+    // The After at closing (the date, its bill, the walk home; the decline and the send-off;
     // the propose After), the drunk talk and an event picture. Played from a new game, days passed by Home's SLEEP.
     public class AfterTests
     {

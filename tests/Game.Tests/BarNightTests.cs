@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    // Issue 16: a night at the bar, played from a new game (title, prologue, Home's BAR icon).
+    // A night at the bar, played from a new game (title, prologue, Home's BAR icon).
     public class BarNightTests
     {
         static GameData Data => GBSystem.Instance.RefGameData();

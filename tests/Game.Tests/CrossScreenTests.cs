@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    // Issue 20, parts 1-5: pause menu, conversation controls, backlog, tutorials, achievements,
+    // Pause menu, conversation controls, backlog, tutorials, achievements,
     // played from a new game (the prologue's conversation, Home's first day, the first bar night).
     public class CrossScreenTests
     {

@@ -68,7 +68,7 @@ namespace Game.Tests
         }
     }
 
-    // Issue 18's jobs: bad endings, the good ending through the staff credits and the epilogue, rich mode.
+    // Bad endings, the good ending through the staff credits and the epilogue, rich mode.
     public class EndingTests : IClassFixture<NearTheEnd>
     {
         readonly NearTheEnd save;

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 19: the gallery (title → GALLERY).
+    // The gallery (title → GALLERY).
     public class GalleryTests
     {
         static GBSystem Sys => GBSystem.Instance;

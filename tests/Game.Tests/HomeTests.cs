@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 15: a new game, the prologue, and Home with its apps, played from the title as the Player does.
+    // A new game, the prologue, and Home with its apps, played from the title as the Player does.
     public class HomeTests
     {
         // Home's apps, in HomeScene.HomeItem order (a 3x3 grid)
@@ -155,7 +155,7 @@ namespace Game.Tests
             Assert.Contains(Yen(lineup.Select(i => Presents[i].Price).ToArray()), string.Join("\n", run.Lines)); // each tile's price
             var selector = Field(Field(Home, "m_shop"), "m_selector");
             for (int i = 0; i < 5 && (int)Field(selector, "m_select") != 3; i++) run.Do("Right", "wait 10");
-            Assert.True(!Data.GetNewItemState(lineup[1]) && Data.GetNewItemState(lineup[9])); // NEW is cleared only where the cursor went (issue 26)
+            Assert.True(!Data.GetNewItemState(lineup[1]) && Data.GetNewItemState(lineup[9])); // NEW is cleared only where the cursor went
             run.Do("A", "wait 60"); // the fourth item
             Assert.Contains("[text] text: 買う", run.Lines);
             run.Do("Right", "wait 10", "A", "wait 60"); // No
@@ -170,7 +170,7 @@ namespace Game.Tests
             Assert.Equal("MAIN", State);
         }
 
-        // issue 25: the shop sells the ten ordinary presents; a girl's birthday present only after her birthday invitation
+        // The shop sells the ten ordinary presents; a girl's birthday present only after her birthday invitation
         [Fact]
         public void ShopSellsABirthdayPresentOnlyAfterTheInvitation()
         {
@@ -192,7 +192,7 @@ namespace Game.Tests
             Assert.All(lineup.Skip(1), i => Assert.True(Ordinary(i)));
         }
 
-        // issue 33: a lineup of three rows scrolls down to its last row and wraps to the first; the shop opens again on the first
+        // A lineup of three rows scrolls down to its last row and wraps to the first; the shop opens again on the first
         [Fact]
         public void ShopScrollsPastTheSecondRow()
         {
@@ -334,7 +334,7 @@ namespace Game.Tests
             Assert.Equal(new DateTime(2023, 5, 13), Data.GetGameDate());
             Assert.Equal(new DateTime(2023, 5, 7), Data.GetGamePreDate());
 
-            // issue 33: the date window entered again counts the six days again, from where its scale began
+            // The date window entered again counts the six days again, from where its scale began
             var window = (DRAVOVIA.DateWindow)Field(Home, "m_dateWindow");
             var scale = ((Component)Field(window, "m_dateScaleContainer")).transform;
             float x = scale.localPosition.x;
@@ -382,7 +382,7 @@ namespace Game.Tests
             Assert.Equal(1, Count(run, "[sound] SE: LikabilityUp_High"));
         }
 
-        // issue 12: the params load and a new game sleeps through the season to an ending
+        // The params load and a new game sleeps through the season to an ending
         [Fact]
         public void ANewGameSleepsThroughTheSeason()
         {

@@ -11,7 +11,7 @@ using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
-    // Issue 17: the bar mini-games, played from a new game: Home's SLEEP to June, then a night at the bar to the invitation.
+    // The bar mini-games, played from a new game: Home's SLEEP to June, then a night at the bar to the invitation.
     public class MiniGameTests
     {
         static GameData Data => GBSystem.Instance.RefGameData();

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 14's jobs (boot, title, options, quit, continue) and the save file's jobs (issue 9, issue 20 part 6),
+    // Boot, title, options, quit, continue and the save file,
     // run as the Player runs them.
     public class TitleTests
     {
